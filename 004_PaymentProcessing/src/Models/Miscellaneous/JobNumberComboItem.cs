@@ -1,0 +1,11 @@
+using System.ComponentModel;
+
+namespace PaymentProcessing.Models.Miscellaneous
+{
+    public class JobNumberComboItem
+    {
+        [DisplayName("Job Number")]
+        public string JobNumber { get; set; }
+        public string Description { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace PaymentProcessing.Models.PaymentCompanies
+{
+    public class IntegraPayReconciliation
+    {
+    }
+}

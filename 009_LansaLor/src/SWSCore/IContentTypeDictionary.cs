@@ -1,0 +1,5 @@
+namespace LansaLor.SWSCore {
+    internal interface IContentTypeDictionary {
+        string GetFileContentType(string fileName);
+    }
+}

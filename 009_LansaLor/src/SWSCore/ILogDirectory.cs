@@ -1,0 +1,5 @@
+namespace LansaLor.SWSCore {
+    public interface ILogDirectory {
+        string GetPathToWritableLogDirectory();
+    }
+}

@@ -1,0 +1,8 @@
+using LansaLor.SWSCore;
+
+namespace LansaLor.service_tickets
+{
+    public class queue : AppPageBase
+    {
+    }
+}
