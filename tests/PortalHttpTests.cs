@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using MelneRex.Cryptography;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The portal's first jobs (W1, W2, W3, W6, W15) through HTTP against the site that ./start.sh start serves.</summary>
+    public class PortalHttpTests
+    {
+        const string Site = "http://127.0.0.1:8080";
+        const string NotYet = "needs 009_LansaLor built and ./start.sh start";
+        const string SeedLogin = "demo@localhost";
+        const string SeedPassword = "demo";
+
+        static readonly string Root = _FindRoot();
+
+        [Fact(Skip = NotYet)]
+        public void SeededUserLogsInAndSeesHome()
+        {
+            var browser = new Browser();
+            browser.LogIn(SeedLogin, SeedPassword);
+            Assert.EndsWith("/home/default.aspx", browser.Location);
+
+            string home = browser.Send("/home/default.aspx");
+            Assert.Equal(200, browser.Status);
+            Assert.Contains("Welcome to the customer portal.", home);
+        }
+
+        [Fact(Skip = NotYet)]
+        public void WrongPasswordShowsTheErrorText()
+        {
+            string page = new Browser().LogIn(SeedLogin, SeedPassword + "x");
+            Assert.Contains("The e-mail address or password is not correct.", page);
+        }
+
+        [Fact(Skip = NotYet)]
+        public void LogOutReturnsToTheLoginPage()
+        {
+            var browser = new Browser();
+            browser.LogIn(SeedLogin, SeedPassword);
+            browser.Send("/WebForm1.aspx");
+            Assert.EndsWith("/Default.aspx", browser.Location);
+
+            browser.Send("/home/default.aspx");
+            Assert.Contains("/Default.aspx", browser.Location);
+        }
+
+        [Fact(Skip = NotYet)]
+        public void AnErrorIsLoggedMailedAndShown()
+        {
+            string mail = Path.Combine(Root, "run", "state", "mail", "new");
+            string logs = Path.Combine(Root, "run", "state", "errors");
+            int mails = Directory.GetFiles(mail).Length;
+            int logged = Directory.Exists(logs) ? Directory.GetDirectories(logs, "Error-*").Length : 0;
+
+            var browser = new Browser();
+            browser.LogIn(SeedLogin, "!!crash!!");
+            Assert.EndsWith("/ErrorPage.aspx", browser.Location);
+            Assert.Contains("reported to our developers", browser.Send("/ErrorPage.aspx"));
+
+            Assert.Equal(logged + 1, Directory.GetDirectories(logs, "Error-*").Length);
+            string sent = Directory.GetFiles(mail).Select(File.ReadAllText).Last(m => m.Contains("LansaLorException"));
+            Assert.Contains("Subject: LansaLor - LansaLor.LansaLorException", sent);
+            Assert.Equal(mails + 1, Directory.GetFiles(mail).Length);
+        }
+
+        [Fact(Skip = NotYet)]
+        public void AnonymousHelpersAnswer()
+        {
+            var browser = new Browser();
+            string version = File.ReadAllLines(Path.Combine(Root, "009_LansaLor", "src", "version.txt"))[0];
+            Assert.Equal(version, browser.Send("/anonymous/GetVersion"));
+
+            string encrypted = browser.Send("/anonymous/e/secret");
+            Assert.Equal("secret", new Encryptor("SmtpEncryptCredentials").Decrypt(encrypted));
+        }
+
+        static string _FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "start.sh")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            return dir;
+        }
+
+        /// <summary>Keeps the cookies between requests and follows no redirect, so each step's answer can be checked.</summary>
+        class Browser
+        {
+            readonly CookieContainer _Cookies = new CookieContainer();
+            public int Status;
+            public string Location;
+
+            public string Send(string path, string form = null)
+            {
+                var request = (HttpWebRequest)WebRequest.Create(Site + path);
+                request.CookieContainer = _Cookies;
+                request.AllowAutoRedirect = false;
+                if (form != null)
+                {
+                    byte[] body = Encoding.UTF8.GetBytes(form);
+                    request.Method = "POST";
+                    request.ContentType = "application/x-www-form-urlencoded";
+                    using (var stream = request.GetRequestStream())
+                        stream.Write(body, 0, body.Length);
+                }
+                HttpWebResponse response;
+                try { response = (HttpWebResponse)request.GetResponse(); }
+                catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+                using (response)
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    Status = (int)response.StatusCode;
+                    Location = response.Headers["Location"] ?? "";
+                    return reader.ReadToEnd();
+                }
+            }
+
+            /// <summary>Posts the login form of Default.aspx with its hidden fields.</summary>
+            public string LogIn(string login, string password)
+            {
+                string page = Send("/Default.aspx");
+                var fields = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+                    .Cast<Match>().Select(m => _Pair(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
+                string form = string.Join("&", fields.Concat(new[]
+                    { _Pair("txtLoginName", login), _Pair("txtPassword", password), _Pair("btnLogin", "Log In") }));
+                return Send("/Default.aspx", form);
+            }
+
+            static string _Pair(string name, string value) => name + "=" + Uri.EscapeDataString(value);
+        }
+    }
+}
