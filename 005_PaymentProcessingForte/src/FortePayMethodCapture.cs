@@ -5,6 +5,7 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using PaymentProcessing.Forte.Contracts;
+using PaymentProcessing.Forte.Extensions;
 using PaymentProcessing.Forte.Service;
 using PaymentProcessing.Processors;
 using PaymentProcessing.Processors.Logging;

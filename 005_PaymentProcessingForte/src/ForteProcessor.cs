@@ -1573,12 +1573,12 @@ namespace PaymentProcessing.Forte
 			return null;
 		}
 
-		public override IList<Document> GetDocuments(DateRange filterRange)
+		public override IList<Processors.Document> GetDocuments(DateRange filterRange)
 		{
 			if(filterRange == null)
 				throw new ArgumentNullException(nameof(filterRange));
 
-			List<Document> results = new List<Document>();
+			List<Processors.Document> results = new List<Processors.Document>();
 
 			var filter = new DocumentFilter
 			{
@@ -1594,7 +1594,7 @@ namespace PaymentProcessing.Forte
 				{
 					foreach(var d in docuemnts.Results)
 					{
-						var document = new Document
+						var document = new Processors.Document
 						{
 							Description = d.Description,
 							DocumentId = d.DocumentId,
@@ -1621,7 +1621,7 @@ namespace PaymentProcessing.Forte
 			}
 		}
 
-		public override void UploadDocument(Document document)
+		public override void UploadDocument(Processors.Document document)
 		{
 			FileStream fileStream = null;
 
