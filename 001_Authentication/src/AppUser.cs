@@ -62,7 +62,7 @@ namespace Authentication
             Phone = user.Phone;
             Service_Company_ID = user.Service_Company_ID;
             Tech_ID = user.Tech_ID;
-            // Is_Employee is not copied, so a copy always starts with false.
+            Is_Employee = user.Is_Employee;
             Validate_Code = user.Validate_Code;
         }
 

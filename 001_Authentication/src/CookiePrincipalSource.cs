@@ -44,7 +44,7 @@ namespace Authentication
         public IPrincipal CurrentPrincipal
         {
             // Falls back to an anonymous principal with no roles, so callers never get null.
-            get => CurrentAppUser ?? _GetDefaultPrincipal();
+            get => (IPrincipal)CurrentAppUser ?? _GetDefaultPrincipal();
             set
             {
                 // Setting an AppPrincipal does not store it; only other principals clear the

@@ -26,7 +26,7 @@ namespace MelneRex
             public DbCol(string name, object obj)     { _name = name; _obj = obj; }
         }
 
-        public static int Insert(DbConn dbConn, string tabName, DbCol[] cols)
+        public static int Insert(DbConn dbConn, string tabName, params DbCol[] cols)
         {
             int id = 0;
             string cs = "", vs= "", sqlStmt;
@@ -113,7 +113,7 @@ namespace MelneRex
             return ds.Tables[0];
         }
 
-        public static bool Update(DbConn dbConn, string tabName, DbCol whereCol, DbCol[] setCols)
+        public static bool Update(DbConn dbConn, string tabName, DbCol whereCol, params DbCol[] setCols)
         {
             string cs = "", sqlStmt;
             // An empty setCols array makes the Substring below throw.

@@ -26,14 +26,17 @@ namespace PaymentProcessing.Processors
         Discover        = 0x08,
         AmericanExpress = 0x10,
         JCB             = 0x20,
-        Diners          = 0x40
+        Diners          = 0x40,
+        ACH             = Ach,
+        MasterCard      = Mastercard
     }
 
     public enum BankAccountType
     {
         Unknown = 0,
         Savings = 1,
-        Checking = 2
+        Checking = 2,
+        Saving = Savings
     }
 
     public enum DisputeStatus
@@ -46,7 +49,12 @@ namespace PaymentProcessing.Processors
         Lost = 5,
         Recalled = 6,
         Expired = 7,
-        Deleted = 8
+        Deleted = 8,
+        None = Unknown,
+        UnKnown = Unknown,
+        Reviewing = Review,
+        DocumentsNeeded = Documentation,
+        Documents_Needed = Documentation
     }
 
     public enum FileType
@@ -60,7 +68,8 @@ namespace PaymentProcessing.Processors
         tiff = 3,
         txt = 4,
         bmp = 5,
-        pdf = 6
+        pdf = 6,
+        None = Unknown
     }
 
     public enum FilterEvent
@@ -68,7 +77,8 @@ namespace PaymentProcessing.Processors
         /// <summary>
         /// Only Created is given a value; Updated is 1 and Due is 2.
         /// </summary>
-        Created = 0, Updated, Due
+        Created = 0, Updated, Due,
+        ReceivedDate = Created, LastUpdated = Updated, DueDate = Due
     }
 
     public interface IBillingAddress
@@ -265,6 +275,10 @@ namespace PaymentProcessing.Processors
     {
         Forte = 0,
         IntegraPay = 1,
+        CAM = 2,
+        TransNational = 3,
+        HeartlandGP = 4,
+        Ach = 5,
 
         /// <summary>
         /// Multiple and Unknown are far outside the range of real processor ids, so adding new
@@ -272,13 +286,18 @@ namespace PaymentProcessing.Processors
         /// </summary>
         Multiple = 1000000,
 
-        Unknown = 1000001
+        Unknown = 1000001,
+        NoType = Unknown,
+        Undetermined = Unknown
     }
 
     public enum PaymentType : int
     {
         Unknown = 0,
         Bank = 1,
-        CreditCard = 2
+        CreditCard = 2,
+        All = 3,
+        None = Unknown,
+        Check = Bank
     }
 }

@@ -72,7 +72,7 @@ namespace LansaLor
             IPrincipalSource source = ObjectFactory.GetInstance<IPrincipalSource>();
             IPrincipal appPrincipal = source.CurrentAppUser;
 
-            appPrincipal = source.UpdatePostAuthenticationPrincipal(appPrincipal);
+            source.UpdatePostAuthenticationPrincipal(appPrincipal);
         }
     }
 }

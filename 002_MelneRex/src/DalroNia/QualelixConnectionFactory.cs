@@ -18,7 +18,7 @@ namespace MelneRex.DalroNia
         /// </summary>
         public QualelixConnectionFactory(int companyId, string companyName, 
                                        string serverName, string databaseName, string documentServerName, 
-                                       string applicationName) 
+                                       string applicationName = null) 
             : this(QualelixMasterConnectionFactory.BuildConnectionString(serverName, databaseName, applicationName))
         {
             CompanyId = companyId;

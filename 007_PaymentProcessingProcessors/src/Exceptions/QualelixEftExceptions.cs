@@ -28,7 +28,7 @@ namespace PaymentProcessing.Processors.Exceptions
                 // data.
                 supplementaryData.Insert(0, "ATTN: This error crashed QualelixEFT.");
 
-                ErrorProcessorForm.ShowEx(ex, supplementaryInformation: supplementaryData.ToArray(), projectName: Application.ProductName);
+                ErrorProcessorForm.ShowEx(ex, "", supData: supplementaryData.ToArray(), sourceApplication: Application.ProductName);
             }
             catch (Exception iexc)
             {
@@ -68,7 +68,7 @@ namespace PaymentProcessing.Processors.Exceptions
                 // Unlike the two methods below, this one uses the product name of the running
                 // application, not the fixed ApplicationName, and passes reason without a
                 // "Reason:" prefix.
-                return ErrorProcessorForm.HandleErrorWithoutDialog(exception, projectName: Application.ProductName, supplementaryInformation: _GetSupplementaryData(reason), captureScreen: captureScreen, generateEmail: true, supportEmailAddress: "errors@billing.example", emailFromAddress: "errors@billing.example");
+                return ErrorProcessorForm.HandleErrorWithoutDialog(exception, sourceApp: Application.ProductName, additionalData: _GetSupplementaryData(reason), captureScreenShot: captureScreen, emailError: true, toEmail: "errors@billing.example", fromEmail: "errors@billing.example");
             }
             catch (Exception)
             {
@@ -82,7 +82,7 @@ namespace PaymentProcessing.Processors.Exceptions
             {
                 // A null or empty reason stays empty, so no bare "Reason: " line is produced.
                 var reasonString = reason.FormatIfNotNull(@"Reason: {0}");
-                return ErrorProcessorForm.HandleErrorWithoutDialog(exception, projectName: ApplicationName, supplementaryInformation: _GetSupplementaryData(reasonString), captureScreen: captureScreen, generateEmail: true, supportEmailAddress: "errors@billing.example", emailFromAddress: "errors@billing.example");
+                return ErrorProcessorForm.HandleErrorWithoutDialog(exception, sourceApp: ApplicationName, additionalData: _GetSupplementaryData(reasonString), captureScreenShot: captureScreen, emailError: true, toEmail: "errors@billing.example", fromEmail: "errors@billing.example");
             }
             catch (Exception)
             {
@@ -94,7 +94,7 @@ namespace PaymentProcessing.Processors.Exceptions
         {
             try
             {
-                return ErrorProcessorForm.HandleErrorWithoutDialog(exception, projectName: ApplicationName, supplementaryInformation: _GetSupplementaryData(reason), captureScreen: captureScreen, generateEmail: false, supportEmailAddress: "errors@billing.example", emailFromAddress: "errors@billing.example");
+                return ErrorProcessorForm.HandleErrorWithoutDialog(exception, sourceApp: ApplicationName, additionalData: _GetSupplementaryData(reason), captureScreenShot: captureScreen, emailError: false, toEmail: "errors@billing.example", fromEmail: "errors@billing.example");
             }
             catch (Exception)
             {

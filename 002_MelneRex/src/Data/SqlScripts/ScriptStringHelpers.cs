@@ -14,7 +14,7 @@ namespace MelneRex.Data.SqlScripts
 		/// </summary>
 		/// <param name="ext">The string of the file extension to convert.</param>
 		/// <returns>Sting with a preceding period, lowercased, and space and asterisk-trimmed.</returns>
-		public static string ToDotLower( string ext )
+		public static string ToDotLower( this string ext )
 		{
 			var trimChars = new[] { ' ', '*' };
 
@@ -62,7 +62,7 @@ namespace MelneRex.Data.SqlScripts
 		/// </summary>
 		/// <param name="input"> </param>
 		/// <returns> </returns>
-		public static string[] SplitOnGo( string input )
+		public static string[] SplitOnGo( this string input )
 		{
 			var cr = Environment.NewLine;
 
