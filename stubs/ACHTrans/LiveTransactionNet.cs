@@ -102,8 +102,6 @@ namespace ACHTrans
             if (type == "A")
                 reply.Append("pg_authorization_code=").Append(Interlocked.Increment(ref _LastAuthorization)).Append('\n');
             reply.Append("pg_trace_number=").Append(Guid.NewGuid().ToString().ToUpperInvariant()).Append('\n');
-            if (type == "A")
-                reply.Append("pg_avs_result=").Append(string.IsNullOrEmpty(pgAvsMethod) ? "00000" : pgAvsMethod).Append('\n');
             reply.Append("pg_merchant_id=").Append(pgMerchantId).Append('\n');
             reply.Append("pg_transaction_type=").Append(pgTransactionType).Append('\n');
             reply.Append("pg_total_amount=").Append(amount.ToString(CultureInfo.InvariantCulture)).Append('\n');
