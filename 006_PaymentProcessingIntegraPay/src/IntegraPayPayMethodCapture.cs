@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using PaymentProcessing.IntegraPay.Contracts;
 using PaymentProcessing.Processors;
 
@@ -77,7 +78,7 @@ namespace PaymentProcessing.IntegraPay
 
         public override string GetDocument()
         {
-            return (this.UseTestServer? URL_TEST : URL_LIVE) + "?webPageToken=" + _WebPageToken;
+            return (ConfigurationManager.AppSettings["IntegraPayVaultUrl"] ?? (this.UseTestServer? URL_TEST : URL_LIVE)) + "?webPageToken=" + _WebPageToken;
         }
     }
 }

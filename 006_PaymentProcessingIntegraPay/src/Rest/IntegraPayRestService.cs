@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using PaymentProcessing.IntegraPay.Contracts;
 using System.Net.Http;
 using System.IO;
@@ -52,7 +53,7 @@ namespace PaymentProcessing.IntegraPay.Rest
 
         public bool UseTestServer { get; set; }
 
-        protected string UrlBase { get { return UseTestServer ? URL_TEST : URL_LIVE; } }
+        protected string UrlBase { get { return ConfigurationManager.AppSettings["IntegraPayRestUrl"] ?? (UseTestServer ? URL_TEST : URL_LIVE); } }
         #endregion
 
         #region API Methods
@@ -111,7 +112,7 @@ namespace PaymentProcessing.IntegraPay.Rest
         private Task<LoginResponse> LoginAsync(LoginRequest request)
         {
             // Login goes to a separate auth host and carries no Authorization header.
-            var message = new HttpRequestMessage(HttpMethod.Post, UseTestServer ? AUTH_URL_TEST : AUTH_URL_LIVE);
+            var message = new HttpRequestMessage(HttpMethod.Post, ConfigurationManager.AppSettings["IntegraPayAuthUrl"] ?? (UseTestServer ? AUTH_URL_TEST : AUTH_URL_LIVE));
             message.Content = JasonContent(request);
             return DeserializeResponse<LoginResponse>(_httpClient.SendAsync(message));
         }
