@@ -14,7 +14,6 @@ using PaymentProcessing.Data.Payments;
 using PaymentProcessing.Data.Processors;
 using PaymentProcessing.DataServices;
 using PaymentProcessing.Extensions;
-using PaymentProcessing.Extensions.Entities;
 using PaymentProcessing.Utility;
 
 namespace PaymentProcessing
@@ -140,7 +139,7 @@ namespace PaymentProcessing
 
             // find payment-method from EFT processor info
             if (string.IsNullOrWhiteSpace(info.PaymentMethod))
-                info.PaymentMethod = processor.ProcessorInfo.CCPosting.PaymentMethod;
+                info.PaymentMethod = ((MerchantInfo)processor.ProcessorInfo).CCPosting.PaymentMethod;
 
             // if we don't have a token, get it from the EFT processor
             if (string.IsNullOrWhiteSpace(info.Token))
@@ -256,7 +255,7 @@ namespace PaymentProcessing
 
             // find payment-method from EFT processor info
             if (string.IsNullOrWhiteSpace(info.PaymentMethod))
-                info.PaymentMethod = processor.ProcessorInfo.ACHPosting.PaymentMethod;
+                info.PaymentMethod = ((MerchantInfo)processor.ProcessorInfo).ACHPosting.PaymentMethod;
 
             // if we don't have a token, get it from the EFT processor
             if (string.IsNullOrWhiteSpace(info.Token))
@@ -371,11 +370,11 @@ namespace PaymentProcessing
             {
                 if (info.IsCreditCard)
                 {
-                    info.PaymentMethod = processor.ProcessorInfo.CCPosting.PaymentMethod;
+                    info.PaymentMethod = ((MerchantInfo)processor.ProcessorInfo).CCPosting.PaymentMethod;
                 }
                 else
                 {
-                    info.PaymentMethod = processor.ProcessorInfo.ACHPosting.PaymentMethod;
+                    info.PaymentMethod = ((MerchantInfo)processor.ProcessorInfo).ACHPosting.PaymentMethod;
                 }
             }
             if (string.IsNullOrWhiteSpace(trans.AuditUser))
@@ -411,7 +410,7 @@ namespace PaymentProcessing
                 // Posting to receivables happens only after a successful charge, under the
                 // customer's branch and today's date.
                 var branchinfo = GetBranchInfo(trans.CustomerNumber);
-                var grouptype = trans.PaymentInfo.IsCreditCard ? TransactionGroup.CreditCard : TransactionGroup.ACH;
+                var grouptype = trans.PaymentInfo.IsCreditCard ? TransactionGroup.CreditCards : TransactionGroup.ACH;
                 bool isCash = true;
                 var posting = new PostPayments(trans.AuditUser, _ConnectionString, branchinfo.Code,
                     processor.ProcessorInfo.MerchantId, grouptype, isCash, DateTime.Today.Date, "Posting EFT Payment");
@@ -539,11 +538,11 @@ namespace PaymentProcessing
                 {
                     if (info.IsCreditCard)
                     {
-                        info.PaymentMethod = processor.ProcessorInfo.CCPosting.PaymentMethod;
+                        info.PaymentMethod = ((MerchantInfo)processor.ProcessorInfo).CCPosting.PaymentMethod;
                     }
                     else
                     {
-                        info.PaymentMethod = processor.ProcessorInfo.ACHPosting.PaymentMethod;
+                        info.PaymentMethod = ((MerchantInfo)processor.ProcessorInfo).ACHPosting.PaymentMethod;
                     }
                 }
                 if (string.IsNullOrWhiteSpace(trans.AuditUser))
@@ -567,7 +566,7 @@ namespace PaymentProcessing
                 if (result.IsSuccess)
                 {
                     var branchinfo = GetBranchInfo(trans.CustomerNumber);
-                    var grouptype = trans.PaymentInfo.IsCreditCard ? TransactionGroup.CreditCard : TransactionGroup.ACH;
+                    var grouptype = trans.PaymentInfo.IsCreditCard ? TransactionGroup.CreditCards : TransactionGroup.ACH;
                     bool isCash = true;
                     var posting = new PostPayments(trans.AuditUser, _ConnectionString, branchinfo.Code,
                         processor.ProcessorInfo.MerchantId, grouptype, isCash, DateTime.Today.Date, "Posting EFT Payment");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelneRex;
 using MelneRex.Data;
-using MelneRex.Security;
 using MelneRex.DalroNia;
 using PaymentProcessing.Controllers;
 using PaymentProcessing.DataServices;
@@ -227,7 +226,7 @@ namespace PaymentProcessing.AutoProcesses
                                             // written, so the record is marked REJECTED even if
                                             // the reversal did not complete; that failure only
                                             // surfaces as problems on the result.
-                                            var postPayments = new Data.PostPayments("Administrator", _db.ConnectionString, achTrans.BranchCode, achTrans.MerchantId, achTrans.IsCreditCard ? TransactionGroup.CreditCard : TransactionGroup.Eft, _splitAmexPayments, DateTime.Today, "Posting EFT Payment");
+                                            var postPayments = new Data.PostPayments("Administrator", _db.ConnectionString, achTrans.BranchCode, achTrans.MerchantId, achTrans.IsCreditCard ? TransactionGroup.CreditCards : TransactionGroup.ACH, _splitAmexPayments, DateTime.Today, "Posting EFT Payment");
                                             var reverseResult = postPayments.ReversePosting(achTrans.AchId);
                                             achHandler.UpdateSettlementResponse(processorType,
                                                                                 reference,
@@ -265,7 +264,7 @@ namespace PaymentProcessing.AutoProcesses
 
                                         // A second processor call per settled record that is not
                                         // reported as settled, to check for a chargeback.
-                                        var st = processor.GetSettledTransaction(transId);
+                                        var st = processor.GetSettledTransaction(transId.ToString());
 
                                         if (st.IsChargeback(ProcessorType.TransNational))
                                         {
@@ -273,7 +272,7 @@ namespace PaymentProcessing.AutoProcesses
                                             // A chargeback on a settled payment reverses its
                                             // posting and marks it PREVIOUSLY FUNDED; a later
                                             // settlement is handled by the Previously Funded case.
-                                            var postPayments = new Data.PostPayments("Administrator", _db.ConnectionString, achTrans.BranchCode, achTrans.MerchantId, achTrans.IsCreditCard ? TransactionGroup.CreditCard : TransactionGroup.Eft, _splitAmexPayments, DateTime.Today, "Posting EFT Payment");
+                                            var postPayments = new Data.PostPayments("Administrator", _db.ConnectionString, achTrans.BranchCode, achTrans.MerchantId, achTrans.IsCreditCard ? TransactionGroup.CreditCards : TransactionGroup.ACH, _splitAmexPayments, DateTime.Today, "Posting EFT Payment");
                                             var reverseResult = postPayments.ReversePosting(achTrans.AchId);
                                             achHandler.UpdateSettlementResponse(processorType,
                                                                                 reference,
@@ -402,7 +401,7 @@ namespace PaymentProcessing.AutoProcesses
                                         }
                                         if (result1.IsRejected(ProcessorType.IntegraPay))
                                         {
-                                            var postPayments = new Data.PostPayments("Administrator", _db.ConnectionString, achTrans.BranchCode, achTrans.MerchantId, achTrans.IsCreditCard ? TransactionGroup.CreditCard : TransactionGroup.Eft, _splitAmexPayments, DateTime.Today, "Posting EFT Payment");
+                                            var postPayments = new Data.PostPayments("Administrator", _db.ConnectionString, achTrans.BranchCode, achTrans.MerchantId, achTrans.IsCreditCard ? TransactionGroup.CreditCards : TransactionGroup.ACH, _splitAmexPayments, DateTime.Today, "Posting EFT Payment");
                                             var reverseResult = postPayments.ReversePosting(achTrans.AchId);
                                             achHandler.UpdateSettlementResponse(processorType,
                                                                                 reference,
@@ -435,7 +434,7 @@ namespace PaymentProcessing.AutoProcesses
                                         // reversal is offered again next pass.
                                         if (result1.IsLateRejection(ProcessorType.IntegraPay) || result1.IsLateRejectionSettled(ProcessorType.IntegraPay))
                                         {
-                                            var postPayments = new Data.PostPayments("Administrator", _db.ConnectionString, achTrans.BranchCode, achTrans.MerchantId, achTrans.IsCreditCard ? TransactionGroup.CreditCard : TransactionGroup.Eft, _splitAmexPayments, DateTime.Today, "Posting EFT Payment");
+                                            var postPayments = new Data.PostPayments("Administrator", _db.ConnectionString, achTrans.BranchCode, achTrans.MerchantId, achTrans.IsCreditCard ? TransactionGroup.CreditCards : TransactionGroup.ACH, _splitAmexPayments, DateTime.Today, "Posting EFT Payment");
                                             var reverseResult = postPayments.ReversePosting(achTrans.AchId);
                                             achHandler.UpdateSettlementResponse(processorType,
                                                                                 reference,
@@ -508,13 +507,13 @@ namespace PaymentProcessing.AutoProcesses
                         // The logged text uses the processor type, while the problem text uses the
                         // processor name.
                         _logger.Write(string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, processorType, transId));
-                        result.AddProblem(ProcessProblem.ExceptionThrownNonProcessEnding, string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, processor == null ? "None" : processor.ProcessorName, transId), ex: e1);
+                        result.AddProblem(ProcessProblem.ExceptionThrownNonProcessEnding, string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, processor == null ? "None" : processor.ProcessorName, transId), exception: e1);
                     }
                 }
             }
             catch (Exception e)
             {
-                result.AddProblem(ProcessProblem.ExceptionThrownProcessEnding, string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, processor == null ? "None" : processor.ProcessorName, transId), true, ex: e);
+                result.AddProblem(ProcessProblem.ExceptionThrownProcessEnding, string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, processor == null ? "None" : processor.ProcessorName, transId), true, exception: e);
                 
                 // The summary is saved before returning so a terminated pass is still recorded as
                 // failed.

@@ -116,14 +116,14 @@ namespace PaymentProcessing.AutoProcesses
                             _logger.Write(string.Format(Properties.Resources.ProcessProblemSubmitTransactionsException, processorType, achId));
                             // This problem uses the settlement exception message text, with the
                             // processor name and the AchId.
-                            result.AddProblem(ProcessProblem.ExceptionThrownNonProcessEnding, string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, _processor?.ProcessorName ?? "None", achId), ex: e1);
+                            result.AddProblem(ProcessProblem.ExceptionThrownNonProcessEnding, string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, _processor?.ProcessorName ?? "None", achId), exception: e1);
                         }                        
                     }
                 }                
             }
             catch (Exception e)
             {
-                result.AddProblem(ProcessProblem.ExceptionThrownProcessEnding, string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, _processor?.ProcessorName ?? "None", achId), true, ex: e);
+                result.AddProblem(ProcessProblem.ExceptionThrownProcessEnding, string.Format(Properties.Resources.ProcessProblemSettleTransactionsException, _processor?.ProcessorName ?? "None", achId), true, exception: e);
                 _logger.Write(e);
                 return result;
             }

@@ -8,7 +8,6 @@ using PaymentProcessing.DataServices;
 using PaymentProcessing.Forte;
 using PaymentProcessing.Models;
 using PaymentProcessing.Extensions;
-using PaymentProcessing.Logging;
 using PaymentProcessing.Models.Processors;
 using PaymentProcessing.Models.Payments;
 using PaymentProcessing.Models.Miscellaneous;
@@ -673,7 +672,7 @@ namespace PaymentProcessing.Controllers
                     // current user.
                     var postPayments = new PostPayments("Administrator", _connectionString, transaction.BranchCode,
                         transaction.MerchantId,
-                        transaction.IsCreditCard ? TransactionGroup.CreditCard : TransactionGroup.Ach,
+                        transaction.IsCreditCard ? TransactionGroup.CreditCards : TransactionGroup.ACH,
                         true,
                         DateTime.Today.Date, "Posting EFT Payment");
 
@@ -802,7 +801,7 @@ namespace PaymentProcessing.Controllers
                     return result;
                 }
 
-                var transactionGroup = transaction.IsCreditCard ? TransactionGroup.CreditCard : TransactionGroup.Ach;
+                var transactionGroup = transaction.IsCreditCard ? TransactionGroup.CreditCards : TransactionGroup.ACH;
 
                 // Posting uses today's date, so a payment posted after midnight is dated on the
                 // next day.

@@ -58,7 +58,7 @@ namespace PaymentProcessing.Data
 			_splitAmex = splitAmex;
 			_branchCode = branchCode;
 			_merchantId = merchantId;
-			z = new PaymentProcessing.Processors.Logging.DebugLogger();
+			_logger = new PaymentProcessing.Processors.Logging.DebugLogger();
 		}
 
 		#endregion
@@ -199,7 +199,7 @@ namespace PaymentProcessing.Data
 							// still commits.
 							if (isOpen)
 							{
-								z.Write(string.Format(Resources.PostPaymentsCreateDepositCheckDetail, "I", item.Amount * -1, 
+								_logger.Write(string.Format(Resources.PostPaymentsCreateDepositCheckDetail, "I", item.Amount * -1, 
 															  @"Invoice: " + item.InvoiceNumber), false);
 								_CreateDepositCheckDetail(_depositBatch.DepositBatchId, depCheck.Id, "I", 1, 1, item.InvoiceNumber, item.AccountCode, (item.Amount * -1), item.CategoryCode);
 								createOrUpdateBatch = _UpdateHasPendingEft(item.InvoiceNumber, false);
@@ -211,14 +211,14 @@ namespace PaymentProcessing.Data
 							}
 							else
 							{
-								z.Write(string.Format(Resources.PostPaymentsInvoiceClosedPeriodNew, item.InvoiceNumber, item.Amount), false);
+								_logger.Write(string.Format(Resources.PostPaymentsInvoiceClosedPeriodNew, item.InvoiceNumber, item.Amount), false);
 								var pa1 = new PaymentApplication { DetailType = DetailType.Invoice, Id = item.InvoiceId, BranchId = _GetBranchId(item.InvoiceId) };
 								_CreateInvoice(pa1, item.Amount, item.InvoiceNumber);
 							}
 							break;
 
 						case DetailType.Miscellaneous:
-							z.Write(string.Format(Resources.PostPaymentsCreateDepositCheckDetail, "M", item.Amount * -1, "Account: " + item.AccountCode + " Category: " + item.CategoryCode), false);
+							_logger.Write(string.Format(Resources.PostPaymentsCreateDepositCheckDetail, "M", item.Amount * -1, "Account: " + item.AccountCode + " Category: " + item.CategoryCode), false);
 							_CreateDepositCheckDetail(_depositBatch.DepositBatchId, depCheck.Id, "M", 1, 1, 1, item.AccountCode, (item.Amount * -1), item.CategoryCode);
 							break;
 
@@ -229,11 +229,11 @@ namespace PaymentProcessing.Data
 							if (pa == null)
 							{
 								var procMsg = string.Format(Resources.ProcessProblemReversePostGetPaymentApplicationFailed, achId, DetailType.AdvancedDeposit, item.AdvancedDepositId);
-								z.Write(procMsg, false);
+								_logger.Write(procMsg, false);
 							}
 							else
 							{
-								z.Write(string.Format(Resources.PostPaymentsCreateDepositCheckDetail, "A", item.Amount * -1, @"Advance Deposit ID:" + item.AdvancedDepositId), false);
+								_logger.Write(string.Format(Resources.PostPaymentsCreateDepositCheckDetail, "A", item.Amount * -1, @"Advance Deposit ID:" + item.AdvancedDepositId), false);
 								pa.CustomerNumber = ach.CustomerNumber;
 								_newDepositCheckDetailId = _CreateDepositCheckDetail(_depositBatch.DepositBatchId, depCheck.Id, "A", 1, item.AdvancedDepositId, 1, item.AccountCode, (item.Amount * -1), item.CategoryCode);
 								// A UsedAmount of 0 means none of this deposit was applied
@@ -246,7 +246,7 @@ namespace PaymentProcessing.Data
 									_SetReversedOnPaymentApplication(DetailType.AdvancedDeposit, pa.Id);
 									// _ZeroPaymentApplicationBalance has just set UsedAmount to
 									// Amount, so this logs the negative of the full amount.
-									z.Write(string.Format(Resources.PostPaymentsCreateAdvanceDeposit, _newDepositCheckId, pa.UsedAmount * -1), false);
+									_logger.Write(string.Format(Resources.PostPaymentsCreateAdvanceDeposit, _newDepositCheckId, pa.UsedAmount * -1), false);
 									miscellaneousAccountId = _AdvanceDepositAdd(_newDepositCheckId, _customerNumber, DateTime.Today, pa.JobNumber, pa.Amount * -1, true);
 									_SetReversedOnPaymentApplication(DetailType.AdvancedDeposit, miscellaneousAccountId);
 									_UpdateDepositCheckDetail(_newDepositCheckDetailId, miscellaneousAccountId, pa.DetailType);
@@ -264,18 +264,18 @@ namespace PaymentProcessing.Data
 							if (pa == null)
 							{
 								var procMsg = string.Format(Resources.ProcessProblemReversePostGetPaymentApplicationFailed, achId, DetailType.UnappliedCash, item.UnappliedCashId);
-								z.Write(procMsg, false);
+								_logger.Write(procMsg, false);
 							}
 							else
 							{
-								z.Write(string.Format(Resources.PostPaymentsCreateDepositCheckDetail, "U", item.Amount * -1, @"Unapplied Cash ID:" + item.UnappliedCashId), false);
+								_logger.Write(string.Format(Resources.PostPaymentsCreateDepositCheckDetail, "U", item.Amount * -1, @"Unapplied Cash ID:" + item.UnappliedCashId), false);
 								pa.CustomerNumber = ach.CustomerNumber;
 								_newDepositCheckDetailId = _CreateDepositCheckDetail(_depositBatch.DepositBatchId, depCheck.Id, "U", item.UnappliedCashId, 1, 1, item.AccountCode, (item.Amount * -1), item.CategoryCode);
 								if (pa.UsedAmount == 0)
 								{
 									_ZeroPaymentApplicationBalance(pa);
 									_SetReversedOnPaymentApplication(DetailType.UnappliedCash, pa.Id);
-									z.Write(string.Format(Resources.PostPaymentsCreateUnappliedCash, _newDepositCheckId, pa.UsedAmount * -1), false);
+									_logger.Write(string.Format(Resources.PostPaymentsCreateUnappliedCash, _newDepositCheckId, pa.UsedAmount * -1), false);
 									miscellaneousAccountId = _UnappliedCashAdd(_newDepositCheckId, _customerNumber, DateTime.Today, pa.Amount * -1, true);
 									_SetReversedOnPaymentApplication(DetailType.UnappliedCash, miscellaneousAccountId);
 									_UpdateDepositCheckDetail(_newDepositCheckDetailId, miscellaneousAccountId, pa.DetailType);
@@ -323,14 +323,14 @@ namespace PaymentProcessing.Data
 			List<PaymentApplicationDetail> detailRecords;
 			var invoiceId = 0;
 			var miscellaneousId = 0;
-			z.Write(string.Format(Resources.PostPaymentsEnterUnwind, paymentApplication.DetailType, paymentApplication.Id), false);
+			_logger.Write(string.Format(Resources.PostPaymentsEnterUnwind, paymentApplication.DetailType, paymentApplication.Id), false);
 			// This has to run before the offset is created, because it sets UsedAmount to Amount,
 			// and the log lines below rely on that.
 			_ZeroPaymentApplicationBalance(paymentApplication);
 			switch (paymentApplication.DetailType)
 			{
 				case DetailType.UnappliedCash:
-					z.Write(string.Format(Resources.PostPaymentsCreateUnappliedCash,
+					_logger.Write(string.Format(Resources.PostPaymentsCreateUnappliedCash,
 					_newDepositCheckId, paymentApplication.UsedAmount * -1), false);
 					// The offset record is created as fully used, with isReversal set to true, so
 					// it cannot be applied again.
@@ -345,7 +345,7 @@ namespace PaymentProcessing.Data
 					break;
 
 				case DetailType.AdvancedDeposit:
-					z.Write(string.Format(Resources.PostPaymentsCreateAdvanceDeposit,
+					_logger.Write(string.Format(Resources.PostPaymentsCreateAdvanceDeposit,
 					_newDepositCheckId, paymentApplication.UsedAmount * -1), false);
 					invoiceId = _AdvanceDepositAdd(_newDepositCheckId, _customerNumber, DateTime.Today, paymentApplication.JobNumber, paymentApplication.Amount * -1, true);
 					_SetReversedOnPaymentApplication(DetailType.AdvancedDeposit, invoiceId);
@@ -370,7 +370,7 @@ namespace PaymentProcessing.Data
 						var isOpen = _IsAccountingPeriodOpen(row.InvoicePostingDate);
 						if (isOpen)
 						{
-							z.Write(string.Format(Resources.PostPaymentsInvoiceOpenPeriodAdjust,
+							_logger.Write(string.Format(Resources.PostPaymentsInvoiceOpenPeriodAdjust,
 							row.InvoiceId, (row.Amount * -1)), false);
 							// The negative amount lowers Payment and raises Net_Due by the applied
 							// amount, reopening the balance.
@@ -378,14 +378,14 @@ namespace PaymentProcessing.Data
 						}
 						else
 						{
-							z.Write(string.Format(Resources.PostPaymentsInvoiceClosedPeriodNew
+							_logger.Write(string.Format(Resources.PostPaymentsInvoiceClosedPeriodNew
 							, row.InvoiceNumber, row.Amount), false);
 							miscellaneousId = _CreateInvoice(paymentApplication, row.Amount, row.InvoiceNumber);
 						}
 						// The offset detail points to the adjusted invoice when the period is
 						// open, and to the new invoice when it is closed.
 						var pintInvId = isOpen ? row.InvoiceId : miscellaneousId;
-						z.Write(string.Format(Resources.PostPaymentsOffsetDetail, "I", (row.Amount * -1)), false);
+						_logger.Write(string.Format(Resources.PostPaymentsOffsetDetail, "I", (row.Amount * -1)), false);
 						// Each offset detail is the negative of the original one and is attached
 						// to the new offset record, not the original. The original unapplied cash
 						// or advance deposit row and its details stay unchanged.
@@ -408,7 +408,7 @@ namespace PaymentProcessing.Data
 						break;
 
 					case "M":
-						z.Write(string.Format(Resources.PostPaymentsOffsetDetail, "M", (row.Amount * -1)), false);
+						_logger.Write(string.Format(Resources.PostPaymentsOffsetDetail, "M", (row.Amount * -1)), false);
 						_AddPaymentApplicationDetail(new PaymentApplicationDetail
 						{
 							DetailType = paymentApplication.DetailType
@@ -1339,7 +1339,7 @@ namespace PaymentProcessing.Data
 		private int _CreateDepositCheck(DepositCheck depositCheck, int achId)
 		{
 			var newDepCheckId = 0;
-			z.Write(string.Format(Resources.PostPaymentsCreateDepositCheck, depositCheck.CustomerNumber, achId
+			_logger.Write(string.Format(Resources.PostPaymentsCreateDepositCheck, depositCheck.CustomerNumber, achId
 				, depositCheck.DepositBatchId), false);
 			using (var cmd = new SqlCommand("dbo.Deposit_Check_ADD", Connection, Transaction))
 			{
@@ -1725,7 +1725,7 @@ namespace PaymentProcessing.Data
 			// A null record throws, and the surrounding ReversePosting catch then rolls back the
 			// whole reversal.
 			if (paymentApplication == null) throw new QualelixEftException("Usage: Passed PaymentApplication object is null.");
-			z.Write(string.Format(Resources.PostPaymentsZeroPaymentApplication, paymentApplication.DetailType, paymentApplication.Id), false);
+			_logger.Write(string.Format(Resources.PostPaymentsZeroPaymentApplication, paymentApplication.DetailType, paymentApplication.Id), false);
 			var sql = "";
 			var fld = "";
 			switch (paymentApplication.DetailType)

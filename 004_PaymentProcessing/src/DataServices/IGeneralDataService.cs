@@ -1,4 +1,3 @@
-using PaymentProcessing.Models.Accounting;
 using PaymentProcessing.Models.Miscellaneous;
 using System;
 

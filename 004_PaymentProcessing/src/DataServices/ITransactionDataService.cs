@@ -6,7 +6,6 @@ using PaymentProcessing.Models.Payments;
 using PaymentProcessing.Models.Processors;
 using PaymentProcessing.Models.Miscellaneous;
 using PaymentProcessing.Utility;
-using Core.DataAccess;
 using PaymentProcessing.Models;
 
 namespace PaymentProcessing.DataServices

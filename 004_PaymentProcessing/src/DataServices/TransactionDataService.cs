@@ -1,5 +1,4 @@
 using MelneRex.Data;
-using PaymentProcessing.Data.Authorize.NET;
 using PaymentProcessing.Extensions;
 using PaymentProcessing.Models;
 using PaymentProcessing.Models.Deposits;

@@ -1,5 +1,5 @@
 using PaymentProcessing.AutoProcesses;
-using PaymentProcessing.Forte.Contracts;
+using SearchSettledTransactionResult = PaymentProcessing.Forte.Contracts.SearchSettledTransactionResult;
 using PaymentProcessing.Models;
 using PaymentProcessing.Models.Deposits;
 using PaymentProcessing.Models.Miscellaneous;

@@ -5,12 +5,10 @@ using System.Data.Common;
 using PaymentProcessing.Data.Payments;
 using PaymentProcessing.Models;
 using PaymentProcessing.Models.Customers;
-using MelneRex.Mapping;
 using PaymentProcessing.Models.Payments;
 using System.Data.SqlClient;
 using MelneRex;
 using MelneRex.Data;
-using MelneRex.Data.Sql;
 using MelneRex.DalroNia;
 using PaymentProcessing.Processors.Exceptions;
 

@@ -5,7 +5,6 @@ using PaymentProcessing.Models;
 using PaymentProcessing.Models.GeneralLedger;
 using System.Data.SqlClient;
 using MelneRex.Data;
-using MelneRex.Data.Sql;
 using MelneRex.DalroNia;
 using PaymentProcessing.Processors.Exceptions;
 

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using MelneRex;
 using MelneRex.Data;
-using MelneRex.Data.Sql;
 using MelneRex.DalroNia;
 
 namespace PaymentProcessing.Data.PaymentCompanies

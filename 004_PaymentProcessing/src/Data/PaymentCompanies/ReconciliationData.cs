@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using MelneRex.Data;
-using MelneRex.Data.Sql;
 
 namespace PaymentProcessing.Data.PaymentCompanies
 {

@@ -4,9 +4,8 @@ using PaymentProcessing.Data;
 
 namespace PaymentProcessing.Models.Payments
 {
-    using MelneRex.Controls.Properties;
     using PaymentProcessing.Extensions;
-    using Processors;
+    using PaymentProcessing.Processors;
 
     public abstract class PaymentInfo : IDataItem, ICustomerPaymentInfo, IPaymentInfo
     {
@@ -78,6 +77,10 @@ namespace PaymentProcessing.Models.Payments
         public string CardType { get; set; }
         public string Address { get; set; }
         string IPaymentInfo.PostalCode { get; set; }
+        public bool IsCommercial { get; set; }
+        public string ProcurementCode { get; set; }
+        public string OrderNumber { get; set; }
+        public decimal TaxAmount { get; set; }
 
         #endregion
 

@@ -153,7 +153,7 @@ namespace PaymentProcessing.Models.Payments
             }
         }
 
-        decimal ITransactionInfo.SalesTaxAmount
+        decimal? ITransactionInfo.SalesTaxAmount
         {
             get
             {
@@ -369,7 +369,7 @@ namespace PaymentProcessing.Models.Payments
             get
             {
                 if (!(PaymentInfo is CreditCardInfo))
-                    return !(PaymentInfo is BankPaymentInfo) ? TransactionGroup.Unknown : TransactionGroup.BankTransfer;
+                    return !(PaymentInfo is BankPaymentInfo) ? TransactionGroup.Unknown : TransactionGroup.ACH;
                 switch (((CreditCardInfo)PaymentInfo).CardType)
                 {
                     case "VISA":
@@ -387,7 +387,15 @@ namespace PaymentProcessing.Models.Payments
 
         public string TransactionReference { get; set; }
 
-        public decimal TaxAmount { get; set; }
+        public decimal? TaxAmount { get; set; }
+
+        public bool IsCommercial { get; set; }
+
+        public bool IsRecurring { get; set; }
+
+        public string ProcurementCode { get; set; }
+
+        public string OrderNumber { get; set; }
         #endregion
 
         #region Posting info

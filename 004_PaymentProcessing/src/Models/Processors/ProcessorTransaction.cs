@@ -17,7 +17,7 @@ namespace PaymentProcessing.Models.Processors
 
         public decimal AuthorizationAmount { get; set; }
 
-        public decimal TaxAmount { get; set; }
+        public decimal? TaxAmount { get; set; }
 
         public string CustomerNumber { get; set; }
 
@@ -36,5 +36,13 @@ namespace PaymentProcessing.Models.Processors
         public IBillingAddress BillingAddrInfo { get; set; }
 
         public string ReferenceId { get; set; }
+
+        public bool IsCommercial { get; set; }
+
+        public bool IsRecurring { get; set; }
+
+        public string ProcurementCode { get; set; }
+
+        public string OrderNumber { get; set; }
     }
 }
