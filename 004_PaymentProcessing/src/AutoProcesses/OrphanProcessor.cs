@@ -30,7 +30,7 @@ namespace PaymentProcessing.AutoProcesses
         {
             try
             {
-                _db = new QualelixConnectionFactory(companyId, companyName, serverName, databaseName, documentServerName, string.Empty);
+                _db = new QualelixConnectionFactory(companyId, companyName, serverName, databaseName, documentServerName);
                 _splitAmexPayments = true;
                 _controller = new TransactionController(_db.ConnectionString,"QualelixEFT",2000);
             }
