@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Data.SqlClient;
 using PaymentProcessing.Extensions;
@@ -71,7 +72,7 @@ WHERE ACH_Direct_Id = @ACH_Direct_Id", cn))
                 cmd.Parameters.AddWithValue("@Login", (object)info.Login ?? "");
                 cmd.Parameters.AddWithValue("@Secure_Key", (object)info.SecureKey ?? "");
                 cmd.Parameters.AddWithValue("@Organization_Id", (object)info.OrganizationId ?? "");
-                cmd.Parameters.AddWithValue("@Options", (object)info.Options ?? "");
+                cmd.Parameters.AddWithValue("@Options", (object)info.Options ?? DBNull.Value);
                 cmd.Parameters.AddWithValue("@Test_Service", info.TestService ? "Y" : "N");
                 cmd.Parameters.AddWithValue("@Card_Update_Service", info.CardUpdateService ? "Y" : "N");
                 cmd.Parameters.AddWithValue("@Send_Branch", info.SendBranch ? "Y" : "N");
