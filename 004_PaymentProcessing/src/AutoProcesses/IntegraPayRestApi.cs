@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
@@ -16,8 +17,8 @@ namespace PaymentProcessing.AutoProcesses
         private readonly HttpClient _client;
         private readonly string _prefix;
 
-        private const string LoginUrl = @"https://{0}auth.paymentsapi.io/login";
-        private const string StatusChangeCallFormat = @"https://{0}rest.paymentsapi.io/businesses/{1}/transactions/new";
+        private static readonly string LoginUrl = ConfigurationManager.AppSettings["IntegraPayAuthUrl"] ?? @"https://{0}auth.paymentsapi.io/login";
+        private static readonly string StatusChangeCallFormat = (ConfigurationManager.AppSettings["IntegraPayRestUrl"] ?? @"https://{0}rest.paymentsapi.io/") + "businesses/{1}/transactions/new";
         private const string SandboxPrefix = "sandbox.";
 
         #endregion
