@@ -133,10 +133,7 @@ status() {
     for n in smtp fastcgi nginx; do
         if alive "$STATE/$n.pid"; then say "$n running (pid $(cat "$STATE/$n.pid"))"; else say "$n stopped"; fi
     done
-    local s
-    for s in $(stand_ins); do
-        "$s" status
-    done
+    if port_open 1433; then say "SQL Server stand-in answering on 127.0.0.1:1433"; else say "SQL Server stand-in not answering"; fi
 }
 
 case "${1:-}" in

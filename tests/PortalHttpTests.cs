@@ -14,8 +14,8 @@ namespace Tests
     {
         const string Site = "http://127.0.0.1:8080";
         const string NotYet = "needs 009_LansaLor built and ./start.sh start";
-        const string SeedLogin = "demo@localhost";
-        const string SeedPassword = "demo";
+        const string SeedLogin = "demo@example.com";
+        const string SeedPassword = "Demo#2024";
 
         static readonly string Root = _FindRoot();
 
@@ -54,7 +54,7 @@ namespace Tests
         public void AnErrorIsLoggedMailedAndShown()
         {
             string mail = Path.Combine(Root, "run", "state", "mail", "new");
-            string logs = Path.Combine(Root, "run", "state", "errors");
+            string logs = Path.Combine(Root, "009_LansaLor", "src", "App_Data", "Logs");
             int mails = Directory.GetFiles(mail).Length;
             int logged = Directory.Exists(logs) ? Directory.GetDirectories(logs, "Error-*").Length : 0;
 
