@@ -83,8 +83,12 @@ namespace LansaLor.ALTALIXCore {
                 body.AppendLine("HTTP Request: Null");
                 return;
             }
-            if (httpRequest.LogonUserIdentity != null) {
-                body.AppendLine("Windows Identity: ", httpRequest.LogonUserIdentity.Name);
+            try {
+                if (httpRequest.LogonUserIdentity != null) {
+                    body.AppendLine("Windows Identity: ", httpRequest.LogonUserIdentity.Name);
+                }
+            } catch (NotImplementedException) {
+                // Mono has no Windows logon identity: its request wrapper throws here.
             }
             body.AppendLine("Request Originator: ", httpRequest.UserHostName);
             body.AppendLine("Offending URL: ", httpRequest.Url.ToStringOrDefault());
