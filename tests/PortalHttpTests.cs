@@ -32,6 +32,15 @@ namespace Tests
         }
 
         [Fact(Skip = NotYet)]
+        public void StartUpMovesAPlainPasswordToItsHash()
+        {
+            // The seed gives "oldlogin" only a plain WS_Account.Account_PWD, which Application_Start hashes and clears.
+            var browser = new Browser();
+            browser.LogIn("oldlogin", "Legacy#2024");
+            Assert.EndsWith("/home/default.aspx", browser.Location);
+        }
+
+        [Fact(Skip = NotYet)]
         public void WrongPasswordShowsTheErrorText()
         {
             string page = new Browser().LogIn(SeedLogin, SeedPassword + "x");
