@@ -22,6 +22,7 @@ check_packages() {
     command -v fastcgi-mono-server4 >/dev/null || missing="$missing mono-fastcgi-server4"
     command -v nginx >/dev/null || [ -x /usr/sbin/nginx ] || missing="$missing nginx-light"
     /usr/bin/python3 -c "import aiosmtpd" 2>/dev/null || missing="$missing python3-aiosmtpd"
+    ls -d /usr/lib/postgresql/*/bin >/dev/null 2>&1 || missing="$missing postgresql"
     if [ -n "$missing" ]; then
         say "missing Debian packages:$missing"
         say "install them with: apt-get install -y$missing"
