@@ -62,20 +62,37 @@ namespace Tests
         [Fact(Skip = NotYet)]
         public void AnErrorIsLoggedMailedAndShown()
         {
-            string mail = Path.Combine(Root, "run", "state", "mail", "new");
-            string logs = Path.Combine(Root, "009_LansaLor", "src", "App_Data", "Logs");
-            int mails = Directory.GetFiles(mail).Length;
-            int logged = Directory.Exists(logs) ? Directory.GetDirectories(logs, "Error-*").Length : 0;
-
             var browser = new Browser();
-            browser.LogIn(SeedLogin, "!!crash!!");
-            Assert.EndsWith("/ErrorPage.aspx", browser.Location);
+            _AssertReported(browser, () => browser.LogIn(SeedLogin, "!!crash!!"), "LansaLor.LansaLorException");
             Assert.Contains("reported to our developers", browser.Send("/ErrorPage.aspx"));
+        }
 
-            Assert.Equal(logged + 1, Directory.GetDirectories(logs, "Error-*").Length);
-            string sent = Directory.GetFiles(mail).Select(File.ReadAllText).Last(m => m.Contains("LansaLorException"));
-            Assert.Contains("Subject: LansaLor - LansaLor.LansaLorException", sent);
-            Assert.Equal(mails + 1, Directory.GetFiles(mail).Length);
+        [Fact(Skip = NotYet)]
+        public void AnHttpErrorIsLoggedMailedAndShown()
+        {
+            var browser = new Browser();
+            _AssertReported(browser, () => browser.Send("/Global.asax.cs"), "System.Web.HttpException");
+        }
+
+        static void _AssertReported(Browser browser, Action cause, string exception)
+        {
+            string mail = Path.Combine(Root, "run", "state", "mail", "new");
+            string[] mailed = Directory.GetFiles(mail);
+            string logged = _NewestLog();
+
+            cause();
+            Assert.EndsWith("/ErrorPage.aspx", browser.Location);
+
+            string log = _NewestLog();
+            Assert.True(string.CompareOrdinal(log, logged) > 0, "no new folder in App_Data/Logs");
+            Assert.Contains(exception, File.ReadAllText(Path.Combine(log, "Error.txt")));
+            Assert.Contains("Subject: LansaLor - " + exception, File.ReadAllText(Directory.GetFiles(mail).Except(mailed).Single()));
+        }
+
+        static string _NewestLog()
+        {
+            string logs = Path.Combine(Root, "009_LansaLor", "src", "App_Data", "Logs");
+            return Directory.Exists(logs) ? Directory.GetDirectories(logs, "Error-*").OrderBy(d => d, StringComparer.Ordinal).LastOrDefault() ?? "" : "";
         }
 
         [Fact(Skip = NotYet)]

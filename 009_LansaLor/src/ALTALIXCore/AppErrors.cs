@@ -224,8 +224,8 @@ namespace LansaLor.ALTALIXCore {
                 return;
             }
             // Only the part of the HTML message from the first <span> onward is kept; a message
-            // without <span> makes Substring throw.
-            body.AppendLine(message.Substring(message.IndexOf("<span>")));
+            // without <span> (Mono's) is kept whole.
+            body.AppendLine(message.Substring(Math.Max(0, message.IndexOf("<span>"))));
         }
 
         public static void LogToFile(string errText) {
