@@ -51,11 +51,11 @@ public class EmailFile
 
 }
 
-public class Email : MelneRex.IEmail
+public class Email : LansaLor.SWSCore.IEmail
 {
     public static bool SendEmail(string[] toAddresses, string from, string subject, string body, Dictionary<string, string> formatArgs = null, bool isHtml = true, string[] ccAddresses = null, string[] bccAddresses = null, List<EmailFile> embedFiles = null, List<EmailFile> attachFiles = null)
     {
-        return StructureMap.ObjectFactory.GetInstance<MelneRex.IEmail>().Send(toAddresses, from, subject, body, formatArgs, isHtml, ccAddresses, bccAddresses, embedFiles, attachFiles);
+        return StructureMap.ObjectFactory.GetInstance<LansaLor.SWSCore.IEmail>().Send(toAddresses, from, subject, body, formatArgs, isHtml, ccAddresses, bccAddresses, embedFiles, attachFiles);
     }
 
     public static bool IsImage(string fileName)
@@ -97,10 +97,10 @@ public class Email : MelneRex.IEmail
         return result;
     }    
 
-    readonly MelneRex.IAppSettings _Settings;
+    readonly LansaLor.SWSCore.IAppSettings _Settings;
     readonly Func<string, MelneRex.Cryptography.IEncryptable> _GetEncryptable;
 
-    public Email(MelneRex.IAppSettings settings, Func<string, MelneRex.Cryptography.IEncryptable> getEncryptable)
+    public Email(LansaLor.SWSCore.IAppSettings settings, Func<string, MelneRex.Cryptography.IEncryptable> getEncryptable)
     {
         _Settings = settings;
         _GetEncryptable = getEncryptable;

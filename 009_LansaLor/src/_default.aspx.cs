@@ -10,7 +10,6 @@ using LansaLor.SWSCore;
 using Telerik.Web.UI;
 using StructureMap;
 using Database = LansaLor.SWSCore.Database;
-using Microsoft.Ajax.Utilities;
 using MelneRex;
 
 namespace LansaLor

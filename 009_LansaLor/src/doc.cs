@@ -2,13 +2,12 @@ using System;
 using System.Data;
 using System.IO;
 using MelneRex;
-using MelneRex.Controls.Telerik.ExtensionMethods;
 using MelneRex.Cryptography;
-using MelneRex.Extensions;
-using MelneRex.Models;
 using Newtonsoft.Json;
 using StructureMap;
 using Telerik.Web.UI;
+
+namespace LansaLor.SWSCore;
 
 public class DocumentDAL
 {

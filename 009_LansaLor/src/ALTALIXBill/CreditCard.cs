@@ -2,7 +2,7 @@ using System;
 using MelneRex.Data;
 using PaymentProcessing.Processors;
 using LansaLor.QualelixEFT;
-using LansaLor.ALTALIXCore;
+using LansaLor.SWSCore;
 using CC = LansaLor.VBCode.VBCode;
 using FenleLio;
 using MelneRex;
@@ -10,7 +10,7 @@ using System.Data;
 using System.Data.SqlClient;
 using StructureMap;
 
-namespace LansaLor.ALTALIXBill
+namespace LansaLor.SWSBill
 {
     /// <summary>
     /// Saved payment card for one customer. One instance goes through Bind or Load, then Add,

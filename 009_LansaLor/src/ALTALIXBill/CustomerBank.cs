@@ -1,7 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data.SqlClient;
-using LansaLor.ALTALIXCore;
+using LansaLor.SWSCore;
 using LansaLor.QualelixEFT;
 using System.Data;
 
@@ -10,7 +10,7 @@ using StructureMap;
 using LansaLor.VBCode;
 using PaymentProcessing.Processors;
 
-namespace LansaLor.ALTALIXBill
+namespace LansaLor.SWSBill
 {
     /// <summary>
     /// Public class object for web compatiblity

@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web;
 
-namespace LansaLor.ALTALIXCore
+namespace LansaLor.SWSCore
 {
     public class AppAuthentication : IAppAuthentication
     {

@@ -1,4 +1,4 @@
-namespace LansaLor.ALTALIXCore {
+namespace LansaLor.SWSCore {
     using System;
     using System.Configuration;
     using System.IO;

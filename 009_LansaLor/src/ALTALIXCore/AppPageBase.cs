@@ -1,9 +1,9 @@
 using System.Web.UI;
 using StructureMap;
 using Authentication;
-using LansaLor.ALTALIXCore;
+using LansaLor.SWSCore;
 
-namespace LansaLor.ALTALIXCore
+namespace LansaLor.SWSCore
 {
     /// <summary>
     /// Abstract base class for application pages

@@ -2,7 +2,7 @@ using System;
 using System.Configuration;
 using MelneRex;
 
-namespace LansaLor.ALTALIXCore
+namespace LansaLor.SWSCore
 {
     public class AppSettings : IAppSettings
     {

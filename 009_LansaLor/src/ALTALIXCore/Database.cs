@@ -1,4 +1,4 @@
-namespace LansaLor.ALTALIXCore {
+namespace LansaLor.SWSCore {
     using System;
     using System.Data;
     using System.Data.SqlClient;
@@ -86,6 +86,12 @@ namespace LansaLor.ALTALIXCore {
             if (size > 0) {
                 param.Size = size;
             }
+            return param;
+        }
+
+        public static SqlParameter SetParam(string parameterName, object value, ParameterDirection direction, DbType type) {
+            var param = SetParam(parameterName, value, direction);
+            param.DbType = type;
             return param;
         }
 

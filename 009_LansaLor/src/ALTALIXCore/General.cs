@@ -1,4 +1,4 @@
-namespace LansaLor.ALTALIXCore {
+namespace LansaLor.SWSCore {
     using System.IO;
     using System.Threading;
     using StructureMap;

@@ -1,11 +1,10 @@
 namespace LansaLor.DependencyResolution
 {
     using MelneRex.Cryptography;
-    using MelneRex.Logging;
-    using LansaLor.ALTALIXBill;
-    using LansaLor.ALTALIXCore;
-    using LansaLor.ALTALIXWrappers;
-    using LansaLor.ALTALIXWrappers.Debug;
+    using LansaLor.SWSBill;
+    using LansaLor.SWSCore;
+    using LansaLor.SWSWrappers;
+    using LansaLor.SWSWrappers.Debug;
     using StructureMap;
     using System;
     using System.Collections.Generic;

@@ -1,10 +1,7 @@
 using Authentication;
 using Newtonsoft.Json;
-using LansaLor.SDMultiSite;
 using LansaLor.QualelixEFT;
-using LansaLor.SWSBill.Transaction;
 using LansaLor.SWSCore;
-using LansaLor.SWSUser;
 using StructureMap;
 using System;
 using System.Collections;

@@ -21,7 +21,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
-using CT = MelneRex.Trace;
 
 namespace LansaLor.payment_methods
 {

@@ -194,7 +194,7 @@ namespace LansaLor.service_tickets
             }
             var commentsHeader = " \r\nField Comments: \r\n";
             var atTicketNotes = FieldNotes.GetNotes(Convert.ToInt32(lcServiceTicket.TicketID), AppUser.Is_Employee);
-            foreach (var fieldNotes in atTicketNotes)
+            foreach (FieldNotes fieldNotes in atTicketNotes)
             {
                 {
                     commentsHeader += fieldNotes.Entered_Date.ToShortDateString() + " " + fieldNotes.UserCode;

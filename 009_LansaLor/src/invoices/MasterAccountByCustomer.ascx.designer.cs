@@ -1,0 +1,7 @@
+namespace LansaLor.invoices
+{
+    public partial class MasterAccountByCustomer
+    {
+        protected global::System.Web.UI.WebControls.Table DetailsTable;
+    }
+}
