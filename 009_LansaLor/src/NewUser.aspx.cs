@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Web.UI;
 using MelneRex;
+using MelneRex.Data;
 using LansaLor.SWSCore;
 using StructureMap;
 using System.Collections.Generic;

@@ -11,6 +11,7 @@ using Telerik.Web.UI;
 using StructureMap;
 using Database = LansaLor.SWSCore.Database;
 using MelneRex;
+using LansaLor.MSReports;
 
 namespace LansaLor
 {

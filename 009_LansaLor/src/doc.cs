@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using MelneRex;
+using MelneRex.Data;
 using MelneRex.Cryptography;
 using Newtonsoft.Json;
 using StructureMap;

@@ -6,6 +6,7 @@ using LansaLor.QualelixEFT;
 using System.Data;
 
 using MelneRex;
+using MelneRex.Data;
 using StructureMap;
 using LansaLor.VBCode;
 using PaymentProcessing.Processors;

@@ -4,6 +4,7 @@ namespace LansaLor.SWSCore {
     using System.Data.SqlClient;
     using Authentication;
     using MelneRex;
+    using MelneRex.Data;
     using StructureMap;
     using Telerik.Web.UI;
 

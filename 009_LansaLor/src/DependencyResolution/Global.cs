@@ -12,7 +12,7 @@ namespace LansaLor.DependencyResolution
     using System.Linq;
     using System.Web.Http.Dependencies;
     using Authentication;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using System.Web;
 
     public static class IoC

@@ -8,6 +8,7 @@ using PaymentProcessing.Forte;
 using PaymentProcessing.Models.Processors;
 using LansaLor.SWSCore;
 using PaymentProcessing.Data.Processors;
+using MelneRex.Data;
 
 namespace LansaLor.QualelixEFT
 {

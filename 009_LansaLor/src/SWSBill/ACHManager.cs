@@ -5,6 +5,7 @@ namespace LansaLor.SWSBill
     using System.Data;
     using System.Data.SqlClient;
     using System.Web;
+    using MelneRex.Data;
 
     /// <summary>
     /// Holds one merchant's settings at a time; each Refresh overwrites the previous merchant's

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using MelneRex.Data;
 
 namespace LansaLor.SWSBill
 {

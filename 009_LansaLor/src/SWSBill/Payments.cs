@@ -8,6 +8,7 @@ using System.Collections;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using MelneRex.Data;
 
 namespace LansaLor.SWSBill
 {

@@ -1,4 +1,5 @@
 using MelneRex;
+using MelneRex.Data;
 using LansaLor.SWSCore;
 using System.Data;
 using System.Data.SqlClient;

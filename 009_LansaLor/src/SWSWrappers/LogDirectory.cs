@@ -7,7 +7,7 @@ namespace LansaLor.SWSWrappers
     /// <summary>
     /// The site's error log folder, App_Data/Logs under the web root (never served to browsers).
     /// </summary>
-    class LogDirectory : ILogDirectory
+    public class LogDirectory : ILogDirectory
     {
         private readonly ILocalDiskAccess _LocalDiskAccess;
 

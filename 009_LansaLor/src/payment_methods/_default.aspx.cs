@@ -1,5 +1,6 @@
 using ACHTrans;
 using MelneRex;
+using LansaLor.MSReports;
 using PaymentProcessing;
 using PaymentProcessing.Data.Payments;
 using PaymentProcessing.Data.Processors;
