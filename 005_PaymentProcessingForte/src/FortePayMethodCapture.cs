@@ -192,7 +192,7 @@ namespace PaymentProcessing.Forte {
       return new StreamReader(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("PaymentProcessing.Forte.ForteTemplate.html")).ReadToEnd();
     }
 
-    internal static string CalculateHMACMD5(string input, string key) {
+    public static string CalculateHMACMD5(string input, string key) {
       StringBuilder s = new StringBuilder();
       byte[] q = Encoding.Default.GetBytes(input);
 

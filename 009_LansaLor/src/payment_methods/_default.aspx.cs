@@ -141,7 +141,7 @@ namespace LansaLor.payment_methods
 				string secureKey = merchantInfo.SecureKey;
 				string utcTime = System.DateTime.UtcNow.Ticks.ToString();
 				string customerToken = customerInfo.CustomerToken;
-				string signature = Crypto.CalculateHMACMD5(login + "|token|2.0||" + utcTime + "||" + customerToken + "|", secureKey);
+				string signature = PaymentProcessing.Forte.FortePayMethodCapture.CalculateHMACMD5(login + "|token|2.0||" + utcTime + "||" + customerToken + "|", secureKey);
 
 				btnForteCC.Attributes["api_access_id"] = login;
 				btnForteCC.Attributes["method"] = "token";
@@ -207,7 +207,7 @@ namespace LansaLor.payment_methods
 				string secureKey = merchantInfo.SecureKey;
 				string utcTime = System.DateTime.UtcNow.Ticks.ToString();
 				string customerToken = customerInfo.CustomerToken;
-				string signature = Crypto.CalculateHMACMD5(login + "|token|2.0||" + utcTime + "||" + customerToken + "|", secureKey);
+				string signature = PaymentProcessing.Forte.FortePayMethodCapture.CalculateHMACMD5(login + "|token|2.0||" + utcTime + "||" + customerToken + "|", secureKey);
 
 				btnForteBank.Attributes["api_access_id"] = login;
 				btnForteBank.Attributes["method"] = "token";
