@@ -1,0 +1,50 @@
+#!/bin/bash
+# Starts and stops the SQL Server stand-in: a PostgreSQL cluster (one database per company database,
+# made from sql/compat.sql and sql/<database>/schema.sql + seed.sql when new) and the TDS server in front
+# of it on 127.0.0.1:${SQLSTANDIN_PORT:-1433}. Usage: run.sh start|stop|reset (reset drops the data).
+set -e
+here=$(cd "$(dirname "$0")" && pwd)
+run=${SQLSTANDIN_RUN:-$here/.run}
+pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
+pgport=${SQLSTANDIN_PGPORT:-54329}
+port=${SQLSTANDIN_PORT:-1433}
+as_pg() { if [ "$(id -u)" = 0 ]; then su postgres -s /bin/sh -c "$*"; else sh -c "$*"; fi; }
+psql_() { "$pgbin/psql" -h 127.0.0.1 -p "$pgport" -U postgres -v ON_ERROR_STOP=1 -q "$@"; }
+
+start() {
+    mkdir -p "$run"
+    [ "$(id -u)" = 0 ] && chown postgres "$run"
+    if [ ! -f "$run/pg/PG_VERSION" ]; then
+        as_pg "'$pgbin/initdb' -D '$run/pg' -U postgres --auth=trust -E UTF8 --locale=C.UTF-8" >/dev/null
+    fi
+    as_pg "'$pgbin/pg_ctl' -D '$run/pg' -l '$run/pg.log' -w -o \"-p $pgport -k '$run' -c listen_addresses=127.0.0.1\" status" >/dev/null 2>&1 ||
+        as_pg "'$pgbin/pg_ctl' -D '$run/pg' -l '$run/pg.log' -w -o \"-p $pgport -k '$run' -c listen_addresses=127.0.0.1\" start" >/dev/null
+    for dir in "$here"/sql/*/; do
+        db=$(basename "$dir" | tr 'A-Z' 'a-z')
+        if [ -z "$(psql_ -d postgres -tAc "SELECT 1 FROM pg_database WHERE datname = '$db'")" ]; then
+            psql_ -d postgres -c "CREATE DATABASE $db" -c "ALTER DATABASE $db SET search_path = public, pg_catalog"
+            psql_ -d "$db" -f "$here/sql/compat.sql" -f "$dir/schema.sql" $([ -f "$dir/seed.sql" ] && echo -f "$dir/seed.sql")
+        fi
+    done
+    if ! (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then
+        dotnet build "$here/SqlServer.csproj" -c Release -o "$run/bin" -nologo -v q >"$run/build.log" 2>&1 || { cat "$run/build.log"; exit 1; }
+        SQLSTANDIN_PORT=$port SQLSTANDIN_PG="Host=127.0.0.1;Port=$pgport;Username=postgres" \
+            nohup dotnet "$run/bin/SqlServer.dll" "$here/sql" >"$run/server.log" 2>&1 &
+        echo $! >"$run/server.pid"
+        for _ in $(seq 100); do (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null && break; sleep 0.2; done
+        (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null || { cat "$run/server.log"; exit 1; }
+    fi
+    echo "SQL Server stand-in on 127.0.0.1:$port (PostgreSQL on 127.0.0.1:$pgport)"
+}
+
+stop() {
+    if [ -f "$run/server.pid" ]; then kill "$(cat "$run/server.pid")" 2>/dev/null || true; rm -f "$run/server.pid"; fi
+    if [ -f "$run/pg/PG_VERSION" ]; then as_pg "'$pgbin/pg_ctl' -D '$run/pg' -m fast -w stop" >/dev/null 2>&1 || true; fi
+}
+
+case "$1" in
+    start) start ;;
+    stop) stop ;;
+    reset) stop; rm -rf "$run/pg"; start ;;
+    *) echo "usage: $0 start|stop|reset" >&2; exit 2 ;;
+esac

@@ -1,0 +1,1 @@
+-- Stand-in for SQL Server: the QualelixDocuments database (documents kept apart from the company database).
