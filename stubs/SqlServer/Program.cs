@@ -21,7 +21,7 @@ static class Program
         PgConn = Environment.GetEnvironmentVariable("SQLSTANDIN_PG") ?? "Host=127.0.0.1;Port=54329;Username=postgres";
         var port = int.Parse(Environment.GetEnvironmentVariable("SQLSTANDIN_PORT") ?? "1433");
         // Names as the company database spells them, so that result columns come back in that case.
-        foreach (var f in Directory.GetFiles(dir, "*.sql", SearchOption.AllDirectories))
+        foreach (var f in Directory.GetFiles(dir, "schema.sql", SearchOption.AllDirectories))
             foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(f), @"\b[A-Za-z_][A-Za-z0-9_]*\b"))
                 Names.TryAdd(m.Value.ToLowerInvariant(), m.Value);
         // Stored procedures: sql/<database>/procs*.sql, written in T-SQL and run by the interpreter.
@@ -264,7 +264,12 @@ class Session
             {
                 var (type, status, payload) = Read();
                 if (payload == null) break;
-                if ((status & 0x08) != 0 && TranCount > 0) { Sql("ROLLBACK"); TranCount = 0; }
+                if ((status & 0x08) != 0)
+                {
+                    // A pooled connection is reused: it starts afresh.
+                    if (TranCount > 0) { Sql("ROLLBACK"); TranCount = 0; }
+                    NoCount = false;
+                }
                 var r = new BinaryReader(new MemoryStream(payload), Encoding.Unicode);
                 switch (type)
                 {
@@ -449,7 +454,7 @@ class Session
             PostgresException p => (p.SqlState == "23505" ? 2627 : p.SqlState == "23503" ? 547 : p.SqlState == "23502" ? 515 : 50000, p.MessageText),
             _ => (50000, e.Message)
         };
-        if (e is not TsqlException) Console.Error.WriteLine(e);
+        if (e is not TsqlException and not PostgresException) Console.Error.WriteLine(e);
         if (TranCount > 0 && Pg.FullState == System.Data.ConnectionState.Open) { try { Sql("ROLLBACK TO SAVEPOINT stmt"); } catch { } }
         Error(num, msg);
         Done(token, 2, 0, 0);

@@ -283,8 +283,9 @@ class Exec
             if (tx) S.Sql("RELEASE SAVEPOINT stmt");
             return (cols, data, n);
         }
-        catch (PostgresException)
+        catch (PostgresException e)
         {
+            Console.Error.WriteLine($"{e.MessageText} in: {sql}");
             if (tx) S.Sql("ROLLBACK TO SAVEPOINT stmt");
             throw;
         }
@@ -330,7 +331,8 @@ class Rw : TSqlFragmentVisitor
     {
         rw = new Rw(x, f.ScriptTokenStream);
         f.Accept(rw);
-        return rw.Text(f);
+        // ScriptDom leaves the EXISTS keyword out of a bare EXISTS predicate's tokens.
+        return (f is ExistsPredicate && !f.ScriptTokenStream[f.FirstTokenIndex].Text.Equals("EXISTS", StringComparison.OrdinalIgnoreCase) ? "EXISTS " : "") + rw.Text(f);
     }
 
     /// <summary>The column name as the T-SQL text or the schema spells it (PostgreSQL folds to lower case).</summary>

@@ -2,23 +2,26 @@
 # Starts and stops the SQL Server stand-in: a PostgreSQL cluster (one database per company database,
 # made from sql/compat.sql and sql/<database>/schema.sql + seed.sql when new) and the TDS server in front
 # of it on 127.0.0.1:${SQLSTANDIN_PORT:-1433}. Usage: run.sh start|stop|reset (reset drops the data).
+# The cluster's files go to $SQLSTANDIN_PGDATA (default .run/pg here; as root, the postgres user must be
+# able to reach that folder, else point it at e.g. /tmp/sqlstandin-pg).
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 run=${SQLSTANDIN_RUN:-$here/.run}
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 pgport=${SQLSTANDIN_PGPORT:-54329}
 port=${SQLSTANDIN_PORT:-1433}
+pgdata=${SQLSTANDIN_PGDATA:-$run/pg}
 as_pg() { if [ "$(id -u)" = 0 ]; then su postgres -s /bin/sh -c "$*"; else sh -c "$*"; fi; }
 psql_() { "$pgbin/psql" -h 127.0.0.1 -p "$pgport" -U postgres -v ON_ERROR_STOP=1 -q "$@"; }
 
 start() {
-    mkdir -p "$run"
-    [ "$(id -u)" = 0 ] && chown postgres "$run"
-    if [ ! -f "$run/pg/PG_VERSION" ]; then
-        as_pg "'$pgbin/initdb' -D '$run/pg' -U postgres --auth=trust -E UTF8 --locale=C.UTF-8" >/dev/null
+    mkdir -p "$run" "$pgdata"
+    [ "$(id -u)" = 0 ] && chown postgres "$pgdata" && chmod 700 "$pgdata"
+    if [ ! -f "$pgdata/PG_VERSION" ]; then
+        as_pg "'$pgbin/initdb' -D '$pgdata' -U postgres --auth=trust -E UTF8 --locale=C.UTF-8" >/dev/null
     fi
-    as_pg "'$pgbin/pg_ctl' -D '$run/pg' -l '$run/pg.log' -w -o \"-p $pgport -k '$run' -c listen_addresses=127.0.0.1\" status" >/dev/null 2>&1 ||
-        as_pg "'$pgbin/pg_ctl' -D '$run/pg' -l '$run/pg.log' -w -o \"-p $pgport -k '$run' -c listen_addresses=127.0.0.1\" start" >/dev/null
+    as_pg "'$pgbin/pg_ctl' -D '$pgdata' status" >/dev/null 2>&1 ||
+        as_pg "'$pgbin/pg_ctl' -D '$pgdata' -l '$pgdata/server.log' -w -o \"-p $pgport -c listen_addresses=127.0.0.1 -c unix_socket_directories=''\" start" >/dev/null
     for dir in "$here"/sql/*/; do
         db=$(basename "$dir" | tr 'A-Z' 'a-z')
         if [ -z "$(psql_ -d postgres -tAc "SELECT 1 FROM pg_database WHERE datname = '$db'")" ]; then
@@ -39,12 +42,12 @@ start() {
 
 stop() {
     if [ -f "$run/server.pid" ]; then kill "$(cat "$run/server.pid")" 2>/dev/null || true; rm -f "$run/server.pid"; fi
-    if [ -f "$run/pg/PG_VERSION" ]; then as_pg "'$pgbin/pg_ctl' -D '$run/pg' -m fast -w stop" >/dev/null 2>&1 || true; fi
+    if [ -f "$pgdata/PG_VERSION" ]; then as_pg "'$pgbin/pg_ctl' -D '$pgdata' -m fast -w stop" >/dev/null 2>&1 || true; fi
 }
 
 case "$1" in
     start) start ;;
     stop) stop ;;
-    reset) stop; rm -rf "$run/pg"; start ;;
+    reset) stop; rm -rf "$pgdata"; start ;;
     *) echo "usage: $0 start|stop|reset" >&2; exit 2 ;;
 esac

@@ -39,3 +39,6 @@ CREATE VIEW sys.columns AS
     FROM pg_attribute a JOIN sys.objects o ON o.object_id = a.attrelid::integer WHERE a.attnum > 0 AND NOT a.attisdropped;
 CREATE FUNCTION object_id(text) RETURNS integer STABLE LANGUAGE sql AS
     'SELECT object_id FROM sys.objects WHERE name = regexp_replace(replace(replace($1, ''['', ''''), '']'', ''''), ''^.*\.'', '''')';
+-- Catalog names too (INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'Company').
+CREATE FUNCTION ci_name_eq(name, name) RETURNS boolean IMMUTABLE LANGUAGE sql AS 'SELECT texteq(lower($1::text), lower($2::text))';
+CREATE OPERATOR = (LEFTARG = name, RIGHTARG = name, FUNCTION = ci_name_eq);
