@@ -502,6 +502,15 @@ class Rw : TSqlFragmentVisitor
         }
     }
 
+    public override void ExplicitVisit(UnqualifiedJoin node)
+    {
+        base.ExplicitVisit(node);
+        if (node.UnqualifiedJoinType is not (UnqualifiedJoinType.CrossApply or UnqualifiedJoinType.OuterApply)) return;
+        var outer = node.UnqualifiedJoinType == UnqualifiedJoinType.OuterApply;
+        Replace(node.FirstTableReference.LastTokenIndex + 1, node.SecondTableReference.FirstTokenIndex - 1, outer ? " LEFT JOIN LATERAL " : " CROSS JOIN LATERAL ");
+        if (outer) Append(node.SecondTableReference.LastTokenIndex, " ON true");
+    }
+
     public override void ExplicitVisit(SqlDataTypeReference node) => Replace(node, PgType(node));
 
     static string PgType(DataTypeReference t)
@@ -582,6 +591,7 @@ class Rw : TSqlFragmentVisitor
             "scope_identity" => "CAST(lastval() AS numeric(38,0))",
             "str" => $"lpad(CAST(round({a[0]}) AS text), {(a.Count > 1 ? a[1] : "10")})",
             "space" => $"repeat(' ', {a[0]})",
+            "replicate" => $"CASE WHEN ({a[1]}) >= 0 THEN repeat({a[0]}, {a[1]}) END",
             "day" or "month" or "year" => $"CAST(extract({node.FunctionName.Value} from {Ts(a[0])}) AS int)",
             "datepart" => Part() == "dow" ? $"CAST(extract(dow from {Ts(a[1])}) + 1 AS int)" : $"CAST(extract({Part()} from {Ts(a[1])}) AS int)",
             "datename" => Part() == "month" ? $"trim(to_char({Ts(a[1])}, 'Month'))" : Part() == "dow" ? $"trim(to_char({Ts(a[1])}, 'Day'))" : $"CAST(extract({Part()} from {Ts(a[1])}) AS text)",

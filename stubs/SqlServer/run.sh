@@ -18,7 +18,7 @@ start() {
     mkdir -p "$run" "$pgdata"
     [ "$(id -u)" = 0 ] && chown postgres "$pgdata" && chmod 700 "$pgdata"
     if [ ! -f "$pgdata/PG_VERSION" ]; then
-        as_pg "'$pgbin/initdb' -D '$pgdata' -U postgres --auth=trust -E UTF8 --locale=C.UTF-8" >/dev/null
+        as_pg "'$pgbin/initdb' -D '$pgdata' -U postgres --auth=trust -E UTF8 --locale=C.UTF-8 --locale-provider=icu --icu-locale=en-US" >/dev/null
     fi
     as_pg "'$pgbin/pg_ctl' -D '$pgdata' status" >/dev/null 2>&1 ||
         as_pg "'$pgbin/pg_ctl' -D '$pgdata' -l '$pgdata/server.log' -w -o \"-p $pgport -c listen_addresses=127.0.0.1 -c unix_socket_directories=''\" start" >/dev/null
