@@ -231,6 +231,15 @@ class TI
                     w.Write((uint)Math.Round((t - t.Date).TotalMilliseconds * 0.3));
                     return;
                 }
+            case 0x2A:
+                {
+                    var t = Convert.ToDateTime(v);
+                    int n = Scale <= 2 ? 3 : Scale <= 4 ? 4 : 5;
+                    var ticks = (t - t.Date).Ticks / (long)Math.Pow(10, 7 - Scale);
+                    w.Write((byte)(n + 3)); w.Write(BitConverter.GetBytes(ticks), 0, n);
+                    var days = (int)(t.Date - Base1).TotalDays; w.Write((byte)days); w.Write((byte)(days >> 8)); w.Write((byte)(days >> 16));
+                    return;
+                }
             case 0x28: { var t = Convert.ToDateTime(v); w.Write((byte)3); var dd = (int)(t.Date - Base1).TotalDays; w.Write((byte)dd); w.Write((byte)(dd >> 8)); w.Write((byte)(dd >> 16)); return; }
             case 0x24: w.Write((byte)16); w.Write((v is Guid g ? g : Guid.Parse(v.ToString())).ToByteArray()); return;
             default: throw new NotSupportedException($"TDS type 0x{Type:X2}");
@@ -287,7 +296,12 @@ class Session
         catch (EndOfStreamException) { }
         catch (IOException) { }
         catch (Exception e) { Console.Error.WriteLine(e); }
-        finally { Pg?.Dispose(); _Client.Dispose(); }
+        finally
+        {
+            if (TranCount > 0) try { Sql("ROLLBACK"); } catch { }
+            Pg?.Dispose();
+            _Client.Dispose();
+        }
     }
 
     (byte, byte, byte[]) Read()

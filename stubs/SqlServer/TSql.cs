@@ -51,6 +51,7 @@ class Exec
     public Dictionary<string, Var> V = new(StringComparer.OrdinalIgnoreCase);
     public int? Ret;
     public long RowCount;
+    public int TranCount => S.TranCount;
     Exception _LastError;
 
     public Exec(Session s, byte doneToken) { S = s; _Done = doneToken; }
@@ -137,8 +138,12 @@ class Exec
                 }
                 break;
             case ProcedureStatementBody p:
-                Program.Procs[S.Database.ToLowerInvariant()] = Program.Procs.GetValueOrDefault(S.Database.ToLowerInvariant()) ?? new(StringComparer.OrdinalIgnoreCase);
-                Program.Procs[S.Database.ToLowerInvariant()][p.ProcedureReference.Name.BaseIdentifier.Value] = new Proc { Name = p.ProcedureReference.Name.BaseIdentifier.Value, Body = p };
+                lock (Program.Procs)
+                {
+                    if (!Program.Procs.TryGetValue(S.Database, out var procs))
+                        Program.Procs[S.Database] = procs = new(StringComparer.OrdinalIgnoreCase);
+                    procs[p.ProcedureReference.Name.BaseIdentifier.Value] = new Proc { Name = p.ProcedureReference.Name.BaseIdentifier.Value, Body = p };
+                }
                 S.Done(_Done, 1, 0, 0);
                 break;
             case SelectStatement sel: Select(sel); break;
@@ -378,6 +383,8 @@ class Rw : TSqlFragmentVisitor
             "@@ROWCOUNT" => Param((int)X.RowCount),
             "@@IDENTITY" => "CAST(lastval() AS numeric(38,0))",
             "@@ERROR" => Param(0),
+            "@@TRANCOUNT" => Param(X.TranCount),
+            "@@SPID" => Param(51),
             "@@VERSION" => Param("Microsoft SQL Server (stand-in on PostgreSQL)"),
             _ => throw new TsqlException(50000, $"{node.Name} is not supported.")
         };
