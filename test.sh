@@ -6,9 +6,15 @@ export DEBIAN_FRONTEND=noninteractive MONO_IOMAP=all
 
 need=()
 command -v mono >/dev/null || need+=(mono-complete)
+ls /usr/lib/postgresql/*/bin/initdb >/dev/null 2>&1 || need+=(postgresql)
 if [ ${#need[@]} -gt 0 ]; then
     apt-get update -qq
     apt-get install -y -qq "${need[@]}" >/dev/null
 fi
+
+# The SQL Server stand-in (stubs/SqlServer), with fresh demo data for each run.
+export SQLSTANDIN_PGDATA=${SQLSTANDIN_PGDATA:-/tmp/lansalor-test-pg}
+stubs/SqlServer/run.sh reset
+trap 'stubs/SqlServer/run.sh stop' EXIT
 
 dotnet test LansaLor.sln
