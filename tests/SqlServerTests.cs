@@ -61,12 +61,9 @@ namespace Tests
         [Fact]
         public void InvoiceViewQueryReturnsTypedRows()
         {
+            LansaLor.DependencyResolution.IoC.Initialize();
             var rows = new DataTable();
-            using (var cmd = new SqlCommand(InvoiceView, new SqlConnection(Cs)))
-            {
-                cmd.Parameters.AddWithValue("Invoice_Number", "100002");
-                new SqlDataAdapter(cmd).Fill(rows);
-            }
+            LansaLor.SWSBill.Invoices.FetchView("100002", rows.Load);
 
             Assert.Equal(2, rows.Rows.Count);
             var row = rows.Rows[0];
@@ -77,67 +74,5 @@ namespace Tests
             Assert.Equal(0m, (decimal)row["Pending_Payment"]);
             Assert.Equal(new DateTime(2026, 12, 1), (DateTime)row["Invoice_Due_Date"]);
         }
-
-        /// <summary>The portal's invoice view query (009 SWSBill/Invoices.FetchView).</summary>
-        const string InvoiceView = @"SELECT cu.Customer_Number AS Customer_Number, Print_Customer_Number, i.Type_JSCO, i.Invoice_Number, i.Invoice_Date,
-Invoice_Amount = i.Amount, Invoice_Credit = i.Credit, Invoice_Payment = i.Payment, Invoice_Net_Due = i.Net_Due,
-Invoice_Tax_Amount = i.Tax_Amount + i.GST_Tax_Amount, i.PO_Number, i.Memo, Invoice_Description = id.Description,
-job.Job_Code, tr.Days_Net_Due AS Days_Net_Due, i.Aging_Date, Date_Type = tr.DateType,
-Company_Name = aa.CompanyName, Company_Address_1 = aa.Address1, Company_Address_2 = aa.Address2, Company_Address_3 = aa.Address3, Company_Phone = aa.Phone1,
-Company_Phone2 = aa.Phone2, Mail_Company_Name = ISNULL(aa.MailCompanyName,''), Mail_Company_Address_1 = ISNULL(aa.MailAddress1,''), 
-Mail_Company_Address_2 = ISNULL(aa.MailAddress2,''), Mail_Company_Address_3 = ISNULL(aa.MailAddress3,''),
-Mail_Company_Phone1 = ISNULL(aa.MailPhone1,''), Mail_Company_Phone2 = ISNULL(aa.MailPhone2,''),OverViewMessage = ISNULL(aa.OverViewMessage,''),
-OverViewLabel1 = ISNULL(aa.Label1, ''), OverViewLabel2 = ISNULL(aa.Label2, ''),OverViewLabel3 = ISNULL(aa.Label3, ''),
-OverViewPhone1 = ISNULL(aa.InvoicePhone1, ''), OverViewPhone2 = ISNULL(aa.InvoicePhone2, ''), OverViewPhone3 = ISNULL(aa.InvoicePhone3, ''),
-Def_Country = arsd.Country_Id, Contact_Name = i.Contact,
-Bill_Name = cb.Business_Name, Bill_Address_1 = cb.Address_1, Bill_Address_2 = cb.Address_2, Bill_Address_3 = cb.Address_3,
-Bill_City = cb.GE1_Description, Bill_State = cb.GE2_Short, Bill_Zip_Code = cb.GE3_Description, Bill_Zip_Code_Plus4 = cb.Zip_Code_Plus4,
-Bill_Commercial = cb.Commercial, Bill_Country = cb.Country_Id, Bill_County = cb.GE4_Description, Bill_Town = cb.GE5_Description,
-Bill_State_Long = cb.GE2_Description,
-Print_Sites_On_Bills = cu.Print_Sites_On_Bills, Site_Name = st.Business_Name, Site_Address_1 = st.Address_1,
-Site_Commercial = st.Commercial, Site_GE1 = st.GE1_Description, Site_GE2Short = st.GE2_Short,
-cs.Alarm_Account, System_Description = s.Description, ii.Customer_Site_Id, Invoice_Item_Description = ii.Item_Description,
-Invoice_Item_Qty = ii.Item_Quantity, Invoice_Item_Rate = ii.Item_Rate, Invoice_Item_Amount = ii.Item_Amount,
-ii.Service_Start_Date, ii.Service_End_Date,
-Service_Date_Range = CONVERT(char(10), ii.Service_Start_Date,101) + '-' + CONVERT(char(10), ii.Service_End_Date,101),
-Item_Memo, Item_Custom1, Item_Custom2, Item_PO = ii.PO_Number, Site_Number = st.Site_Number,
-Item_Type_Code = (CASE WHEN ii.Service_Start_Date > {d '1899-12-30'} THEN 'RS' ELSE '' END),
-Pending_Payment = ISNULL((SELECT SUM(achinv.Amount) FROM AR_ACH_Invoice achinv INNER JOIN AR_ACH ach ON achinv.ACH_Id = ach.ACH_Id 
-WHERE (ach.Voided <> 'Y') AND (ach.Response_Type <> 'D') AND (ach.Response_Type <> 'E') AND (ach.Posted <> 'Y') AND (ach.Response_Type <> 'X') 
-AND (ach.Response_Type <> 'R') AND (ach.Response_Type <> 'Z') AND (achinv.Invoice_Id = i.Invoice_id)),0),
-Invoice_Due_Date = (CASE tr.DateType WHEN 0 THEN i.Aging_Date ELSE DATEADD(d,tr.Days_Net_Due,i.Invoice_Date) END)
-FROM (SELECT ii.Invoice_Id, ii.Customer_Site_Id, ii.Customer_System_Id, ii.Invoice_Item_Id,
-ii.Service_Start_Date, ii.Service_End_Date, Item_Description = ISNULL(ISNULL(ii.Description,''), it.Description),
-Item_Memo = ii.Memo, Item_Quantity = ii.Quantity, Item_Rate = ii.Rate, Item_Amount = ii.Amount,
-Item_Custom1 = ii.Custom_Text1, Item_Custom2 = ii.Custom_Text2, PO_Number = ii.PO_Number,
-Is_Part = (CASE Part_Id WHEN 1 THEN 0 ELSE 1 END)
-FROM AR_Invoice_Item ii INNER JOIN AR_Item it ON ii.Item_Id = it.Item_Id
-WHERE (ii.Master_Item_Id = 1)
-UNION ALL SELECT ii.Invoice_Id, ii.Customer_Site_Id, Customer_System_Id = 1, Invoice_Item_Id = MIN(ii.Invoice_Item_Id),
-ii.Service_Start_Date, ii.Service_End_Date, Item_Description = mi.Description,
-Item_Memo = CAST(mi.Memo AS nvarchar(2000)), Item_Quantity = ii.Quantity, Item_Rate = SUM(ii.Rate),
-Item_Amount = SUM(ii.Amount), Item_Custom1 = MAX(ii.Custom_Text1), Item_Custom2 = MAX(ii.Custom_Text2), PO_Number = mi.PO_Number,
-Is_Part = 0
-FROM AR_Invoice_Item ii
-INNER JOIN AR_Customer_Master_Item mi ON (ii.Customer_Site_id = mi.Customer_Site_Id)
-AND (ii.Customer_System_Id = mi.Customer_System_Id) AND (ii.Master_Item_Id = mi.Item_Id)
-WHERE (ii.Part_Id = 1)
-GROUP BY ii.Invoice_Id, ii.Customer_Site_Id, ii.Service_Start_Date,
-ii.Service_End_Date, mi.Description, mi.Memo, ii.Quantity, mi.PO_Number) ii
-INNER JOIN AR_Customer_Site st ON ii.Customer_Site_Id = st.Customer_Site_Id
-LEFT OUTER JOIN AR_Customer_System cs ON ii.Customer_System_Id = cs.Customer_System_Id
-LEFT OUTER JOIN SY_System s ON cs.System_Id = s.System_Id
-INNER JOIN AR_Invoice i ON ii.Invoice_Id = i.Invoice_Id
-INNER JOIN AR_Customer_Bill cb ON i.Customer_Bill_Id = cb.Customer_Bill_Id
-INNER JOIN AR_Customer cu ON cu.Customer_Id = i.Customer_Id
-INNER JOIN AR_Invoice_Description id ON i.Invoice_Description_Id = id.Inv_Desc_ID
-INNER JOIN AR_Term tr ON i.Term_Id = tr.Term_Id
-LEFT OUTER JOIN OE_Job job ON i.Job_Id = job.Job_Id
-INNER JOIN AR_Branch br ON i.Branch_Id = br.Branch_Id
-INNER JOIN SY_AlternateAddress aa ON br.AlternateAddress_Id = aa.AlternateAddress_ID
-INNER JOIN AR_Setup_Defaults arsd ON arsd.Setup_Defaults_Id = 1
-INNER JOIN AR_Setup_Processing ON AR_Setup_Processing.Setup_Processing_Id = 1
-WHERE I.Invoice_Number = @Invoice_Number
-ORDER BY cu.Customer_Number, ii.Customer_Site_Id, ii.Is_Part, ii.Item_Description";
     }
 }
