@@ -10,8 +10,8 @@ using LansaLor.SWSCore;
 using Telerik.Web.UI;
 using StructureMap;
 using Database = LansaLor.SWSCore.Database;
-using Microsoft.Ajax.Utilities;
 using MelneRex;
+using LansaLor.MSReports;
 
 namespace LansaLor
 {

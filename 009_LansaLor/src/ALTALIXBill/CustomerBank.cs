@@ -1,16 +1,17 @@
 using System;
 using System.Configuration;
 using System.Data.SqlClient;
-using LansaLor.ALTALIXCore;
+using LansaLor.SWSCore;
 using LansaLor.QualelixEFT;
 using System.Data;
 
 using MelneRex;
+using MelneRex.Data;
 using StructureMap;
 using LansaLor.VBCode;
 using PaymentProcessing.Processors;
 
-namespace LansaLor.ALTALIXBill
+namespace LansaLor.SWSBill
 {
     /// <summary>
     /// Public class object for web compatiblity

@@ -3,8 +3,9 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
+using MelneRex.Data;
 
-namespace LansaLor.ALTALIXCore
+namespace LansaLor.SWSCore
 {
     public class AppAuthentication : IAppAuthentication
     {

@@ -1,9 +1,10 @@
-namespace LansaLor.ALTALIXCore {
+namespace LansaLor.SWSCore {
     using System;
     using System.Data;
     using System.Data.SqlClient;
     using Authentication;
     using MelneRex;
+    using MelneRex.Data;
     using StructureMap;
     using Telerik.Web.UI;
 
@@ -86,6 +87,12 @@ namespace LansaLor.ALTALIXCore {
             if (size > 0) {
                 param.Size = size;
             }
+            return param;
+        }
+
+        public static SqlParameter SetParam(string parameterName, object value, ParameterDirection direction, DbType type) {
+            var param = SetParam(parameterName, value, direction);
+            param.DbType = type;
             return param;
         }
 

@@ -1,16 +1,14 @@
 using Authentication;
 using Newtonsoft.Json;
-using LansaLor.SDMultiSite;
 using LansaLor.QualelixEFT;
-using LansaLor.SWSBill.Transaction;
 using LansaLor.SWSCore;
-using LansaLor.SWSUser;
 using StructureMap;
 using System;
 using System.Collections;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using MelneRex.Data;
 
 namespace LansaLor.SWSBill
 {
