@@ -7,6 +7,10 @@ export DEBIAN_FRONTEND=noninteractive MONO_IOMAP=all
 need=()
 command -v mono >/dev/null || need+=(mono-complete)
 ls /usr/lib/postgresql/*/bin/initdb >/dev/null 2>&1 || need+=(postgresql)
+# The portal's start script (./start.sh): web server, FastCGI host and SMTP sink
+command -v fastcgi-mono-server4 >/dev/null || need+=(mono-fastcgi-server4)
+command -v nginx >/dev/null || [ -x /usr/sbin/nginx ] || need+=(nginx-light)
+/usr/bin/python3 -c "import aiosmtpd" 2>/dev/null || need+=(python3-aiosmtpd)
 if [ ${#need[@]} -gt 0 ]; then
     apt-get update -qq
     apt-get install -y -qq "${need[@]}" >/dev/null
@@ -15,6 +19,9 @@ fi
 # The SQL Server stand-in (stubs/SqlServer), with fresh demo data for each run.
 export SQLSTANDIN_PGDATA=${SQLSTANDIN_PGDATA:-/tmp/lansalor-test-pg}
 stubs/SqlServer/run.sh reset
-trap 'stubs/SqlServer/run.sh stop' EXIT
+trap './start.sh stop' EXIT
 
-dotnet test LansaLor.sln
+# The portal is started (./start.sh) for its HTTP tests (tests/PortalHttpTests.cs).
+dotnet build LansaLor.sln
+./start.sh start
+dotnet test LansaLor.sln --no-build

@@ -13,13 +13,12 @@ namespace Tests
     public class PortalHttpTests
     {
         const string Site = "http://127.0.0.1:8080";
-        const string NotYet = "needs 009_LansaLor built and ./start.sh start";
         const string SeedLogin = "demo@example.com";
         const string SeedPassword = "Demo#2024";
 
         static readonly string Root = _FindRoot();
 
-        [Fact(Skip = NotYet)]
+        [Fact]
         public void SeededUserLogsInAndSeesHome()
         {
             var browser = new Browser();
@@ -31,7 +30,7 @@ namespace Tests
             Assert.Contains("Welcome to the customer portal.", home);
         }
 
-        [Fact(Skip = NotYet)]
+        [Fact]
         public void StartUpMovesAPlainPasswordToItsHash()
         {
             // The seed gives "oldlogin" only a plain WS_Account.Account_PWD, which Application_Start hashes and clears.
@@ -40,14 +39,14 @@ namespace Tests
             Assert.EndsWith("/home/default.aspx", browser.Location);
         }
 
-        [Fact(Skip = NotYet)]
+        [Fact]
         public void WrongPasswordShowsTheErrorText()
         {
             string page = new Browser().LogIn(SeedLogin, SeedPassword + "x");
             Assert.Contains("The e-mail address or password is not correct.", page);
         }
 
-        [Fact(Skip = NotYet)]
+        [Fact]
         public void LogOutReturnsToTheLoginPage()
         {
             var browser = new Browser();
@@ -59,7 +58,7 @@ namespace Tests
             Assert.Contains("/Default.aspx", browser.Location);
         }
 
-        [Fact(Skip = NotYet)]
+        [Fact]
         public void AnErrorIsLoggedMailedAndShown()
         {
             var browser = new Browser();
@@ -67,7 +66,7 @@ namespace Tests
             Assert.Contains("reported to our developers", browser.Send("/ErrorPage.aspx"));
         }
 
-        [Fact(Skip = NotYet)]
+        [Fact]
         public void AnHttpErrorIsLoggedMailedAndShown()
         {
             var browser = new Browser();
@@ -95,7 +94,7 @@ namespace Tests
             return Directory.Exists(logs) ? Directory.GetDirectories(logs, "Error-*").OrderBy(d => d, StringComparer.Ordinal).LastOrDefault() ?? "" : "";
         }
 
-        [Fact(Skip = NotYet)]
+        [Fact]
         public void AnonymousHelpersAnswer()
         {
             var browser = new Browser();
