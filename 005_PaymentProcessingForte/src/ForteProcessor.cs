@@ -532,7 +532,7 @@ namespace PaymentProcessing.Forte
 					// Only cards are touched: the card's updater is suppressed, and bank accounts
 					// send nothing to the gateway. Errors are logged and emailed but never
 					// rethrown, so callers cannot tell whether the call failed.
-					_GetService().SupressUpdater(info.Token);
+					_GetService().SupressUpdater(info.Token?.AppendPrefix("mth_"));
 				}
 			}
 			catch(Exception ex)
@@ -611,9 +611,7 @@ namespace PaymentProcessing.Forte
 			UpdatedCardInfo result = new UpdatedCardInfo();
 			try
 			{
-				// Unlike GetPaymethodByToken, the token is passed through as given, with no "mth_"
-				// prefix added.
-				Contracts.PaymentMethod response = _GetService().FetchPayMethod(token);
+				Contracts.PaymentMethod response = _GetService().FetchPayMethod(token?.AppendPrefix("mth_"));
 				if(response != null)
 				{
 					Contracts.Card card = response.card;
@@ -670,7 +668,7 @@ namespace PaymentProcessing.Forte
 					UseTestServer = UseTestServer,
 				};
 
-				var response = _forte.FetchPayMethod(token);
+				var response = _forte.FetchPayMethod(token?.AppendPrefix("mth_"));
 				if(response != null)
 				{
 					var card = response.card;
@@ -1408,7 +1406,7 @@ namespace PaymentProcessing.Forte
 						var p = new UpdatedCardInfo
 						{
 							CustomerNumber = u.customer_id,
-							Token = u.paymethod_token,
+							Token = u.paymethod_token?.RemovePrefix("mth_"),
 							ExpirationMonth = u.card.expire_month,
 							ExpirationYear = u.card.expire_year,
 							CardType = u.card.card_type,
@@ -1441,7 +1439,7 @@ namespace PaymentProcessing.Forte
 			{
 				// Failures are only logged, so callers cannot tell whether the updater was
 				// suppressed.
-				_GetService().SupressUpdater(info.Token);
+				_GetService().SupressUpdater(info.Token?.AppendPrefix("mth_"));
 			}
 			catch(Exception ex)
 			{
@@ -1641,7 +1639,6 @@ namespace PaymentProcessing.Forte
 					DocumentType = document.FileType.ToString(),
 				};
 
-				// The stream stays open after the upload, because this method never closes it.
 				Contracts.Document uploaded = _GetService().UploadDocument(fDocument, fileStream);
 
 				document.DocumentId = uploaded.DocumentId;
@@ -1653,6 +1650,10 @@ namespace PaymentProcessing.Forte
 					_seftLogger.Write("ForteProcessor:UploadDocument",
 						true, ex);
 				}
+			}
+			finally
+			{
+				fileStream?.Dispose();
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace PaymentProcessing.Forte
         case "PARB": return "Incoming Visa Pre-Arbitration Request";
         case "MACP": return "Merchant Accept";
         case "PMCR": return "Arbitration/Pre-Compliance Credit Merchant";
-        case "PMDB": return "Arbitration/Pre-Compliance Credit Merchant";
+        case "PMDB": return "Arbitration/Pre-Compliance Debit Merchant";
         case "CDNL": return "Denial of Collection";
         case "COLL": return "Collection Letter Ordered";
         case "CACP": return "Accept of Collection";

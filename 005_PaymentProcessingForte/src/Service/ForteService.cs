@@ -298,7 +298,7 @@ namespace PaymentProcessing.Forte.Service
 
         public SearchSettledTransactionsResponse SearchSettledTransactions(string startSettleDate, string endSettleDate)
         {
-            ForteResult<SearchSettledTransactionResult> results = MergePagedGetAsync<SearchSettledTransactionResult>(UrlOrgLoc + "transactions/", "filter=start_settle_date+eq+'" + startSettleDate + "'+and+end_settle_date+eq+'" + endSettleDate + "'", 1000).Result;
+            ForteResult<SearchSettledTransactionResult> results = MergePagedGetAsync<SearchSettledTransactionResult>(UrlOrgLoc + "settlements/", "filter=start_settle_date+eq+'" + startSettleDate + "'+and+end_settle_date+eq+'" + endSettleDate + "'", 1000).Result;
             return new SearchSettledTransactionsResponse()
             {
                 results = results.Results
@@ -747,7 +747,7 @@ namespace PaymentProcessing.Forte.Service
             Task<HttpResponseMessage> responseMessage;
             try
             {
-                responseMessage = GetAsync(uri, query: fullQuery);
+                responseMessage = Task.FromResult(await GetAsync(uri, query: fullQuery));
             }
             catch (TaskCanceledException)
             {

@@ -1,0 +1,30 @@
+#!/bin/bash
+# Starts and stops the Forte gateway stand-in (forte.py: Forte REST v3 and the Forte Checkout script) on
+# 127.0.0.1:${FORTE_STANDIN_PORT:-8601}. Usage: run.sh start|stop. Its state (state.json), pid and log are in
+# .run/ here; the state outlives a restart.
+set -e
+here=$(cd "$(dirname "$0")" && pwd)
+run=$here/.run
+port=${FORTE_STANDIN_PORT:-8601}
+listening() { (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null; }
+
+start() {
+    mkdir -p "$run"
+    if ! listening; then
+        FORTE_STANDIN_PORT=$port nohup python3 "$here/forte.py" >"$run/server.log" 2>&1 &
+        echo $! >"$run/server.pid"
+        for _ in $(seq 50); do listening && break; sleep 0.1; done
+        listening || { cat "$run/server.log"; exit 1; }
+    fi
+    echo "Forte stand-in on 127.0.0.1:$port"
+}
+
+stop() {
+    if [ -f "$run/server.pid" ]; then kill "$(cat "$run/server.pid")" 2>/dev/null || true; rm -f "$run/server.pid"; fi
+}
+
+case "$1" in
+    start) start ;;
+    stop) stop ;;
+    *) echo "usage: $0 start|stop" >&2; exit 2 ;;
+esac
