@@ -15,6 +15,7 @@ fi
 # The SQL Server stand-in (stubs/SqlServer), with fresh demo data for each run.
 export SQLSTANDIN_PGDATA=${SQLSTANDIN_PGDATA:-/tmp/lansalor-test-pg}
 stubs/SqlServer/run.sh reset
-trap 'stubs/SqlServer/run.sh stop' EXIT
+trap 'stubs/SqlServer/run.sh stop; stubs/IntegraPay/run.sh stop' EXIT
+stubs/IntegraPay/run.sh start
 
 dotnet test LansaLor.sln

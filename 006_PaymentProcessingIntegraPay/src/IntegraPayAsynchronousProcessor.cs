@@ -40,13 +40,13 @@ namespace PaymentProcessing.IntegraPay
 
         /// <summary>
         /// Sends the transaction id and status code back to the gateway so the status change is
-        /// acknowledged; the call is not awaited or checked for a result.
+        /// acknowledged; the reply is not checked for a result.
         /// </summary>
         public async Task AcknowledgeStatusUpdateAsync(int transactionId, string statusCode)
         {
             StatusAcknowledge data = new StatusAcknowledge { TransactionId = transactionId, StatusCode = statusCode };
             var service = await _GetServiceAsync();
-            service.AcknowledgeStatusChange(data);
+            await service.AcknowledgeStatusChange(data);
         }
 
 

@@ -48,7 +48,7 @@ namespace PaymentProcessing.IntegraPay
 
         /// <summary>
         /// Reads the vault result for the page token from pre-capture; a cancelled entry returns
-        /// failure with no card details.
+        /// a user cancel with no card details.
         /// </summary>
         public override CaptureResult Capture(string responseText = null)
         {
@@ -56,19 +56,20 @@ namespace PaymentProcessing.IntegraPay
 
             if (r.SaveResultDescription == "CANCELLED")
             {
-                return new CaptureResult(false) { IsSuccess = false };
+                return new CaptureResult(true);
             }
 
             CaptureResult result = new CaptureResult(false)
             {
                 IsSuccess = r.Result == "OK",
                 Message = r.ErrorMessage,
+                PaymentType = PaymentType.CreditCard,
                 Paymethod_Token = Token.ToString(),
                 AccountName = r.CreditCardName,
-                LastFourDigits = r.CreditCardNumberMasked.Substring(r.CreditCardNumberMasked.Length - 4),
+                LastFourDigits = r.CreditCardNumberMasked?.Substring(r.CreditCardNumberMasked.Length - 4),
                 CardType = r.CreditCardType,
-                ExpirationMonth = r.CreditCardExpiry.Substring(r.CreditCardExpiry.Length - 2),
-                ExpirationYear = r.CreditCardExpiry.Substring(2, 2)
+                ExpirationMonth = r.CreditCardExpiry?.Substring(r.CreditCardExpiry.Length - 2),
+                ExpirationYear = r.CreditCardExpiry?.Substring(2, 2)
             };
 
             // The page token is cleared so the same vault entry is not read twice.
