@@ -80,7 +80,7 @@ def new_card(number, expiry, name):
 
 def add_transaction(biz, payer, reference, amount, method, description, status, rejection=0, status_text=None):
     """Records a processed transaction and a status update for its status."""
-    if any(t["biz"] == biz and t["reference"] == reference for t in transactions):
+    if taken(biz, reference):
         raise Fault("DuplicateTransactionFault", "Transaction %s already exists" % reference)
     t = {"id": len(transactions) + 1, "biz": biz, "payer": payer, "reference": reference, "amount": amount,
          "method": method, "description": description or "", "time": datetime.now().replace(microsecond=0),
@@ -88,6 +88,10 @@ def add_transaction(biz, payer, reference, amount, method, description, status, 
     transactions.append(t)
     set_status(t, status, rejection, status_text)
     return t
+
+
+def taken(biz, reference):
+    return any(x["biz"] == biz and x["reference"] == reference for x in transactions + schedules)
 
 
 def set_status(t, status, rejection=0, text=None):
@@ -302,6 +306,8 @@ def rest(method, path, headers, body):
                          "processedAmount": float(amount) if t["status"] == "S" else 0}
     except Fault as f:
         return 409, {"message": str(f)}
+    if taken(biz, reference):
+        return 409, {"message": "Transaction %s already exists" % reference}
     schedule = {"id": str(uuid.uuid4()), "biz": biz, "payer": m.group(1), "reference": reference, "amount": amount,
                 "date": get(body, "date") or date.today().isoformat(), "description": get(body, "description")}
     schedules.append(schedule)
