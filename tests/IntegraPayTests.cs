@@ -21,7 +21,7 @@ public class IntegraPayTests
     [Fact]
     public void TokenizeReportsGatewayFailureAsFailedResult()
     {
-        // No PayLink endpoint is configured for the test host, so the payer cannot be saved.
+        // The card carries no account number, so its details cannot be saved.
         var processor = new IntegraPayProcessor { ProcessorInfo = new ProcessorInfo { Login = "biz", SecureKey = "key" } };
         var info = new TokenizedPaymentInfo { PaymentType = PaymentType.CreditCard, AccountName = "Jo Smith" };
 
