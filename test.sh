@@ -12,6 +12,10 @@ if [ ${#need[@]} -gt 0 ]; then
     apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 
+# One run at a time on this machine: the stand-ins listen on fixed local ports.
+exec 9>/tmp/lansalor-test.lock
+flock 9
+
 # The SQL Server stand-in (stubs/SqlServer), with fresh demo data for each run.
 export SQLSTANDIN_PGDATA=${SQLSTANDIN_PGDATA:-/tmp/lansalor-test-pg}
 stubs/SqlServer/run.sh reset
