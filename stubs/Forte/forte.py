@@ -16,7 +16,7 @@
 #                          "amount"} opens a dispute (status documents_needed, due in 10 days) on a transaction.
 #   /_standin/card-update  {"paymethod_token", and "expire_month"/"expire_year", "account_number" or "closed": true}
 #                          is the account updater's news for a card (skipped when its updater is suppressed).
-import base64, hmac, json, os, random, re, sys, threading, uuid
+import base64, copy, hmac, json, os, random, re, sys, threading, uuid
 from datetime import date, datetime, timedelta
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import unquote_plus, urlsplit
@@ -213,7 +213,7 @@ def charge(org, loc, b):
         if amount > round(orig['authorization_amount'] - done, 2):
             raise Fault(400, 'REVERSE AMOUNT EXCEEDS ORIGINAL', 'U86')
         t['original_transaction_id'] = orig['transaction_id']
-        t.update({k: orig.get(k) for k in ('paymethod_token', 'customer_token', 'customer_id', 'card', 'echeck')})
+        t.update({k: copy.deepcopy(orig.get(k)) for k in ('paymethod_token', 'customer_token', 'customer_id', 'card', 'echeck')})
     elif action in ('sale', 'authorize', 'credit'):
         if b.get('paymethod_token'):
             pm = get('paymethods', b['paymethod_token'], org, loc)
@@ -221,7 +221,7 @@ def charge(org, loc, b):
                 raise Fault(400, 'ACCOUNT CLOSED', 'U02', 'D')
             if pm.get('card'):
                 set_expiry({}, pm['card']['expire_month'], pm['card']['expire_year'])
-            t.update({k: pm.get(k) for k in ('paymethod_token', 'customer_token', 'customer_id', 'card', 'echeck')})
+            t.update({k: copy.deepcopy(pm.get(k)) for k in ('paymethod_token', 'customer_token', 'customer_id', 'card', 'echeck')})
         elif (b.get('card') or {}).get('account_number'):
             t['card'] = new_card(b['card'])
         elif (b.get('echeck') or {}).get('account_number'):
