@@ -16,12 +16,16 @@ if [ ${#need[@]} -gt 0 ]; then
     apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 
+# One run at a time on this machine: the stand-ins listen on fixed local ports.
+exec 9>/tmp/lansalor-test.lock
+flock 9
+
 # The SQL Server stand-in (stubs/SqlServer), with fresh demo data for each run.
 export SQLSTANDIN_PGDATA=${SQLSTANDIN_PGDATA:-/tmp/lansalor-test-pg}
 stubs/SqlServer/run.sh reset
 trap './start.sh stop' EXIT
 
-# The portal is started (./start.sh) for its HTTP tests (tests/PortalHttpTests.cs).
+# ./start.sh starts the other stand-ins (stubs/*/run.sh) and the portal, for its HTTP tests (tests/PortalHttpTests.cs).
 dotnet build LansaLor.sln
 ./start.sh start
 dotnet test LansaLor.sln --no-build
