@@ -77,7 +77,6 @@ start() {
         say "starting $(basename "$(dirname "$s")") stand-in"
         "$s" start || { say "$s start failed"; exit 1; }
     done
-    [ -x "$ROOT/stubs/SqlServer/run.sh" ] || say "no stubs/SqlServer/run.sh: the database stand-in is not started"
 
     if ! alive "$STATE/smtp.pid"; then
         say "starting SMTP sink on 127.0.0.1:$SMTP_PORT (mail in $STATE/mail/new)"
@@ -114,11 +113,6 @@ start() {
 }
 
 stop() {
-    if alive "$STATE/nginx.pid"; then
-        nginx -p "$ROOT/run/" -c "$ROOT/run/nginx.conf" -s quit
-        sleep 1
-        say "stopped nginx"
-    fi
     stop_pid nginx
     stop_pid fastcgi
     stop_pid smtp
