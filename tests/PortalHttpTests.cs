@@ -114,7 +114,7 @@ namespace Tests
         }
 
         /// <summary>Keeps the cookies between requests and follows no redirect, so each step's answer can be checked.</summary>
-        class Browser
+        internal class Browser
         {
             readonly CookieContainer _Cookies = new CookieContainer();
             public int Status;

@@ -81,7 +81,7 @@ namespace LansaLor
                  Bucket_5,
                  Bal_Current + Bucket_1 + Bucket_2 + Bucket_3 + Bucket_4 + Bucket_5 AS Total,
                  (Bal_Unap_Credit + Bal_Unap_Cash + Bal_Advance_Dep) * -1 AS Credits,
-                 Bal_Current + Bucket_1 + Bucket_2 + Bucket_3 + Bucket_4 + Bucket_5 - Bal_Unap_Credit - Bal_Unap_Cash + Bal_Advance_Dep AS NetDue,
+                 Bal_Current + Bucket_1 + Bucket_2 + Bucket_3 + Bucket_4 + Bucket_5 - Bal_Unap_Credit - Bal_Unap_Cash - Bal_Advance_Dep AS NetDue,
                  ca.Date_Last_Aged
                  FROM AR_Customer_Aging ca
                  INNER JOIN AR_Customer c ON (ca.Customer_Id = c.Customer_Id)

@@ -262,6 +262,7 @@ class Session
     public long TranId;
     public int TranCount;
     public bool NoCount;
+    public List<object[]> Capture; // rows of INSERT ... EXEC, instead of a result set
 
     public Session(TcpClient c) { _Client = c; _S = c.GetStream(); W = new BinaryWriter(Out, Encoding.Unicode); }
 

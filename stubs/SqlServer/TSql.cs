@@ -147,6 +147,15 @@ class Exec
                 S.Done(_Done, 1, 0, 0);
                 break;
             case SelectStatement sel: Select(sel); break;
+            case DeclareTableVariableStatement tv:
+                // A table variable is a temporary table named after it, made afresh for each batch.
+                var name = Rw.Q(tv.Body.VariableName.Value);
+                S.Sql($"DROP TABLE IF EXISTS pg_temp.{name}");
+                S.Sql($"CREATE TEMP TABLE {name} ({string.Join(", ", tv.Body.Definition.ColumnDefinitions.Select(c => Rw.Render(this, c, out _)))})");
+                break;
+            case InsertStatement { InsertSpecification: { InsertSource: ExecuteInsertSource src } spec }:
+                InsertExec(spec, src);
+                break;
             default:
                 {
                     var sql = Rw.Render(this, st, out var rw);
@@ -170,8 +179,33 @@ class Exec
                 for (int i = 0; i < rw.SetVars.Count; i++) Set(rw.SetVars[i], rows[^1][i]);
             return;
         }
+        if (S.Capture != null)
+        {
+            S.Capture.AddRange(rows);
+            return;
+        }
         S.Result(cols, rows);
         S.Done(_Done, (ushort)(S.NoCount ? 1 : 0x11), 0xC1, rows.Count);
+    }
+
+    /// <summary>INSERT [INTO] target [(columns)] EXEC proc: the procedure's rows go into the target.</summary>
+    void InsertExec(InsertSpecification spec, ExecuteInsertSource src)
+    {
+        var rows = new List<object[]>();
+        var keep = S.Capture;
+        S.Capture = rows;
+        try { Execute(src.Execute); }
+        finally { S.Capture = keep; }
+        var target = spec.Target is VariableTableReference tv ? Rw.Q(tv.Variable.Name) : Rw.Render(this, spec.Target, out _);
+        var cols = spec.Columns.Count == 0 ? "" : " (" + string.Join(", ", spec.Columns.Select(c => Rw.Render(this, c, out _))) + ")";
+        foreach (var row in rows)
+        {
+            using var c = new NpgsqlCommand($"INSERT INTO {target}{cols} VALUES ({string.Join(", ", row.Select((_, i) => "$" + (i + 1)))})", S.Pg);
+            foreach (var v in row) c.Parameters.Add(new NpgsqlParameter { Value = v ?? DBNull.Value });
+            c.ExecuteNonQuery();
+        }
+        RowCount = rows.Count;
+        S.Done(_Done, (ushort)(S.NoCount ? 1 : 0x11), 0xC3, RowCount);
     }
 
     void Execute(ExecuteSpecification spec)
@@ -361,7 +395,7 @@ class Rw : TSqlFragmentVisitor
 
     void Replace(TSqlFragment f, string s) => Replace(f.FirstTokenIndex, f.LastTokenIndex, s);
     void Append(int i, string s) => Post[i] = Post.GetValueOrDefault(i) + s;
-    static string Q(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
+    public static string Q(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
 
     string Param(object v)
     {
@@ -376,6 +410,13 @@ class Rw : TSqlFragmentVisitor
     }
 
     public override void ExplicitVisit(VariableReference node) => Txt[node.FirstTokenIndex] = Param(X.Get(node.Name));
+
+    // A table variable stands for the temporary table of its name.
+    public override void ExplicitVisit(VariableTableReference node)
+    {
+        Txt[node.Variable.FirstTokenIndex] = Q(node.Variable.Name);
+        node.Alias?.Accept(this);
+    }
 
     public override void ExplicitVisit(GlobalVariableExpression node) =>
         Txt[node.FirstTokenIndex] = node.Name.ToUpperInvariant() switch

@@ -1074,10 +1074,12 @@ ORDER BY cu.Customer_Number, ii.Customer_Site_Id, ii.Is_Part, ii.Item_Descriptio
             Database.GetConnMain().ExecuteCommandWhileOpen(CommandType.Text, new[] { Database.SetParam("Invoice_Id", invoiceId, ParameterDirection.Input, 0) },
                 cmd =>
                 {
-                    // item_range here holds the item code, not a date range, even though the
-                    // column name matches the summary view.
+                    // item_range is the service period, as in the summary view: the date range of a
+                    // full-period item, else the prorated label.
                     cmd.CommandText = @"SELECT cu.Customer_Number AS customer_number, st.Business_Name AS site_name, sy.Alarm_Account AS system_number,
-ait.item_code as item_range, ait.Description AS item_description, itm.Rate AS item_rate,
+CASE WHEN DAY(itm.Service_Start_Date) = 1 AND DAY(DATEADD(d,1,itm.Service_End_Date))=1 THEN
+CONVERT(CHAR(10), itm.Service_Start_Date, 101) + ' - ' + CONVERT(CHAR(10), itm.Service_End_Date, 101)
+ELSE 'PRORATED CHARGES/CREDITS' END as item_range, ait.Description AS item_description, itm.Rate AS item_rate,
 itm.Quantity AS item_qty, itm.Amount AS item_amount, itm.Service_Start_Date, itm.Service_End_Date
 FROM AR_Invoice_Item itm
 INNER JOIN AR_Item ait ON ait.Item_Id = itm.Item_Id

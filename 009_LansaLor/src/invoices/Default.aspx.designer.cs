@@ -5,6 +5,7 @@ namespace LansaLor.invoices
         protected global::System.Web.UI.WebControls.Label radgrid_invoices_label;
         protected global::Telerik.Web.UI.RadGrid RadGridOpenInvoices;
         protected global::Telerik.Web.UI.RadGrid RadGridPaidInvoices;
+        protected global::System.Web.UI.WebControls.HiddenField SelectedInvoices;
         protected global::System.Web.UI.WebControls.Button PaySelectedInvoicesButton;
     }
 }

@@ -31,6 +31,7 @@ namespace LansaLor.invoices
         protected global::System.Web.UI.WebControls.Label InvoiceRemitToAddress1;
         protected global::System.Web.UI.WebControls.Label InvoiceRemitToAddress2;
         protected global::System.Web.UI.WebControls.Label InvoiceRemitToAddress3;
+        protected global::System.Web.UI.WebControls.TableCell AmountDueField;
         protected global::System.Web.UI.WebControls.Label NetDueField;
         protected global::System.Web.UI.WebControls.Label BillCustomerNameField;
         protected global::System.Web.UI.WebControls.Label BillCustomerNumberField;

@@ -208,6 +208,8 @@ namespace LansaLor.invoices
         private void _WriteTotalRow(decimal total)
         {
             var tr = new TableRow();
+            tr.Cells.Add(new TableCell { Text = "Total:", ColumnSpan = 4, Font = { Bold = true } });
+            tr.Cells.Add(new TableCell { Text = total.ToString("C2"), Font = { Bold = true } });
 
             MasterAccountBilling.Rows.Add(tr);
         }

@@ -152,11 +152,11 @@ namespace LansaLor.invoices
             tr.Cells.Add(tc);
 
             //write amount
-            tc = new TableCell {HorizontalAlign = HorizontalAlign.Right};
             var amount = reader[7] ?? "";
             tc = string.IsNullOrEmpty(amount.ToString())
                         ? new TableCell {Text = amount.ToString()}
                         : new TableCell {Text = ((decimal) amount).ToString("F2")};
+            tc.HorizontalAlign = HorizontalAlign.Right;
 
             tr.Cells.Add(tc);
             MasterAccountBillingDetails.Rows.Add(tr);

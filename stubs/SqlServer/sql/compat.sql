@@ -22,6 +22,14 @@ CREATE FUNCTION ts_add(timestamp, integer) RETURNS timestamp IMMUTABLE LANGUAGE 
 CREATE FUNCTION ts_sub(timestamp, integer) RETURNS timestamp IMMUTABLE LANGUAGE sql AS 'SELECT $1 - $2 * interval ''1 day''';
 CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = integer, FUNCTION = ts_add);
 CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = integer, FUNCTION = ts_sub);
+-- A string compared with a number is converted to the number (Invoice_Number = @number).
+CREATE FUNCTION text_eq_int(text, integer) RETURNS boolean IMMUTABLE LANGUAGE sql AS 'SELECT CAST($1 AS integer) = $2';
+CREATE OPERATOR = (LEFTARG = text, RIGHTARG = integer, FUNCTION = text_eq_int);
+-- A date compared with a number compares with that many days after 1900-01-01 (Cycle_End_Date < 0.0).
+CREATE FUNCTION ts_lt_num(timestamp, numeric) RETURNS boolean IMMUTABLE LANGUAGE sql AS 'SELECT $1 < timestamp ''1900-01-01'' + $2 * interval ''1 day''';
+CREATE FUNCTION ts_gt_num(timestamp, numeric) RETURNS boolean IMMUTABLE LANGUAGE sql AS 'SELECT $1 > timestamp ''1900-01-01'' + $2 * interval ''1 day''';
+CREATE OPERATOR < (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = ts_lt_num);
+CREATE OPERATOR > (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = ts_gt_num);
 -- bit columns compare with and take 0 and 1.
 CREATE FUNCTION bit_eq(boolean, integer) RETURNS boolean IMMUTABLE LANGUAGE sql AS 'SELECT $1 = ($2 <> 0)';
 CREATE FUNCTION bit_ne(boolean, integer) RETURNS boolean IMMUTABLE LANGUAGE sql AS 'SELECT $1 <> ($2 <> 0)';
