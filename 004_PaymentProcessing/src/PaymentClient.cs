@@ -468,7 +468,7 @@ namespace PaymentProcessing
                         // A reference that is null or not an integer becomes
                         // ArgumentOutOfRangeException rather than a parse error.
                         var invnum = int.Parse(reference);
-                        var iref = new InvoicePayment { InvoiceNumber = invnum, InvoiceAmount = amount };
+                        var iref = new InvoicePayment { InvoiceNumber = invnum, PaymentAmount = amount };
                         reflist.Add(iref);
                     }
                     catch (Exception ex) { throw new ArgumentOutOfRangeException("reference", ex); }
@@ -514,7 +514,7 @@ namespace PaymentProcessing
                 var invoice = new InvoicePayment
                 {
                     InvoiceNumber = trans.InvoiceNumber,
-                    InvoiceAmount = trans.Amount,
+                    PaymentAmount = trans.Amount,
                 };
                 invoiceList.Add(invoice);
 

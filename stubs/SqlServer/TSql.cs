@@ -363,11 +363,13 @@ class Rw : TSqlFragmentVisitor
     void Append(int i, string s) => Post[i] = Post.GetValueOrDefault(i) + s;
     static string Q(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
 
-    string Param(object v)
+    string Param(object v, string type = null)
     {
         var p = new NpgsqlParameter { Value = v ?? DBNull.Value };
         switch (v)
         {
+            // A NULL variable keeps its declared type, so that PostgreSQL can type "@v IS NULL".
+            case null when type != null: p.NpgsqlDbType = NullTypes.GetValueOrDefault(type, NpgsqlDbType.Text); break;
             case null: case string: p.NpgsqlDbType = NpgsqlDbType.Unknown; break;
             case DateTime d: p.Value = DateTime.SpecifyKind(d, DateTimeKind.Unspecified); p.NpgsqlDbType = NpgsqlDbType.Timestamp; break;
         }
@@ -375,7 +377,17 @@ class Rw : TSqlFragmentVisitor
         return "$" + Ps.Count;
     }
 
-    public override void ExplicitVisit(VariableReference node) => Txt[node.FirstTokenIndex] = Param(X.Get(node.Name));
+    static readonly Dictionary<string, NpgsqlDbType> NullTypes = new()
+    {
+        ["int"] = NpgsqlDbType.Integer, ["smallint"] = NpgsqlDbType.Integer, ["tinyint"] = NpgsqlDbType.Integer, ["bigint"] = NpgsqlDbType.Bigint,
+        ["bit"] = NpgsqlDbType.Boolean, ["decimal"] = NpgsqlDbType.Numeric, ["numeric"] = NpgsqlDbType.Numeric, ["money"] = NpgsqlDbType.Numeric,
+        ["smallmoney"] = NpgsqlDbType.Numeric, ["float"] = NpgsqlDbType.Double, ["real"] = NpgsqlDbType.Double, ["datetime"] = NpgsqlDbType.Timestamp,
+        ["smalldatetime"] = NpgsqlDbType.Timestamp, ["datetime2"] = NpgsqlDbType.Timestamp, ["date"] = NpgsqlDbType.Date,
+        ["uniqueidentifier"] = NpgsqlDbType.Uuid, ["varbinary"] = NpgsqlDbType.Bytea, ["binary"] = NpgsqlDbType.Bytea, ["image"] = NpgsqlDbType.Bytea
+    };
+
+    public override void ExplicitVisit(VariableReference node) =>
+        Txt[node.FirstTokenIndex] = X.V.TryGetValue(node.Name, out var v) ? Param(v.Value, v.Type) : Param(X.Get(node.Name));
 
     public override void ExplicitVisit(GlobalVariableExpression node) =>
         Txt[node.FirstTokenIndex] = node.Name.ToUpperInvariant() switch

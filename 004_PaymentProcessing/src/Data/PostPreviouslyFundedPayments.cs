@@ -232,7 +232,7 @@ namespace PaymentProcessing.Data
                 //Update collection event
                 var newEvent = new CollectionEvent()
                 {
-                    CustomerNumber = transaction.CustomerName,
+                    CustomerNumber = transaction.CustomerNumber,
                     CollectionStatusCode = "N/A",
                     CollectionActivityCode = "Posted Payment",
                     CollectionActivityId = 7,

@@ -9,9 +9,9 @@ namespace PaymentProcessing.Extensions
         /// <summary>
         /// Converts a boolean true/false to 'Y' or 'N'.
         /// </summary>
-        public static char ToYN(this bool a)
+        public static string ToYN(this bool a)
         {
-            return a ? 'Y' : 'N';
+            return a ? "Y" : "N";
         }
 
         /// <summary>

@@ -282,9 +282,9 @@ namespace PaymentProcessing.Data.Payments
                 cmd.CommandTimeout = 0;
 
                 cmd.Parameters.AddWithValue("@ach_id", achId);
-                // The char is passed as a single-character value. Callers that only hold a string
+                // The char is passed as a one-character string. Callers that only hold a string
                 // type use its first character.
-                cmd.Parameters.AddWithValue("@response_type", responseType);
+                cmd.Parameters.AddWithValue("@response_type", responseType.ToString());
                 cmd.Parameters.AddWithValue("@response_code", responseCode);
                 // Booleans are stored as Y/N flags through the ToYN extension, matching the GetYN
                 // reads in Refresh.
@@ -309,7 +309,7 @@ namespace PaymentProcessing.Data.Payments
                 cmd.CommandTimeout = 0;
 
                 cmd.Parameters.AddWithValue("@ach_id", achId);
-                cmd.Parameters.AddWithValue("@response_type", responseType);
+                cmd.Parameters.AddWithValue("@response_type", responseType.ToString());
                 cmd.Parameters.AddWithValue("@response_code", responseCode);
                 cmd.Parameters.AddWithValue("@readytopost", readyToPost.ToYN());
                 cmd.Parameters.AddWithValue("@authcode", authCode);
@@ -345,7 +345,7 @@ namespace PaymentProcessing.Data.Payments
                 // type: the 'as' cast gives null for a mismatch, and the first member access then
                 // throws a NullReferenceException.
                 cmd.Parameters.AddWithValue("@credit_card", item.CreditCard.ToYN());
-                cmd.Parameters.AddWithValue("@type_uaim", (char) item.TypeUIAM);
+                cmd.Parameters.AddWithValue("@type_uaim", ((char) item.TypeUIAM).ToString());
                 cmd.Parameters.AddWithValue("@misc_account_code", item.MiscellaneousAccount ?? string.Empty);
                 cmd.Parameters.AddWithValue("@amount", item.Amount);
                 cmd.Parameters.AddWithValue("@submitted", item.Submitted.ToYN());
@@ -454,7 +454,7 @@ namespace PaymentProcessing.Data.Payments
                 cmd.Parameters.AddWithValue("@customer_number", item.CustomerNumber);
                 cmd.Parameters.AddWithValue("@description", item.Description ?? string.Empty);
                 cmd.Parameters.AddWithValue("@credit_card", item.CreditCard.ToYN());
-                cmd.Parameters.AddWithValue("@type_uaim", (char) item.TypeUIAM);
+                cmd.Parameters.AddWithValue("@type_uaim", ((char) item.TypeUIAM).ToString());
                 cmd.Parameters.AddWithValue("@misc_account_code", item.MiscellaneousAccount);
                 cmd.Parameters.AddWithValue("@amount", item.Amount);
                 cmd.Parameters.AddWithValue("@submitted", item.Submitted.ToYN());

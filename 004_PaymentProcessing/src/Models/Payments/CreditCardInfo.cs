@@ -9,8 +9,6 @@ namespace PaymentProcessing.Models.Payments
     {
         public override PaymentType PaymentType => PaymentType.CreditCard;
 
-        public string PostalCode { get; set; }
-
         public override bool IsCreditCard => true;
 
         protected override void OnClear()

@@ -76,7 +76,7 @@ namespace PaymentProcessing.Models.Payments
         public string SecurityCode { get; set; }
         public string CardType { get; set; }
         public string Address { get; set; }
-        string IPaymentInfo.PostalCode { get; set; }
+        public string PostalCode { get; set; }
         public bool IsCommercial { get; set; }
         public string ProcurementCode { get; set; }
         public string OrderNumber { get; set; }
