@@ -162,5 +162,75 @@ namespace Tests
             Assert.Equal(100m, NetDue(200004));
             Assert.Equal(-100m, Sql("SELECT c.Amount FROM AR_ACH a JOIN AR_Deposit_Check c ON c.Deposit_Check_Id = a.ZDeposit_Check_Id WHERE a.ACH_Id = @p0", trans.Id));
         }
+        // L2 Transaction queue
+
+        /// <summary>A READY card payment of the invoice in the queue, as the back office enters it.</summary>
+        private AchTransaction Queue(int invoice, decimal amount)
+        {
+            var trans = new Transaction { PaymentInfo = AddCard(), CustomerNumber = Customer, Amount = amount, TypeUIAM = DetailType.Invoice, InvoiceNumber = invoice, Description = "Queued" };
+            var handler = new TransactionHandler(Cs);
+            handler.Add(trans);
+            handler.AddAchInvoice(trans.Id, invoice, amount);
+            return new ACHTransactionHandler(Cs).GetTransaction(trans.Id);
+        }
+
+        private static object Status(AchTransaction ach) => Sql("SELECT Trans_Status + ' ' + Posted FROM AR_ACH WHERE ACH_Id = @p0", ach.AchId);
+
+        [Fact]
+        public void QueuedPaymentIsSubmittedToTheGatewayAndPosted_ThenVoidedAndReversed()
+        {
+            var ach = Queue(200005, 100m);
+            Assert.Equal("READY N", Status(ach));
+            var controller = new TransactionController(Cs, "PAYTEST", 0);
+
+            var result = controller.SubmitTransaction(ach);
+
+            Assert.False(result.HasProblems, result.ToString());
+            Assert.Equal("APPROVED Y", Status(ach));
+            Assert.Equal(0m, NetDue(200005));
+
+            result = controller.VoidTransaction(ach);
+
+            Assert.False(result.HasProblems, result.ToString());
+            Assert.Equal("VOIDED N", Status(ach));
+            Assert.Equal(100m, NetDue(200005));
+        }
+
+        [Fact]
+        public void ReadyPaymentIsVoidedAndLetsGoOfItsInvoice()
+        {
+            var ach = Queue(200006, 100m);
+            Assert.Equal("Y", Sql("SELECT Has_Pending_EFT FROM AR_Invoice WHERE Invoice_Number = 200006"));
+
+            var result = new TransactionController(Cs, "PAYTEST", 0).VoidTransaction(ach);
+
+            Assert.False(result.HasProblems, result.ToString());
+            Assert.Equal("VOIDED N", Status(ach));
+            Assert.Equal("N", Sql("SELECT Has_Pending_EFT FROM AR_Invoice WHERE Invoice_Number = 200006"));
+            Assert.Equal(0, Sql("SELECT COUNT(*) FROM AR_ACH_Invoice WHERE ACH_Id = @p0", ach.AchId));
+        }
+
+        [Fact]
+        public void FundingPostsThePaymentAsSettled()
+        {
+            var ach = Queue(200007, 40m);
+
+            var result = new TransactionController(Cs, "PAYTEST", 0).FundTransaction(ach);
+
+            Assert.False(result.HasProblems, result.ToString());
+            Assert.Equal("SETTLED Y", Status(ach));
+            Assert.Equal(60m, NetDue(200007));
+        }
+
+        [Fact]
+        public void SettlingAnOrphanPostsIt()
+        {
+            var ach = Queue(200007, 10m);
+
+            var result = new TransactionController(Cs, "PAYTEST", 0).SettleOrphanedTransaction(ach);
+
+            Assert.False(result.HasProblems, result.ToString());
+            Assert.Equal("READY Y", Status(ach));
+        }
     }
 }

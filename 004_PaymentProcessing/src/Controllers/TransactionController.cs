@@ -639,13 +639,12 @@ namespace PaymentProcessing.Controllers
                         switch (type)
                         {
                             case ProcessorType.CAM:
-                                // The two processors take different values for the void: CAM uses
-                                // the reference and authorization code, while Forte uses the token
-                                // and the reference.
+                                // Both processors void by the transaction reference and the
+                                // authorization code.
                                 transactionResult = processor.VoidTransaction(transaction.TransactionReference, transaction.AuthorizationCode);
                                 break;
                             case ProcessorType.Forte:
-                                transactionResult = processor.VoidTransaction(transaction.AchToken, transaction.TransactionReference);
+                                transactionResult = processor.VoidTransaction(transaction.TransactionReference, transaction.AuthorizationCode);
                                 break;
 
                             case ProcessorType.Multiple:
@@ -722,11 +721,12 @@ namespace PaymentProcessing.Controllers
         }
 
         /// <summary>
-        /// Posts an orphaned payment without changing its stored status; it returns null when
-        /// posting succeeds.
+        /// Posts an orphaned payment without changing its stored status; the result carries the
+        /// posting's problems.
         /// </summary>
         public ProcessResult SettleOrphanedTransaction(AchTransaction transaction)
         {
+            _result = new ProcessResult();
             var postResult = PostTransaction(transaction);
 
             if (postResult.HasProblems)
@@ -735,7 +735,7 @@ namespace PaymentProcessing.Controllers
                 return _result;
             }
 
-            return null;
+            return _result;
         }
 
         private void _QualelixLogVoidTransaction(ProcessorType type, AchTransaction transaction, DateTime voidDate, ProcessResult result)
@@ -888,6 +888,11 @@ namespace PaymentProcessing.Controllers
                         Action = "sale",
                         PaymentInfo = info,
                         AuthorizationAmount = transaction.InvoiceAmount,
+                        BillingAddrInfo = new BillingAddress()
+                        {
+                            FirstName = transaction.NameOnCreditCard,
+                            LastName = transaction.NameOnCreditCard
+                        },
                         TransactionDate = DateTime.Now,
                         AuditUser = "QualelixPaymentProcessing",
                         TransactionReference = Guid.NewGuid().ToString("D")
@@ -898,8 +903,8 @@ namespace PaymentProcessing.Controllers
         }
 
         /// <summary>
-        /// Forte is given only the stored token, while CAM also gets the account or card details;
-        /// the result is null for other processors.
+        /// Forte is given the stored token (with the card's name, expiry and type for a card), while
+        /// CAM also gets the account or card number; the result is null for other processors.
         /// </summary>
         private IPaymentInfo _GetPaymentInfo(ProcessorType type, PaymentType paymentType, AchTransaction transaction)
         {
@@ -941,6 +946,10 @@ namespace PaymentProcessing.Controllers
                         case PaymentType.CreditCard:
                             return new CreditCardInfo()
                             {
+                                AccountName = transaction.NameOnCreditCard,
+                                ExpirationMonth = transaction.CreditCardExpirationMonth,
+                                ExpirationYear = transaction.CreditCardExpirationYear,
+                                CardType = transaction.CardType,
                                 Token = transaction.AchToken
                             };
                     }

@@ -536,3 +536,30 @@ BEGIN
     SET @credit_detail_id = SCOPE_IDENTITY()
 END
 GO
+
+-- The transaction queue (TransactionController): a record lock per table and code, held until released;
+-- 0 when another holds it.
+CREATE PROCEDURE SEFT_LockTable_Acquire @tableName varchar(60), @code varchar(60), @userCode varchar(30), @lockTime datetime,
+    @form varchar(60) = '', @description varchar(100) = '', @tableOrProc varchar(1) = 'T', @applicationId varchar(10) = '', @lockTableId int OUTPUT
+AS
+BEGIN
+    IF EXISTS (SELECT 1 FROM SS_Lock_Table WHERE Table_Name = @tableName AND Code = @code)
+    BEGIN
+        SET @lockTableId = 0
+        RETURN 1
+    END
+    INSERT INTO SS_Lock_Table (Table_Name, Code, User_Code, Lock_Time, Form, Description, Table_Or_Proc, Application_Id)
+    VALUES (@tableName, @code, @userCode, @lockTime, @form, @description, @tableOrProc, @applicationId)
+    SET @lockTableId = SCOPE_IDENTITY()
+END
+GO
+
+CREATE PROCEDURE SEFT_LockTable_Release @tableName varchar(60), @code varchar(60)
+AS
+    DELETE FROM SS_Lock_Table WHERE Table_Name = @tableName AND Code = @code
+GO
+
+CREATE PROCEDURE ACH_Invoice_Del @ach_invoice_id int
+AS
+    DELETE FROM AR_ACH_Invoice WHERE ACH_Invoice_Id = @ach_invoice_id
+GO
