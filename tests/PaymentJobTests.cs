@@ -88,6 +88,7 @@ namespace Tests
             _client.DeleteBank(bank.Id);
             Assert.DoesNotContain(_client.GetCustomerCards(Customer), c => c.Id == card.Id);
             Assert.Null(new BankHandler(Cs).Fetch(bank.Id).CustomerNumber);
+            Assert.Equal(Customer, Sql("SELECT MAX(Key_Data) FROM SS_Edit_Log WHERE Comments = 'Deleted Credit Card VISA'"));
         }
 
         [Fact]

@@ -250,12 +250,10 @@ namespace PaymentProcessing.Data.Payments
 
                 conn.Open();
                 cmd.ExecuteNonQuery();
-                // The item is cleared before LogEdit runs, so the log entry is built from whatever
-                // Clear leaves on it.
-                info.Clear();
             }
 
             LogEdit(info, EditType.Delete);
+            info.Clear();
         }
 
         public void Delete(int bankId)

@@ -314,10 +314,10 @@ WHERE cc.ACH_Direct_Token = @token
 
                 conn.Open();
                 cmd.ExecuteNonQuery();
-                info.Clear();
             }
             
             LogEdit(info, Customers.EditType.Delete);
+            info.Clear();
         }
 
         public void Delete(int creditCardId)
