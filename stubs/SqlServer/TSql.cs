@@ -363,13 +363,11 @@ class Rw : TSqlFragmentVisitor
     void Append(int i, string s) => Post[i] = Post.GetValueOrDefault(i) + s;
     static string Q(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
 
-    string Param(object v, string type = null)
+    string Param(object v)
     {
         var p = new NpgsqlParameter { Value = v ?? DBNull.Value };
         switch (v)
         {
-            // A NULL variable keeps its declared type, so that PostgreSQL can type "@v IS NULL".
-            case null when type != null: p.NpgsqlDbType = NullTypes.GetValueOrDefault(type, NpgsqlDbType.Text); break;
             case null: case string: p.NpgsqlDbType = NpgsqlDbType.Unknown; break;
             case DateTime d: p.Value = DateTime.SpecifyKind(d, DateTimeKind.Unspecified); p.NpgsqlDbType = NpgsqlDbType.Timestamp; break;
         }
@@ -377,17 +375,14 @@ class Rw : TSqlFragmentVisitor
         return "$" + Ps.Count;
     }
 
-    static readonly Dictionary<string, NpgsqlDbType> NullTypes = new()
-    {
-        ["int"] = NpgsqlDbType.Integer, ["smallint"] = NpgsqlDbType.Integer, ["tinyint"] = NpgsqlDbType.Integer, ["bigint"] = NpgsqlDbType.Bigint,
-        ["bit"] = NpgsqlDbType.Boolean, ["decimal"] = NpgsqlDbType.Numeric, ["numeric"] = NpgsqlDbType.Numeric, ["money"] = NpgsqlDbType.Numeric,
-        ["smallmoney"] = NpgsqlDbType.Numeric, ["float"] = NpgsqlDbType.Double, ["real"] = NpgsqlDbType.Double, ["datetime"] = NpgsqlDbType.Timestamp,
-        ["smalldatetime"] = NpgsqlDbType.Timestamp, ["datetime2"] = NpgsqlDbType.Timestamp, ["date"] = NpgsqlDbType.Date,
-        ["uniqueidentifier"] = NpgsqlDbType.Uuid, ["varbinary"] = NpgsqlDbType.Bytea, ["binary"] = NpgsqlDbType.Bytea, ["image"] = NpgsqlDbType.Bytea
-    };
+    public override void ExplicitVisit(VariableReference node) => Txt[node.FirstTokenIndex] = Param(X.Get(node.Name));
 
-    public override void ExplicitVisit(VariableReference node) =>
-        Txt[node.FirstTokenIndex] = X.V.TryGetValue(node.Name, out var v) ? Param(v.Value, v.Type) : Param(X.Get(node.Name));
+    // "@v IS NULL" leaves PostgreSQL no type for a NULL parameter; any type will do for the test.
+    public override void ExplicitVisit(BooleanIsNullExpression node)
+    {
+        base.ExplicitVisit(node);
+        if (node.Expression is VariableReference v) Txt[v.FirstTokenIndex] = $"CAST({Txt[v.FirstTokenIndex]} AS text)";
+    }
 
     public override void ExplicitVisit(GlobalVariableExpression node) =>
         Txt[node.FirstTokenIndex] = node.Name.ToUpperInvariant() switch

@@ -1,16 +1,18 @@
 -- Stand-in for SQL Server: demo data for the payment tables. The main branch's merchant is a Forte location on the
--- Forte stand-in (stubs/Forte, 127.0.0.1:8601); card and EFT payment methods; the general ledger accounts and an open
+-- Forte stand-in (stubs/Forte, 127.0.0.1:8601); card and EFT payment methods, and one per card type the portal
+-- offers (its card type list joins AR_Setup_CC.Description to the payment method code); the general ledger accounts and an open
 -- accounting period the postings use; customer C2001 with open invoices and a credit memo for the payment library's
 -- own jobs. The EFT licence flag (SS_Setup_Modules.Use_EFT_API) stays off.
 INSERT INTO AR_Payment_Method (Payment_Method_Id, Payment_Method_Code, Description, Web_Enabled) VALUES
-    (1, '', 'None', 'N'), (2, 'CC', 'Credit card', 'Y'), (3, 'EFT', 'Bank transfer (EFT)', 'Y');
+    (1, '', 'None', 'N'), (2, 'CC', 'Credit card', 'Y'), (3, 'EFT', 'Bank transfer (EFT)', 'Y'),
+    (4, 'Visa', 'Visa', 'Y'), (5, 'MasterCard', 'MasterCard', 'Y'), (6, 'Amex', 'American Express', 'Y'), (7, 'Discover', 'Discover', 'Y');
 INSERT INTO AR_ACH_Direct (ACH_Direct_Id, Merchant_Id, Merchant_Name, Provider_Name, Login, Secure_Key, Organization_Id, Options, Test_Service,
     Batch_Description, CC_Invoice_Msg, ACH_Invoice_Msg, CC_Payment_Method_Id, Payment_Method_Id) VALUES
     (1, '400101', 'Lansa Security Services', 'FORTE', 'lansa-api', 'lansa-key', '400100',
      '{"BaseUrlLive":"http://127.0.0.1:8601/api/v3","BaseUrlTest":"http://127.0.0.1:8601/api/v3","CheckoutUrlLive":"http://127.0.0.1:8601/checkout/v2/js","CheckoutUrlTest":"http://127.0.0.1:8601/checkout/v2/js"}',
      'Y', 'LANSA', 'Card payment', 'EFT payment', 2, 3);
 UPDATE AR_Branch SET ACH_Direct_MerchantId = '400101' WHERE Branch_Id = 1;
-INSERT INTO AR_Setup_CC (Card_ID, Card_Code, Description) VALUES (1, 'VISA', 'Visa'), (2, 'MAST', 'MasterCard'), (3, 'AMER', 'American Express'),
+INSERT INTO AR_Setup_CC (Card_ID, Card_Code, Description) VALUES (1, 'VISA', 'Visa'), (2, 'MAST', 'MasterCard'), (3, 'AMER', 'Amex'),
     (4, 'DISC', 'Discover');
 INSERT INTO AR_Bank (Bank_Id, Code, Description, Routing_Number, Account_Code) VALUES (1, '', 'None', '', '');
 INSERT INTO GL_Accounting_Period (Start_Date, End_Date, Status) VALUES ('2020-01-01', '2099-12-31', 'O');
