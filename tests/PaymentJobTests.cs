@@ -18,7 +18,7 @@ namespace Tests
     /// <summary>
     /// 004's money flow (jobs L2-L4) through its own classes, against the SQL Server stand-in and the Forte stand-in
     /// (both started by test.sh). Customer C2001 of the seeded Forte merchant pays its own seeded invoices
-    /// 200001-200008 (100.00 due on each), one invoice per test.
+    /// 200001-200009 (100.00 due on each), one invoice per test.
     /// </summary>
     public class PaymentJobTests
     {
@@ -226,12 +226,13 @@ namespace Tests
         [Fact]
         public void SettlingAnOrphanPostsIt()
         {
-            var ach = Queue(200007, 10m);
+            var ach = Queue(200009, 10m);
 
             var result = new TransactionController(Cs, "PAYTEST", 0).SettleOrphanedTransaction(ach);
 
             Assert.False(result.HasProblems, result.ToString());
             Assert.Equal("READY Y", Status(ach));
+            Assert.Equal(90m, NetDue(200009));
         }
     }
 }

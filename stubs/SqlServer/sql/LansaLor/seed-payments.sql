@@ -40,7 +40,7 @@ INSERT INTO AR_Customer_Site (Customer_Site_Id, Customer_Id, Customer_Bill_Id, S
     (10, 10, 10, 'S1', 'Northside Office', '9 North Rd', 'Chatswood', 'NSW');
 INSERT INTO AR_Invoice (Invoice_Id, Invoice_Number, Customer_Id, Customer_Bill_Id, Invoice_Date, Aging_Date, Posting_Date, Amount, Net_Due, Memo,
     AR_Account_Id)
-    SELECT 100 + n, 200000 + n, 10, 10, '2026-11-01', '2026-12-01', '2026-11-01', 100, 100, 'November monitoring', 3 FROM generate_series(1, 8) n;
+    SELECT 100 + n, 200000 + n, 10, 10, '2026-11-01', '2026-12-01', '2026-11-01', 100, 100, 'November monitoring', 3 FROM generate_series(1, 9) n;
 INSERT INTO AR_Credit (Credit_Id, Credit_Number, Customer_Id, Description, Credit_Date, Amount, Customer_Site_Id) VALUES
     (10, 300001, 10, 'Overpayment credit', '2026-11-15', 50, 10);
 -- Identity columns carry on after the seeded ids.
