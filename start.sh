@@ -5,6 +5,7 @@
 #   fastcgi-mono-server4 serving 009_LansaLor/src on port 9009, and nginx on port 8080 (run/nginx.conf).
 # Usage: ./start.sh start | stop | status        The portal is then at http://127.0.0.1:8080/
 set -u
+exec 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-   # the servers started here must not inherit a caller's lock (test.sh)
 ROOT="$(cd "$(dirname "$0")" && pwd)"
 STATE="$ROOT/run/state"
 SITE="$ROOT/009_LansaLor/src"

@@ -17,8 +17,8 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 
 # One run at a time on this machine: the stand-ins listen on fixed local ports.
-exec 9>/tmp/lansalor-test.lock
-flock 9
+# (flock -o: the lock stays with flock itself, so no server or build node started below inherits it)
+[ -n "${LANSALOR_TEST_LOCKED:-}" ] || exec env LANSALOR_TEST_LOCKED=1 flock -o /tmp/lansalor-test.lock "$0" "$@"
 
 # The SQL Server stand-in (stubs/SqlServer), with fresh demo data for each run.
 export SQLSTANDIN_PGDATA=${SQLSTANDIN_PGDATA:-/tmp/lansalor-test-pg}

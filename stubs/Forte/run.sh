@@ -3,6 +3,7 @@
 # 127.0.0.1:${FORTE_STANDIN_PORT:-8601}. Usage: run.sh start|stop. Its state (state.json), pid and log are in
 # .run/ here; the state outlives a restart.
 set -e
+exec 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-   # the servers started here must not inherit a caller's lock (test.sh)
 here=$(cd "$(dirname "$0")" && pwd)
 run=$here/.run
 port=${FORTE_STANDIN_PORT:-8601}

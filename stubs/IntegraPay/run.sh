@@ -2,6 +2,7 @@
 # Starts and stops the stand-in for the IntegraPay gateway (REST API, PayLink SOAP service and card vault) on
 # 127.0.0.1:${INTEGRAPAY_PORT:-8602}. Usage: run.sh start|stop. Its pid and log are kept in .run/ here.
 set -e
+exec 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-   # the servers started here must not inherit a caller's lock (test.sh)
 here=$(cd "$(dirname "$0")" && pwd)
 run=$here/.run
 port=${INTEGRAPAY_PORT:-8602}

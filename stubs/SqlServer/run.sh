@@ -5,6 +5,7 @@
 # The cluster's files go to $SQLSTANDIN_PGDATA (default .run/pg here; as root, the postgres user must be
 # able to reach that folder, else point it at e.g. /tmp/sqlstandin-pg).
 set -e
+exec 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-   # the servers started here must not inherit a caller's lock (test.sh)
 here=$(cd "$(dirname "$0")" && pwd)
 run=${SQLSTANDIN_RUN:-$here/.run}
 pgbin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
