@@ -418,6 +418,13 @@ class Rw : TSqlFragmentVisitor
         node.Alias?.Accept(this);
     }
 
+    // "@v IS NULL" leaves PostgreSQL no type for a NULL parameter; any type will do for the test.
+    public override void ExplicitVisit(BooleanIsNullExpression node)
+    {
+        base.ExplicitVisit(node);
+        if (node.Expression is VariableReference v) Txt[v.FirstTokenIndex] = $"CAST({Txt[v.FirstTokenIndex]} AS text)";
+    }
+
     public override void ExplicitVisit(GlobalVariableExpression node) =>
         Txt[node.FirstTokenIndex] = node.Name.ToUpperInvariant() switch
         {

@@ -24,13 +24,13 @@ GO
 -- "2 Payment" takes from it); RunningTotal is worked out by the caller.
 CREATE PROCEDURE Customer_Ledger @Customer_Id int
 AS
-    SELECT Trans_Type = '0 Invoice', Trans_Date = i.Invoice_Date, Trans_Description = 'Invoice ' + i.Invoice_Number + ISNULL(' - ' + i.Memo, ''),
+    SELECT Trans_Type = '0 Invoice', Trans_Date = i.Invoice_Date, Trans_Description = 'Invoice ' + CAST(i.Invoice_Number AS varchar(15)) + ISNULL(' - ' + i.Memo, ''),
         Total = i.Amount, Amount = i.Amount, RunningTotal = 0
     FROM AR_Invoice i
     WHERE i.Customer_Id = @Customer_Id
     UNION ALL
     SELECT '2 Payment', dc.Transaction_Date, ISNULL(pm.Description, 'Payment') + ISNULL(' ' + dc.Check_Number, '') + ' -> '
-        + ISNULL((SELECT MIN(i.Invoice_Number) FROM AR_Deposit_Check_Detail d INNER JOIN AR_Invoice i ON i.Invoice_Id = d.Invoice_Id
+        + ISNULL((SELECT CAST(MIN(i.Invoice_Number) AS varchar(15)) FROM AR_Deposit_Check_Detail d INNER JOIN AR_Invoice i ON i.Invoice_Id = d.Invoice_Id
                   WHERE d.Deposit_Check_Id = dc.Deposit_Check_Id), 'unapplied'),
         dc.Amount, dc.Amount, 0
     FROM AR_Deposit_Check dc

@@ -31,30 +31,28 @@ INSERT INTO AR_Invoice_Item (Invoice_Id, Item_Id, Customer_Site_Id, Customer_Sys
                  ('100004', '1003-01', 2, 'Service call', 20, 20, '2026-12-10', '2026-12-10'),
                  ('100005', '1003-01', 1, 'Monitoring', 50, 50, '2026-12-01', '2026-12-31'),
                  ('100006', '1002-01', 1, 'Monitoring', 60, 60, '2026-11-01', '2026-11-30')) v(inv, alarm, item, descr, rate, amount, start, finish)
-    INNER JOIN AR_Invoice i ON i.Invoice_Number = v.inv
+    INNER JOIN AR_Invoice i ON i.Invoice_Number = CAST(v.inv AS integer)
     INNER JOIN AR_Customer_System s ON s.Alarm_Account = v.alarm;
 UPDATE AR_Invoice i SET Customer_Site_Id = s.Customer_Site_Id, Sub_Customer_Site_Id = s.Customer_Site_Id, Alarm_Account = s.Alarm_Account
     FROM AR_Customer_System s
-    WHERE s.Customer_Id = i.Customer_Id AND i.Customer_Site_Id = 1 AND i.Invoice_Number IN ('100001', '100002', '100003', '100004', '100005', '100006');
-UPDATE AR_Invoice SET Payment_Date = '2026-10-20' WHERE Invoice_Number = '100001';
-UPDATE AR_Invoice SET Payment_Date = '2026-11-20' WHERE Invoice_Number = '100006';
+    WHERE s.Customer_Id = i.Customer_Id AND i.Customer_Site_Id = 1 AND i.Invoice_Number IN (100001, 100002, 100003, 100004, 100005, 100006);
+UPDATE AR_Invoice SET Payment_Date = '2026-10-20' WHERE Invoice_Number = 100001;
+UPDATE AR_Invoice SET Payment_Date = '2026-11-20' WHERE Invoice_Number = 100006;
 
--- Payments applied to invoices: 100001 and 100006 paid in full by check, 100005 part paid by check.
-INSERT INTO AR_Payment_Method (Payment_Method_Code, Description)
-    SELECT v.code, v.descr FROM (VALUES ('Check', 'Check'), ('Credit Memo', 'Credit memo')) v(code, descr)
-    WHERE NOT EXISTS (SELECT 1 FROM AR_Payment_Method m WHERE m.Payment_Method_Code = v.code);
-WITH paid AS (
-    INSERT INTO AR_Deposit_Check (Customer_Id, Transaction_Date, Amount, Check_Number, Payment_Method_Id)
-    SELECT i.Customer_Id, v.paid::timestamp, v.amount, v.checkno, (SELECT MIN(Payment_Method_Id) FROM AR_Payment_Method WHERE Payment_Method_Code = 'Check')
-    FROM (VALUES ('100001', '2026-10-20', 110, '1234'), ('100005', '2026-12-05', 20, '2001'), ('100006', '2026-11-20', 66, '1999')) v(inv, paid, amount, checkno)
-    INNER JOIN AR_Invoice i ON i.Invoice_Number = v.inv
-    RETURNING Deposit_Check_Id, Customer_Id, Amount, Check_Number)
-INSERT INTO AR_Deposit_Check_Detail (Deposit_Check_Id, Invoice_Id, Amount)
-    SELECT p.Deposit_Check_Id, i.Invoice_Id, p.Amount FROM paid p
-    INNER JOIN AR_Invoice i ON i.Customer_Id = p.Customer_Id
-        AND i.Invoice_Number = CASE p.Check_Number WHEN '1234' THEN '100001' WHEN '1999' THEN '100006' ELSE '100005' END;
-WITH ach AS (INSERT INTO AR_ACH (Customer_Id, Amount) VALUES (4, 15) RETURNING ACH_Id)
-INSERT INTO AR_ACH_Invoice (ACH_Id, Invoice_Id, Amount) SELECT ach.ACH_Id, i.Invoice_Id, 15 FROM ach, AR_Invoice i WHERE i.Invoice_Number = '100005';
+-- Payments applied to invoices: 100001 and 100006 paid in full by check, 100005 part paid by check with an EFT
+-- pending. Ids from 1001 up: seed-payments.sql, loaded after this file, seeds the low ids of these tables.
+INSERT INTO AR_Payment_Method (Payment_Method_Id, Payment_Method_Code, Description, Web_Enabled) VALUES (1001, 'Check', 'Check', 'N');
+INSERT INTO AR_Deposit_Check (Deposit_Check_Id, Customer_Id, Transaction_Date, Amount, Check_Number, Payment_Method_Id)
+    SELECT 1000 + n, i.Customer_Id, v.paid::timestamp, v.amount, v.checkno, 1001
+    FROM (VALUES (1, 100001, '2026-10-20', 110, '1234'), (2, 100005, '2026-12-05', 20, '2001'), (3, 100006, '2026-11-20', 66, '1999')) v(n, inv, paid, amount, checkno)
+    INNER JOIN AR_Invoice i ON i.Invoice_Number = v.inv;
+INSERT INTO AR_Deposit_Check_Detail (Deposit_Check_Detail_Id, Deposit_Check_Id, Invoice_Id, Amount)
+    SELECT dc.Deposit_Check_Id, dc.Deposit_Check_Id, i.Invoice_Id, dc.Amount FROM AR_Deposit_Check dc
+    INNER JOIN AR_Invoice i ON i.Customer_Id = dc.Customer_Id
+        AND i.Invoice_Number = CASE dc.Check_Number WHEN '1234' THEN 100001 WHEN '1999' THEN 100006 ELSE 100005 END
+    WHERE dc.Deposit_Check_Id > 1000;
+INSERT INTO AR_ACH (ACH_Id, Customer_Id, Amount) VALUES (1001, 4, 15);
+INSERT INTO AR_ACH_Invoice (ACH_Invoice_Id, ACH_Id, Invoice_Id, Amount) SELECT 1001, 1001, Invoice_Id, 15 FROM AR_Invoice WHERE Invoice_Number = 100005;
 
 -- billing@harbour.example: a second login of the master account (C1002 only) for the invoice and overview tests.
 INSERT INTO WS_Account (Account_Name, Customer_Id, Customer_Contact_Id) VALUES ('billing@harbour.example', 3, 3);
