@@ -427,7 +427,8 @@ class Session
     public void Result(List<(string Name, TI Ti)> cols, List<object[]> rows)
     {
         W.Write((byte)0x81); W.Write((ushort)cols.Count);
-        foreach (var (name, ti) in cols) { W.Write(0); W.Write((ushort)1); ti.Write(W); BVar(name); }
+        // Flags: nullable, updatability unknown (a column marked read-only stays so in a DataTable loaded from it).
+        foreach (var (name, ti) in cols) { W.Write(0); W.Write((ushort)9); ti.Write(W); BVar(name); }
         foreach (var row in rows)
         {
             W.Write((byte)0xD1);
