@@ -20,6 +20,7 @@ namespace Tests
     /// (both started by test.sh). Customer C2001 of the seeded Forte merchant pays its own seeded invoices
     /// 200001-200009 (100.00 due on each), one invoice per test.
     /// </summary>
+    [Collection("EFT licence flag")]
     public class PaymentJobTests
     {
         private static readonly string Cs = Environment.GetEnvironmentVariable("LANSALOR_DB")
@@ -27,7 +28,7 @@ namespace Tests
         private const string Customer = "C2001";
         private readonly PaymentClient _client = new PaymentClient(Cs, "PAYTEST");
 
-        private static object Sql(string text, params object[] args)
+        internal static object Sql(string text, params object[] args)
         {
             using (var cn = new SqlConnection(Cs))
             using (var cmd = new SqlCommand(text, cn))

@@ -73,7 +73,7 @@
   }
 
   document.addEventListener('click', function (e) {
-    var button = e.target.closest && e.target.closest('button[api_access_id]');
+    var button = e.target.closest && e.target.closest('[api_access_id]');
     if (!button || button.closest('#forte-checkout')) return;
     e.preventDefault();
     open(button);

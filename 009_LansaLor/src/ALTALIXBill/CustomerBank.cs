@@ -140,7 +140,7 @@ namespace LansaLor.SWSBill
         {
             // Default auto-process day from configuration. A missing setting converts to 0, and a
             // non-numeric one throws.
-            AutoDay = Convert.ToInt32(ConfigurationManager.AppSettings["AutoHoldDayDefaultKey"]);
+            AutoDay = Convert.ToInt32(ConfigurationManager.AppSettings["AutoHoldDayDefault"]);
 
             // The manager is refreshed before it is bound. DbRef is left at 0 until Bind is called
             // again with an id.

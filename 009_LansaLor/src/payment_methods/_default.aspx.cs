@@ -176,14 +176,14 @@ namespace LansaLor.payment_methods
 				js.Attributes.Add("src", (testURL ? URL_TEST : URL_LIVE));
 				Page.Controls.Add(js);
 
-				string script = "var button = $('button[api_login_id]')$.getJSON(";
+				string script = "var button = $('button[api_access_id]');$.getJSON(";
 				if (testURL)
 				{
-					script += ("'https://sandbox.forte.net/checkout/getUTC?callback=?')");
+					script += ("'" + _Settings.GetString("ForteUtcUrlTest", "https://sandbox.forte.net/checkout/getUTC") + "?callback=?')");
 				}
 				else
 				{
-					script += ("'https://checkout.forte.net/getUTC?callback=?')");
+					script += ("'" + _Settings.GetString("ForteUtcUrlLive", "https://checkout.forte.net/getUTC") + "?callback=?')");
 				}
 				script += ".done(function(utc) {button.attr('utc_time', utc);});";
 				HtmlGenericControl js0 = new HtmlGenericControl("script");
@@ -232,14 +232,14 @@ namespace LansaLor.payment_methods
 				js.Attributes.Add("src", (testURL ? URL_TEST : URL_LIVE));
 				Page.Controls.Add(js);
 
-				string script = "var button = $('button[api_login_id]')$.getJSON(";
+				string script = "var button = $('button[api_access_id]');$.getJSON(";
 				if (testURL)
 				{
-					script += ("'https://sandbox.forte.net/checkout/getUTC?callback=?')");
+					script += ("'" + _Settings.GetString("ForteUtcUrlTest", "https://sandbox.forte.net/checkout/getUTC") + "?callback=?')");
 				}
 				else
 				{
-					script += ("'https://checkout.forte.net/getUTC?callback=?')");
+					script += ("'" + _Settings.GetString("ForteUtcUrlLive", "https://checkout.forte.net/getUTC") + "?callback=?')");
 				}
 				script += ".done(function(utc) {button.attr('utc_time', utc);});";
 				HtmlGenericControl js0 = new HtmlGenericControl("script");
@@ -305,6 +305,48 @@ namespace LansaLor.payment_methods
 					, false);
 		}
 		#endregion
+
+		protected void RadCreditCard_ItemCommand(object sender, GridCommandEventArgs e)
+		{
+			if (e.CommandName != "EditCC")
+				return;
+			ICreditCard cc = ObjectFactory.GetInstance<ICreditCard>();
+			cc.Load(int.Parse(e.CommandArgument.ToString()));
+			Session["CreditCard"] = cc;
+			lblCardType.Text = cc.CardTypeCode;
+			lblCardLastFour.Text = cc.LastFour;
+			txtEditCCNameOnCard.Text = cc.AccountName;
+			_Select(ddlEditCCExpireMonth, cc.ExpirationMonth);
+			_Select(ddlEditCCExpireYear, _GetSafeExpirationYear(cc.ExpirationYear, ddlEditCCExpireYear.Items));
+			txtEditCCBillingAddress.Text = cc.BillingAddress;
+			txtEditCCPostalCode.Text = cc.BillingPostalCode;
+			ckEditCCBillPay.Checked = cc.UseForAutoPay;
+			_Select(ddlEditCreditAutoDay, cc.AutoDay.ToString());
+			ShowPanel("EditCC");
+		}
+
+		protected void RadBankAccounts_ItemCommand(object sender, GridCommandEventArgs e)
+		{
+			if (e.CommandName != "EditBank")
+				return;
+			CustomerBank bank = (CustomerBank)ObjectFactory.GetInstance<ICustomerBank>();
+			bank.Load(int.Parse(e.CommandArgument.ToString()));
+			Session["BankAccount"] = bank;
+			lblRoutingNumber.Text = bank.Routing_Number;
+			lblAccountNumber.Text = "XXXX" + bank.Last_Four;
+			lblBankNameEdit.Text = bank.Bank_Name;
+			txtNameonAccountEdit.Text = bank.Bank_Account_Name;
+			rbCheckingEdit.Checked = bank.Checking_or_Savings == "C";
+			rbSavingsEdit.Checked = !rbCheckingEdit.Checked;
+			ckEFTBankEdit.Checked = bank.Auto_Process;
+			_Select(ddlEditBankAutoDay, bank.AutoDay.ToString());
+			ShowPanel("EditBank");
+		}
+
+		private static void _Select(DropDownList list, string value)
+		{
+			list.SelectedIndex = list.Items.IndexOf(list.Items.FindByValue(value));
+		}
 
 		protected void _HandleBanksDataBound(object sender, EventArgs e)
 		{

@@ -500,9 +500,17 @@ namespace LansaLor.payment_methods
             var acctID = int.Parse(makePayment.AccountID);
             // The payment type from the session picks the bank or card route. The amount has
             // already been checked against the invoice total.
-            var result = makePayment.PaymentType == "B"
-                ? thePayment.MakePaymentBank(acctID, invoiceItems, makePayment.Amount, false, AppUser)
-                : thePayment.MakePaymentCard(acctID, invoiceItems, makePayment.Amount, false, AppUser);
+            PaymentResult result;
+            try {
+                result = makePayment.PaymentType == "B"
+                    ? thePayment.MakePaymentBank(acctID, invoiceItems, makePayment.Amount, false, AppUser)
+                    : thePayment.MakePaymentCard(acctID, invoiceItems, makePayment.Amount, false, AppUser);
+            }
+            catch (InvalidOperationException ex) {
+                // PaymentClient refuses every payment while the EFT licence is off: the user is told so.
+                _SetConfirmError(ex.Message);
+                return;
+            }
 
             // Succeeded
             if (result.Success) {

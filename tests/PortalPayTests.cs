@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+using Browser = Tests.PortalHttpTests.Browser;
+
+namespace Tests
+{
+    /// <summary>
+    /// The portal's payment pages (W11 pay invoices, W12 saved cards and banks) through HTTP against the started site,
+    /// as the seeded web user of customer C3001 (seed-portalpay.sql), with the Forte stand-in doing Forte Checkout's part.
+    /// The EFT licence flag is shared with PaymentJobTests, hence one collection.
+    /// </summary>
+    [Collection("EFT licence flag")]
+    public class PortalPayTests
+    {
+        const string Methods = "/payment_methods/_default.aspx";
+
+        static object Sql(string text, params object[] args) => PaymentJobTests.Sql(text, args);
+
+        static Browser _LogIn()
+        {
+            var browser = new Browser();
+            browser.LogIn("pay@example.com", "Demo#2024");
+            return browser;
+        }
+
+        /// <summary>The page's hidden fields and the given ones, as a posted form.</summary>
+        static string _Form(string page, params string[] fields)
+        {
+            var hidden = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                .Where(m => !fields.Any(f => f.StartsWith(m.Groups[1].Value + "=")))
+                .Select(m => m.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(m.Groups[2].Value)));
+            return string.Join("&", hidden.Concat(fields.Select(f => f.Substring(0, f.IndexOf('=') + 1) + Uri.EscapeDataString(f.Substring(f.IndexOf('=') + 1)))));
+        }
+
+        /// <summary>Adds a card as the page does: Forte Checkout (the stand-in) tokenises it with the button's signed
+        /// attributes, and the page method ProcessCard stores the token. Returns the stored card's id.</summary>
+        static int _AddCard(Browser browser, string autoPay, string autoDay)
+        {
+            string page = browser.Send(Methods + "?add=cc");
+            string button = Regex.Match(page, "<input[^>]*api_access_id[^>]*>").Value;
+            string attributes = string.Join(",", Regex.Matches(button, "(\\w+)=\"([^\"]*)\"").Cast<Match>()
+                .Select(m => "\"" + m.Groups[1].Value + "\":\"" + WebUtility.HtmlDecode(m.Groups[2].Value) + "\""));
+            var checkout = WebRequest.Create("http://127.0.0.1:8601/checkout/v2/token");
+            checkout.Method = "POST";
+            byte[] body = Encoding.UTF8.GetBytes("{\"attributes\":{" + attributes + "},\"card\":{\"name_on_card\":\"Pat Pymble\"," +
+                "\"account_number\":\"4111111111111111\",\"expire_month\":\"12\",\"expire_year\":\"2030\",\"card_verification_value\":\"123\"}}");
+            using (var stream = checkout.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            string reply;
+            using (var response = checkout.GetResponse())
+                reply = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
+            Func<string, string> field = name => Regex.Match(reply, "\"" + name + "\": *\"([^\"]*)\"").Groups[1].Value;
+            Assert.Equal("success", field("event"));
+
+            string token = field("paymethod_token");
+            string info = string.Join(",", token, field("method_used"), field("last_4"), field("expire_month"), field("expire_year"), "N", autoPay, autoDay);
+            browser.Send(Methods + "/ProcessCard", "{\"cardInfo\":\"" + info + "\",\"customerNumber\":\"C3001\",\"accountName\":\"pay@example.com\"}",
+                "application/json; charset=utf-8");
+            Assert.Equal(200, browser.Status);
+            return (int)Sql("SELECT Customer_CC_Id FROM AR_Customer_CC WHERE Customer_Id = 30 AND ACH_Direct_Token = @p0", token);
+        }
+
+        [Fact]
+        public void CardAddedThroughCheckoutIsListedAndItsAutoPayEditSaves()
+        {
+            var browser = _LogIn();
+            int card = _AddCard(browser, "Y", "5");
+            Assert.Equal("Y5", (string)Sql("SELECT UsedForAutoProcess || Auto_Process_Day FROM AR_Customer_CC WHERE Customer_CC_Id = @p0", card));
+
+            string page = browser.Send(Methods);
+            Assert.Contains("1111", page);
+            string edit = Regex.Match(page, "__doPostBack\\(&#39;([^&]*RadCreditCard[^&]*)&#39;").Groups[1].Value;
+            page = browser.Send(Methods, _Form(page, "__EVENTTARGET=" + edit));
+            Assert.Contains("Edit credit card", page);
+
+            browser.Send(Methods, _Form(page, "ctl00$cphContent$ddlEditCreditAutoDay=9", "ctl00$cphContent$txtEditCCNameOnCard=Pat Pymble",
+                "ctl00$cphContent$btnEditCCSubmit=Save"));
+            Assert.Equal("N9", (string)Sql("SELECT UsedForAutoProcess || Auto_Process_Day FROM AR_Customer_CC WHERE Customer_CC_Id = @p0", card));
+        }
+
+        [Fact]
+        public void SavedCardPaysTheChosenInvoicesOnlyWhileTheLicenceIsOn()
+        {
+            var browser = _LogIn();
+            int card = _AddCard(browser, "N", "1");
+
+            string Pay(string invoices)
+            {
+                string page = browser.Send("/payment_methods/payment.aspx", "ctl00$cphContent$SelectedInvoices=" + invoices);
+                page = browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$lbCreditCard=C" + card,
+                    "ctl00$cphContent$txtPayAmount=200.00", "ctl00$cphContent$btnSubmit=Submit"));
+                return browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$btnConfirmSubmit=Confirm"));
+            }
+
+            Assert.Contains("Payment processing is unavailable.", Pay("310001~310002"));
+            Assert.Equal(100m, Sql("SELECT Net_Due FROM AR_Invoice WHERE Invoice_Number = '310001'"));
+
+            Sql("UPDATE SS_Setup_Modules SET Use_EFT_API = 'Y' WHERE Setup_Id = 1");
+            try
+            {
+                Assert.Contains("Thank you for your payment.", Pay("310001~310002"));
+            }
+            finally
+            {
+                Sql("UPDATE SS_Setup_Modules SET Use_EFT_API = 'N' WHERE Setup_Id = 1");
+            }
+            Assert.Equal(0m, Sql("SELECT SUM(Net_Due) FROM AR_Invoice WHERE Invoice_Number IN ('310001', '310002')"));
+            Assert.Equal(200m, Sql("SELECT SUM(Amount) FROM AR_ACH WHERE Customer_Id = 30 AND Posted = 'Y'"));
+        }
+    }
+}
