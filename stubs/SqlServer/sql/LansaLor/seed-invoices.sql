@@ -62,8 +62,6 @@ INSERT INTO WS_Account_Password (Account_Id, Salt, Hash)
     SELECT Account_Id, salt, encode(sha256(convert_to('Demo#2024', 'UTF8') || decode(salt, 'base64')), 'base64')
     FROM (SELECT Account_Id, replace(encode(decode(md5(random()::text) || md5(random()::text) || md5(random()::text) || md5(random()::text), 'hex'), 'base64'), E'\n', '') AS salt
           FROM WS_Account WHERE Account_Name = 'billing@harbour.example') s;
-UPDATE SY_AlternateAddress SET MailCompanyName = 'Lansa Security Services', MailAddress1 = 'PO Box 100', MailAddress2 = 'Sydney NSW 2001'
-    WHERE AlternateAddress_ID = 1 AND MailCompanyName IS NULL;
 -- Status 3 is the cancelled one (customers/_default leaves its sub-accounts out).
 INSERT INTO SS_Customer_Status VALUES (2, 'AR', 'Active Recurring'), (3, 'CANC', 'Cancelled') ON CONFLICT DO NOTHING;
 UPDATE AR_Customer SET Customer_Status_Id = (SELECT MIN(Customer_Status_Id) FROM SS_Customer_Status WHERE Customer_Status_Code = 'AR')
