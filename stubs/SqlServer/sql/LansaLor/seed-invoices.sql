@@ -51,7 +51,7 @@ INSERT INTO AR_Deposit_Check_Detail (Deposit_Check_Detail_Id, Deposit_Check_Id, 
     INNER JOIN AR_Invoice i ON i.Customer_Id = dc.Customer_Id
         AND i.Invoice_Number = CASE dc.Check_Number WHEN '1234' THEN 100001 WHEN '1999' THEN 100006 ELSE 100005 END
     WHERE dc.Deposit_Check_Id > 1000;
-INSERT INTO AR_ACH (ACH_Id, Customer_Id, Amount) VALUES (1001, 4, 15);
+INSERT INTO AR_ACH (ACH_Id, Customer_Id, Amount, Submitted, Submit_Date, Response_Type) VALUES (1001, 4, 15, 'Y', '2026-12-06', 'A');
 INSERT INTO AR_ACH_Invoice (ACH_Invoice_Id, ACH_Id, Invoice_Id, Amount) SELECT 1001, 1001, Invoice_Id, 15 FROM AR_Invoice WHERE Invoice_Number = 100005;
 
 -- billing@harbour.example: a second login of the master account (C1002 only) for the invoice and overview tests.
