@@ -504,7 +504,8 @@ class Rw : TSqlFragmentVisitor
         }
         foreach (var t in from.TableReferences) Walk(t);
         var tr = refs.FirstOrDefault(n => n.Alias?.Value.Equals(name, StringComparison.OrdinalIgnoreCase) == true)
-            ?? refs.First(n => n.SchemaObject.BaseIdentifier.Value.Equals(name, StringComparison.OrdinalIgnoreCase));
+            ?? refs.FirstOrDefault(n => n.SchemaObject.BaseIdentifier.Value.Equals(name, StringComparison.OrdinalIgnoreCase));
+        if (tr == null) return; // a target not among the joins: PostgreSQL's own UPDATE ... FROM form
         var alias = tr.Alias?.Value ?? tr.SchemaObject.BaseIdentifier.Value;
         Replace(target, Q(tr.SchemaObject.BaseIdentifier.Value) + " __t");
         var tie = $"__t.ctid = {Q(alias)}.ctid";

@@ -40,7 +40,7 @@ namespace PaymentProcessing.Data.Deposits
                     comm.Parameters.AddWithValue("@deposit_date", item.DepositDate);
                     comm.Parameters.AddWithValue("@amount", item.Amount);
                     comm.Parameters.AddWithValue("@items", item.Items);
-                    comm.Parameters.AddWithValue("@reconciled", item.Reconciled.ToYN());
+                    comm.Parameters.AddWithValue("@reconciled", item.Reconciled.ToYN().ToString());
 
                     SqlParameter p = comm.Parameters.Add("@deposit_id", SqlDbType.Int);
                     p.Direction = ParameterDirection.Output;
@@ -74,7 +74,7 @@ namespace PaymentProcessing.Data.Deposits
                         comm.Parameters.AddWithValue("@deposit_date", item.DepositDate);
                         comm.Parameters.AddWithValue("@amount", item.Amount);
                         comm.Parameters.AddWithValue("@items", item.Items);
-                        comm.Parameters.AddWithValue("@reconciled", item.Reconciled.ToYN());
+                        comm.Parameters.AddWithValue("@reconciled", item.Reconciled.ToYN().ToString());
 
                         conn.Open();
                         comm.ExecuteNonQuery();
@@ -137,7 +137,7 @@ namespace PaymentProcessing.Data.Deposits
                     comm.Parameters.AddWithValue("@deposit_date", item.DepositDate);
                     comm.Parameters.AddWithValue("@amount", item.Amount);
                     comm.Parameters.AddWithValue("@branch_code", branchCode);
-                    comm.Parameters.AddWithValue("@single_deposit", singleDeposit.ToYN());
+                    comm.Parameters.AddWithValue("@single_deposit", singleDeposit.ToYN().ToString());
                     conn.Open();
                     comm.ExecuteNonQuery();
                 }

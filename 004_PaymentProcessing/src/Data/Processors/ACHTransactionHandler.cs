@@ -508,7 +508,7 @@ namespace PaymentProcessing.Data.Processors
                 cmd.Parameters.AddWithValue("@check_number", transaction.CheckNumber);
                 cmd.Parameters.AddWithValue("@ach_direct_token", transaction.AchToken);
                 cmd.Parameters.AddWithValue("@merchant_id", transaction.MerchantId);
-                cmd.Parameters.AddWithValue("@is_sale", transaction.IsSale.ToYN());
+                cmd.Parameters.AddWithValue("@is_sale", transaction.IsSale.ToYN().ToString());
                 cmd.Parameters.AddWithValue("@is_credit", transaction.IsCredit);
                 cmd.Parameters.AddWithValue("@transStatus", transaction.TransStatus.ToUpper());
                 cmd.Parameters.AddWithValue("@jobNumber", transaction.JobNumber);

@@ -166,7 +166,7 @@ ORDER BY d.Dispute_Id", conn))
 			item.LastUpdated = record.ReadDate("Last_Updated") ?? DateTime.MinValue;
 			// Status_Code is cast straight to DisputeStatus; a null column gives the enum's zero
 			// value, and codes with no matching member fall to "Unknown" in StatusText.
-			item.Status = (DisputeStatus) record.ReadInt("Status_Code");
+			item.Status = (DisputeStatus) (record.ReadInt("Status_Code") ?? 0);
 			item.Amount = record.ReadDecimal("Dispute_Amount") ?? 0;
 		}
 
