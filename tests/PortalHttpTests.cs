@@ -120,7 +120,22 @@ namespace Tests
             public int Status;
             public string Location;
 
+            /// <summary>
+            /// Mono's FastCGI host now and then ends a request with no response after a Response.Redirect
+            /// (a thread abort) in it or just before it, which nginx answers with 502 Bad Gateway; such a
+            /// request is sent again.
+            /// </summary>
             public string Send(string path, string form = null, string contentType = "application/x-www-form-urlencoded")
+            {
+                for (int attempt = 1; ; attempt++)
+                {
+                    string page = _Send(path, form, contentType);
+                    if (Status != 502 || attempt == 3)
+                        return page;
+                }
+            }
+
+            string _Send(string path, string form, string contentType)
             {
                 var request = (HttpWebRequest)WebRequest.Create(Site + path);
                 request.CookieContainer = _Cookies;
