@@ -29,7 +29,7 @@ namespace MelneRex
                 }
                 catch (SqlException ex)
                 {
-                    if (endTime > DateTime.Now && ex.Number == -2)
+                    if (endTime > DateTime.Now && ex.Number == -2 && retryNum + 1 < maxRetries)
                     {
                         //Timeout Expired. SQL Server may be busy or network problem
                         Thread.Sleep(waitMs);
@@ -67,13 +67,13 @@ namespace MelneRex
                 }
                 catch (SqlException ex)
                 {
-                    if (endTime > DateTime.Now && ex.Number == -2)
+                    if (endTime > DateTime.Now && ex.Number == -2 && retryNum + 1 < maxRetries)
                     {
                         //Timeout Expired. SQL Server may be busy or network problem
                         Thread.Sleep(waitMs);
                         isRetry = true;
-                        // With maxRetries 3, at most three attempts run before the loop stops. If
-                        // the last attempt also timed out, null is returned instead of throwing.
+                        // With maxRetries 3, at most three attempts run; a timeout on the last one
+                        // is thrown.
                         retryNum++;
                     }
                     else

@@ -49,7 +49,7 @@ namespace MelneRex.DalroNia
             {
                 q.AddParameter("password_id", passwordId, DbType.Int32, ParameterDirection.Input);
                 q.AddParameter("hash", hash, DbType.String, ParameterDirection.Input);
-                var result = q.AddParameter("status", string.Empty, DbType.String, ParameterDirection.Output);
+                var result = q.AddParameter("status", string.Empty, DbType.String, ParameterDirection.Output, 1);
                 q.AddParameter("days_left", 0, DbType.Int32, ParameterDirection.Output);
                 q.ExecuteVoid();
                 // Success requires the status output to read "Y" (case-insensitive). A null or

@@ -1,4 +1,3 @@
-using System.IO;
 using Microsoft.Win32;
 
 namespace MelneRex.DalroNia
@@ -14,14 +13,13 @@ namespace MelneRex.DalroNia
         public static string WOW6432NodeQualelixDevelopmentCompanyClientKey { get { return @"SOFTWARE\Wow6432Node\Qualelix Development Company\Client"; } }
 
         /// <summary>
-        /// Path.Combine joins with a backslash, giving a path of the form
-        /// "HKEY_LOCAL_MACHINE\SOFTWARE\...".
+        /// Joined with a backslash, giving a path of the form "HKEY_LOCAL_MACHINE\SOFTWARE\...".
         /// </summary>
-        public static string LocalMachineClientKey { get { return Path.Combine(Registry.LocalMachine.Name, QualelixDevelopmentCompanyClientKey); } }
+        public static string LocalMachineClientKey { get { return Registry.LocalMachine.Name + @"\" + QualelixDevelopmentCompanyClientKey; } }
 
-        public static string LocalMachineClientWow6432NodeKey { get { return Path.Combine(Registry.LocalMachine.Name, WOW6432NodeQualelixDevelopmentCompanyClientKey); } }
+        public static string LocalMachineClientWow6432NodeKey { get { return Registry.LocalMachine.Name + @"\" + WOW6432NodeQualelixDevelopmentCompanyClientKey; } }
 
-        public static string CurrentUserClientKey { get { return Path.Combine(Registry.CurrentUser.Name, QualelixDevelopmentCompanyClientKey); } }
+        public static string CurrentUserClientKey { get { return Registry.CurrentUser.Name + @"\" + QualelixDevelopmentCompanyClientKey; } }
 
         public static string QualelixMasterServerValue { get { return "ServerName"; } }
 

@@ -173,7 +173,7 @@ namespace MelneRex.Data.SqlScripts
             string text = $@"CREATE TABLE [dbo].[{TableName}](" + Environment.NewLine +
                 @"[ScriptId] [int] IDENTITY(1,1) NOT NULL," + Environment.NewLine +
                 @"[ScriptNumber] [int] NOT NULL DEFAULT(0)," + Environment.NewLine +
-                @"[ScriptGroup] [nvarchar](5) NOT NULL DEFAULT('')," + Environment.NewLine +
+                @"[ScriptGroup] [nvarchar](48) NOT NULL DEFAULT('')," + Environment.NewLine +
                 @"[FileName] [nvarchar](48) NOT NULL," + Environment.NewLine +
                 @"[DateApplied] [datetime] NULL," + Environment.NewLine +
                 @"[ChangeScript] [ntext] NULL," + Environment.NewLine +
@@ -198,7 +198,7 @@ namespace MelneRex.Data.SqlScripts
             for(int i = 1; i <= scriptNumber; i++)
                 using(Query query = new Query(Factory, text))
                 {
-                    query.AddParameter("@p1", scriptNumber, DbType.Int32);
+                    query.AddParameter("@p1", i, DbType.Int32);
                     query.AddParameter("@p2", group, DbType.String);
                     query.ExecuteVoid();
                 }
@@ -216,7 +216,7 @@ namespace MelneRex.Data.SqlScripts
         public void ApplyChangeScripts(int destinationScriptNumber, bool rollback, string scriptGroup = "Default",
             GenericHandler<ISqlScriptRunner, string> progressHandler = null)
         {
-            if (_TestAlreadyAtVersion(destinationScriptNumber, progressHandler))
+            if (_TestAlreadyAtVersion(destinationScriptNumber, scriptGroup, progressHandler))
                 return;
 
             var all = RetrieveScripts(true, scriptGroup);
@@ -255,9 +255,9 @@ namespace MelneRex.Data.SqlScripts
         }
 
         /// <summary>Returns whether the given script number has already been applied to the script table in question.</summary> 
-        private bool _TestAlreadyAtVersion(int targetVersion, GenericHandler<ISqlScriptRunner, string> progressHandler)
+        private bool _TestAlreadyAtVersion(int targetVersion, string scriptGroup, GenericHandler<ISqlScriptRunner, string> progressHandler)
         {
-            int? currentNumber = GetCurrentScriptNumber();
+            int? currentNumber = GetCurrentScriptNumber(scriptGroup);
             if (!currentNumber.HasValue || targetVersion > currentNumber.Value)
                 return false;
 
@@ -342,7 +342,7 @@ namespace MelneRex.Data.SqlScripts
         public void ApplyChangeScripts(SortedList<int, DbScript> versions, bool rollback, string scriptGroup, 
             GenericHandler<ISqlScriptRunner, string> progressHandler)
         {
-            int? currentNumber = GetCurrentScriptNumber();
+            int? currentNumber = GetCurrentScriptNumber(scriptGroup);
             _DelegateProgress(progressHandler, _GetStartMessage(currentNumber, versions.Count, scriptGroup));
             _DelegateProgress(progressHandler, string.Empty);
 
@@ -385,7 +385,7 @@ namespace MelneRex.Data.SqlScripts
                     finally
                     {
                         // Write out the final vital information about state of affairs in the database...
-                        _DelegateProgress(progressHandler, _GetFinishedMessage());
+                        _DelegateProgress(progressHandler, _GetFinishedMessage(scriptGroup));
                     }
                 }
             }
@@ -403,10 +403,10 @@ namespace MelneRex.Data.SqlScripts
         }
 
         /// <summary>Returns a message about the database model's final state of affairs.</summary> 
-        private string _GetFinishedMessage()
+        private string _GetFinishedMessage(string scriptGroup)
         {
             const string DefaultMessage = "Finished.";
-            int? currentNumber = GetCurrentScriptNumber();
+            int? currentNumber = GetCurrentScriptNumber(scriptGroup);
             return !currentNumber.HasValue ? DefaultMessage : $"Finished at ScriptNumber {currentNumber.Value}.";
         }
 
