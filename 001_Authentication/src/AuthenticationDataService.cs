@@ -101,7 +101,7 @@ namespace Authentication
                 var outMasterId = p.AddParameter("Master_Account_Id", user.Master_Account_ID, DbType.Int32, ParameterDirection.Output);
                 var outMasterCode = p.AddParameter("Master_Account_Code", user.Master_Account_Code, DbType.String, ParameterDirection.Output, 25);
                 var outMasterDesc = p.AddParameter("Master_Account_Desc", user.Master_Account_Desc, DbType.String, ParameterDirection.Output, 50);
-                var outInvoice = p.AddParameter("Invoice_Contact", user.Invoice_Contact, DbType.String, ParameterDirection.Output);
+                var outInvoice = p.AddParameter("Invoice_Contact", user.Invoice_Contact, DbType.String, ParameterDirection.Output, 1);
                 var outCustomerName = p.AddParameter("Customer_Name", user.Customer_Name, DbType.String, ParameterDirection.Output, 60);
 
                 p.ExecuteVoid();

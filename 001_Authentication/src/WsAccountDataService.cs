@@ -46,7 +46,7 @@ namespace Authentication
                     {
                         // Inactive is stored as a 'Y'/'N' flag; any value other than "Y",
                         // including null, reads as active.
-                        var isInactive = reader.ReadString("Inactive") == "Y";
+                        var isInactive = reader.ReadString("Inactive", "") == "Y";
 
                         // Ordinals 0, 1, 2 and 4 follow the SELECT column order, so reordering the
                         // columns breaks these reads.
@@ -58,7 +58,7 @@ namespace Authentication
                                 CustomerId = customerId,
                                 CustomerContactId = reader.GetInt32(2),
                                 Inactive = isInactive,
-                                ContactName = reader.GetString(4).ToStringOrDefault("Contact not named"),
+                                ContactName = reader.GetValue(4).ToStringOrDefault("Contact not named"),
                                 LastLogin = reader.ReadDate("Last_Login"),
                                 DateInactivated = reader.ReadDate("Inactive_Since"),
                                 InactivatedBy = reader.ReadString("Inactivated_By", string.Empty)
@@ -121,7 +121,7 @@ namespace Authentication
                     var list = new List<LoginActivityListItem>();
                     while (reader.Read())
                     {
-                        var isInactive = reader.ReadString("Inactive") == "Y";
+                        var isInactive = reader.ReadString("Inactive", "") == "Y";
 
                         list.Add(
                             new LoginActivityListItem
@@ -130,7 +130,7 @@ namespace Authentication
                                 AccountName = reader.GetString(1),
                                 CustomerId = reader.GetInt32(2),
                                 Inactive = isInactive,
-                                ContactName = reader.GetString(4).ToStringOrDefault("Contact not named"),
+                                ContactName = reader.GetValue(4).ToStringOrDefault("Contact not named"),
                                 LastLogin = reader.ReadDate("Last_Login"),
                                 CustomerName = reader.ReadString("Customer_Name", String.Empty)
                             }
