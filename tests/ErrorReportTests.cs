@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using PaymentProcessing.Processors.Exceptions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// L8: the headless error report (003 ErrorProcessorForm through 007 QualelixEftExceptions), mailed to the
+    /// SMTP server of the test App.config's smtpSettings, where a one-message SMTP listener takes it.
+    /// </summary>
+    public class ErrorReportTests
+    {
+        [Fact]
+        public void EftErrorReportIsWrittenAndMailed()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 2526);
+            listener.Start();
+            try
+            {
+                var mail = Task.Run(() => ReceiveOneMail(listener));
+
+                Assert.True(QualelixEftExceptions.TryEmailError(new InvalidOperationException("settlement file missing"), "nightly settlement"));
+
+                Assert.True(mail.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Contains("RCPT TO:<errors@billing.example>", mail.Result);
+                Assert.Contains("Subject: Northgate Billing Suite - InvalidOperationException", mail.Result);
+                Assert.Contains("Err.zip", mail.Result);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        // Answers one SMTP session and returns what the client sent.
+        private static string ReceiveOneMail(TcpListener listener)
+        {
+            using (var client = listener.AcceptTcpClient())
+            using (var stream = client.GetStream())
+            {
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                var writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
+                var received = new StringBuilder();
+                writer.WriteLine("220 localhost");
+                for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                {
+                    received.AppendLine(line);
+                    if (line.StartsWith("DATA", StringComparison.OrdinalIgnoreCase))
+                    {
+                        writer.WriteLine("354 go ahead");
+                        for (line = reader.ReadLine(); line != null && line != "."; line = reader.ReadLine())
+                            received.AppendLine(line);
+                    }
+                    if (line == null || line.StartsWith("QUIT", StringComparison.OrdinalIgnoreCase))
+                    {
+                        writer.WriteLine("221 bye");
+                        break;
+                    }
+                    writer.WriteLine("250 ok");
+                }
+                return received.ToString();
+            }
+        }
+    }
+}
