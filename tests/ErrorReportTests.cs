@@ -7,6 +7,10 @@ using System.Threading.Tasks;
 using PaymentProcessing.Processors.Exceptions;
 using Xunit;
 
+// Error reports go to the folder that XDG_CONFIG_HOME names, which ComFormsTests changes for the whole process:
+// test classes run one at a time, so that no report lands in another test's folder.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
