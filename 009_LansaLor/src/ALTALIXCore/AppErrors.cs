@@ -83,8 +83,12 @@ namespace LansaLor.SWSCore {
                 body.AppendLine("HTTP Request: Null");
                 return;
             }
-            if (httpRequest.LogonUserIdentity != null) {
-                body.AppendLine("Windows Identity: ", httpRequest.LogonUserIdentity.Name);
+            try {
+                if (httpRequest.LogonUserIdentity != null) {
+                    body.AppendLine("Windows Identity: ", httpRequest.LogonUserIdentity.Name);
+                }
+            } catch (NotImplementedException) {
+                // Mono has no Windows logon identity: its request wrapper throws here.
             }
             body.AppendLine("Request Originator: ", httpRequest.UserHostName);
             body.AppendLine("Offending URL: ", httpRequest.Url.ToStringOrDefault());
@@ -220,8 +224,8 @@ namespace LansaLor.SWSCore {
                 return;
             }
             // Only the part of the HTML message from the first <span> onward is kept; a message
-            // without <span> makes Substring throw.
-            body.AppendLine(message.Substring(message.IndexOf("<span>")));
+            // without <span> (Mono's) is kept whole.
+            body.AppendLine(message.Substring(Math.Max(0, message.IndexOf("<span>"))));
         }
 
         public static void LogToFile(string errText) {
