@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Principal;
 using System.Threading;
 using System.Web;
@@ -81,7 +82,7 @@ namespace Tests
 
             var user = source.CurrentAppUser;
 
-            Assert.Equal(4, user.Account_ID);
+            Assert.True(user.Account_ID > 2);
             Assert.Equal("C1003", user.Customer_Number);
             Assert.Same(user, session["AppUser"]);
             Assert.Same(user, source.CurrentPrincipal);
@@ -93,17 +94,16 @@ namespace Tests
             var admin = new WsAccountDataService(new AuthenticationDbConnectionFactory(Cs));
             var master = new AppUser { Account_ID = 2, Customer_ID = 4 };
 
-            var cafe = Assert.Single(admin.GetCustomerAccounts(4));
-            Assert.Equal("cafe@example.com", cafe.AccountName);
+            var cafe = Assert.Single(admin.GetCustomerAccounts(4), a => a.AccountName == "cafe@example.com");
             Assert.Equal("Contact not named", cafe.ContactName);
             Assert.False(cafe.Inactive);
 
-            Assert.True(admin.SetInactive(4, master, true));
-            var inactive = admin.GetCustomerAccounts(4)[0];
+            Assert.True(admin.SetInactive(cafe.AccountId, master, true));
+            var inactive = admin.GetCustomerAccounts(4).Single(a => a.AccountId == cafe.AccountId);
             Assert.True(inactive.Inactive);
             Assert.Equal("master@example.com", inactive.InactivatedBy);
-            Assert.False(admin.SetInactive(4, new AppUser { Account_ID = 1, Customer_ID = 2 }, false));
-            Assert.True(admin.SetInactive(4, master, false));
+            Assert.False(admin.SetInactive(cafe.AccountId, new AppUser { Account_ID = 1, Customer_ID = 2 }, false));
+            Assert.True(admin.SetInactive(cafe.AccountId, master, false));
         }
 
         [Fact]

@@ -21,7 +21,7 @@ static class Program
         PgConn = Environment.GetEnvironmentVariable("SQLSTANDIN_PG") ?? "Host=127.0.0.1;Port=54329;Username=postgres";
         var port = int.Parse(Environment.GetEnvironmentVariable("SQLSTANDIN_PORT") ?? "1433");
         // Names as the company database spells them, so that result columns come back in that case.
-        foreach (var f in Directory.GetFiles(dir, "schema.sql", SearchOption.AllDirectories))
+        foreach (var f in Directory.GetFiles(dir, "schema*.sql", SearchOption.AllDirectories))
             foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(f), @"\b[A-Za-z_][A-Za-z0-9_]*\b"))
                 Names.TryAdd(m.Value.ToLowerInvariant(), m.Value);
         // Stored procedures: sql/<database>/procs*.sql, written in T-SQL and run by the interpreter.

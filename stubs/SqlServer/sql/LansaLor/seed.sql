@@ -65,14 +65,3 @@ DO $$ DECLARE r record; BEGIN
         EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), GREATEST((SELECT max(%I) FROM %I), 1))', r.table_name, r.column_name, r.column_name, r.table_name);
     END LOOP;
 END $$;
--- A web user of Harbour Cafe for the web-account admin (001 WsAccountDataService): its contact has no name and
--- its Inactive flag is NULL; it last logged in on 1 Dec and still holds its plain password beside the hash
--- (001 DbBackedPrincipalSource reads it).
-INSERT INTO AR_Customer_Contact (Customer_Contact_Id, Customer_Id, Contact_Name, First_Name, Last_Name, Phone, E_Mail) VALUES
-    (5, 4, NULL, 'Cafe', 'Staff', '', 'cafe@example.com');
-INSERT INTO WS_Account (Account_Id, Account_Name, Account_PWD, Customer_Id, Customer_Contact_Id, Inactive, Last_Login) VALUES
-    (4, 'cafe@example.com', 'Cafe#2024', 4, 5, NULL, '2026-12-01 09:15');
-INSERT INTO WS_Account_Password (Account_Id, Salt, Hash)
-    SELECT 4, salt, encode(sha256(convert_to('Cafe#2024', 'UTF8') || decode(salt, 'base64')), 'base64')
-    FROM (SELECT replace(encode(decode(md5(random()::text) || md5(random()::text), 'hex'), 'base64'), E'\n', '') AS salt) s;
-DO $$ BEGIN PERFORM setval(pg_get_serial_sequence('ws_account', 'account_id'), 4), setval(pg_get_serial_sequence('ar_customer_contact', 'customer_contact_id'), 5); END $$;
