@@ -33,6 +33,8 @@ namespace Tests
                 Assert.True(mail.Wait(TimeSpan.FromSeconds(30)));
                 Assert.Contains("RCPT TO:<errors@billing.example>", mail.Result);
                 Assert.Contains("Subject: Northgate Billing Suite - InvalidOperationException", mail.Result);
+                Assert.Contains("Reason: nightly settlement", mail.Result);
+                Assert.Contains("System.InvalidOperationException: settlement file missing", mail.Result);
                 Assert.Contains("Err.zip", mail.Result);
             }
             finally
