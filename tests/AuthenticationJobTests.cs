@@ -35,11 +35,26 @@ namespace Tests
             try
             {
                 domain.SetData(".appVPath", "/");
-                domain.DoCallBack(test);
+                domain.SetData("test", test);
+                domain.DoCallBack(RunTest);
+                if (domain.GetData("failure") is string failure)
+                    throw new Xunit.Sdk.XunitException(failure);
             }
             finally
             {
                 AppDomain.Unload(domain);
+            }
+        }
+
+        private static void RunTest()
+        {
+            try
+            {
+                ((CrossAppDomainDelegate)AppDomain.CurrentDomain.GetData("test"))();
+            }
+            catch (Exception e)
+            {
+                AppDomain.CurrentDomain.SetData("failure", e.ToString());
             }
         }
 
@@ -74,8 +89,11 @@ namespace Tests
         [Fact]
         public void DbBackedSourceRebuildsTheUserIntoTheSession() => InWebDomain(() =>
         {
-            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("cafe@example.com"), new string[0]);
+            // An account whose plain password is still stored (before the portal's start-up moves it to a hash).
             var db = new AuthenticationDbConnectionFactory(Cs);
+            using (var q = db.CreateQuery("UPDATE WS_Account SET Account_PWD = 'Cafe#2024' WHERE Account_Name = 'cafe@example.com'"))
+                q.ExecuteVoid();
+            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("cafe@example.com"), new string[0]);
             var session = new Session();
             var source = new DbBackedPrincipalSource(db, new AuthenticationDataService(db, new EmployeeCompanySettings(), new PasswordHasher()),
                 NewContext(), session, new ThreadPrincipalWrapper());
@@ -118,7 +136,7 @@ namespace Tests
             var demo = Assert.Single(recent, a => a.AccountName == "demo@example.com");
             Assert.Equal("Acme Alarms Pty Ltd", demo.CustomerName);
             Assert.Equal("Jane Citizen", demo.ContactName);
-            Assert.DoesNotContain(recent, a => a.AccountName == "oldlogin");
+            Assert.DoesNotContain(new WsAccountDataService(db).GetLoginActivity(from.AddYears(-1), from), a => a.AccountName == "demo@example.com");
         }
     }
 }
