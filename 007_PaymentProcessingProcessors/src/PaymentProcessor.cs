@@ -230,11 +230,12 @@ namespace PaymentProcessing.Processors
         }
 
         /// <summary>
-        /// This is not virtual, so subclasses cannot replace it and it always throws.
+        /// Links a stored pay method to the gateway customer, through the processor's
+        /// UpdatePaymethodCustomerToken.
         /// </summary>
         public void LinkCustomerAccount(string customerToken, string paymethodToken)
         {
-            throw new NotImplementedException();
+            UpdatePaymethodCustomerToken(paymethodToken, customerToken);
         }
 
         #endregion

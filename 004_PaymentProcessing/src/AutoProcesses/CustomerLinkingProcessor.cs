@@ -9,7 +9,7 @@ using PaymentProcessing.Utility.Logging;
 
 namespace PaymentProcessing.AutoProcesses
 {
-    internal class CustomerLinkingProcessor
+    public class CustomerLinkingProcessor
     {
         private readonly IQualelixConnectionFactory _db;
 
@@ -44,9 +44,8 @@ namespace PaymentProcessing.AutoProcesses
                         if (custnoCursor == null)
                             break;
                         IBillingAddress billing = customerHandler.GetPrimaryBilling(custnoCursor);
-                        // A failed customer creation leaves the customer unlinked. If the lookup
-                        // keeps returning that same customer, the loop fetches and retries it
-                        // again.
+                        // A failed customer creation leaves the customer unlinked and ends the
+                        // pass, since the lookup would return that same customer again.
                         TokenizeResult result = processor.CreateCustomer(custnoCursor, billing);
 
                         string paymethodToken = result.Paymethod_Token;
@@ -61,6 +60,7 @@ namespace PaymentProcessing.AutoProcesses
                                 processor.LinkCustomerAccount(paymethodToken, tokenId);
                             }
                         }
+                        else break;
 
                     } while (custnoCursor != null);
 

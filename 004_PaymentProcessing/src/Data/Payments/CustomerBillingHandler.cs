@@ -70,15 +70,18 @@ WHERE (cu.Customer_Number = @Customer_Number) AND (cb.Is_Primary = 'Y')", conn))
             using(SqlCommand cmd = new SqlCommand(
                 @"SELECT  cu.Customer_Number FROM dbo.AR_Customer cu
 INNER JOIN dbo.AR_Customer_CC cc ON cu.Customer_Id = cc.Customer_Id
+INNER JOIN dbo.AR_Branch br ON cu.Branch_Id = br.Branch_Id AND br.ACH_Direct_MerchantId = @Merchant_Id
 LEFT OUTER JOIN dbo.AR_ACH_Customer a ON cu.Customer_Id = a.Customer_Id AND a.Provider_Scope = @Provider_Scope
 WHERE a.Customer_Token IS NULL
 UNION SELECT cu.Customer_Number FROM dbo.AR_Customer cu
 INNER JOIN dbo.AR_Customer_Bank cb ON cu.Customer_Id = cb.Customer_Id
+INNER JOIN dbo.AR_Branch br ON cu.Branch_Id = br.Branch_Id AND br.ACH_Direct_MerchantId = @Merchant_Id
 LEFT OUTER JOIN dbo.AR_ACH_Customer a ON cu.Customer_Id = a.Customer_Id AND a.Provider_Scope = @Provider_Scope
 WHERE a.Customer_Token IS NULL;", conn))
             {
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.AddWithValue("@Provider_Scope", provider);
+                cmd.Parameters.AddWithValue("@Merchant_Id", metchantId ?? "");
                 conn.Open();
 
                 return (string)cmd.ExecuteScalar();
