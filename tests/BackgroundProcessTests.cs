@@ -18,7 +18,7 @@ namespace Tests
     /// <summary>
     /// 004's background EFT processes (job L1) through their own classes, against the SQL Server stand-in and the Forte
     /// and IntegraPay stand-ins (all started by test.sh). Forte merchant 400201 (branch AUTO) and IntegraPay merchant
-    /// IP4100 (branch AUTOIP) and their customers C4001-C4005 are seed-auto.sql's; each test has a customer of its own.
+    /// IP4600 (branch AUTOIP) and their customers C4601-C4605 are seed-auto.sql's; each test has a customer of its own.
     /// </summary>
     public class BackgroundProcessTests
     {
@@ -63,7 +63,7 @@ namespace Tests
         [Fact]
         public void ReadyPaymentIsSubmittedToTheGatewayAndPosted()
         {
-            var achId = Queue("C4001", 410001, AddCard("C4001"));
+            var achId = Queue("C4601", 460001, AddCard("C4601"));
             var builder = new SqlConnectionStringBuilder(Cs);
 
             var result = new TransactionSubmissionProcessor(0, "LansaLor", builder.DataSource, builder.InitialCatalog, builder.DataSource)
@@ -71,20 +71,20 @@ namespace Tests
 
             Assert.False(result.HasProblems, result.ToString());
             Assert.Equal("APPROVED Y", Status(achId));
-            Assert.Equal(0m, NetDue(410001));
+            Assert.Equal(0m, NetDue(460001));
         }
 
         [Fact]
         public void IntegraPayStatusUpdateSettlesTheApprovedPaymentAndIsReconciled()
         {
-            var merchant = Merchant("IP4100");
+            var merchant = Merchant("IP4600");
             var processor = MerchantHandler.CreateProcessor(merchant);
             var bank = new BankPaymentInfo { AccountName = "Alex Auto", RoutingNumber = "062-000", SavingsOrChecking = "C" };
             bank.Encrypt("12345678");
             Assert.True(processor.TokenizeAccount(bank).IsSuccess);
             var debit = processor.ProcessTransaction(new ProcessorTransaction { Action = "sale", AuthorizationAmount = 40m, PaymentInfo = bank });
             Sql("INSERT INTO AR_ACH (Customer_Id, Amount, Trans_Status, Trans_Reference, Trace_Number, Merchant_Id, Submitted, Posted) " +
-                "VALUES (4003, 40, 'APPROVED', @p0, @p0, 'IP4100', 'Y', 'Y')", debit.TransactionId);
+                "VALUES (4603, 40, 'APPROVED', @p0, @p0, 'IP4600', 'Y', 'Y')", debit.TransactionId);
 
             var result = new TransactionSettlementProcessor(Db).SettleTransactions(merchant);
 
@@ -96,8 +96,8 @@ namespace Tests
         [Fact]
         public void OrphanFoundAtTheGatewayIsApprovedAndPosted_AndOneNotFoundIsReadyAgain()
         {
-            var card = AddCard("C4002");
-            int found = Queue("C4002", 410002, card), lost = Queue("C4002", 410003, card);
+            var card = AddCard("C4602");
+            int found = Queue("C4602", 460002, card), lost = Queue("C4602", 460003, card);
             var reference = Guid.NewGuid().ToString("N");
             // The gateway took the first charge, then its submission was lost.
             var charge = MerchantHandler.CreateProcessor(Merchant("400201"))
@@ -113,14 +113,14 @@ namespace Tests
             new OrphanProcessor(Db).ProcessOrphans(Merchant("400201"));
 
             Assert.Equal("APPROVED Y", Status(found));
-            Assert.Equal(0m, NetDue(410002));
+            Assert.Equal(0m, NetDue(460002));
             Assert.Equal("READY N", Status(lost));
         }
 
         [Fact]
         public void AccountUpdaterNewsIsStoredOnTheCard()
         {
-            var card = AddCard("C4004");
+            var card = AddCard("C4604");
             using (var http = new HttpClient())
                 http.PostAsync("http://127.0.0.1:8601/_standin/card-update", new StringContent(
                     "{\"paymethod_token\": \"mth_" + card.Token + "\", \"expire_month\": \"11\", \"expire_year\": \"2034\"}", Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
@@ -135,11 +135,11 @@ namespace Tests
         [Fact]
         public void UnlinkedCustomerIsCreatedAtTheGatewayAndItsCardLinked()
         {
-            var card = AddCard("C4005");
+            var card = AddCard("C4605");
 
             new CustomerLinkingProcessor(Db).Run(Merchant("400201"));
 
-            var token = new CustomerBillingHandler(Cs).GetCustomerToken("C4005", "400201");
+            var token = new CustomerBillingHandler(Cs).GetCustomerToken("C4605", "400201");
             Assert.False(string.IsNullOrEmpty(token));
             Assert.Equal(token, MerchantHandler.CreateProcessor(Merchant("400201")).GetPaymethodByToken(card.Token).CustomerToken);
         }

@@ -30,9 +30,9 @@ namespace EftProcesses
                 Console.WriteLine("Merchant " + merchantId + " (" + merchant.ProviderName + ")");
                 try
                 {
-                    if (settings.AutomateSubmitTransactions)
-                        Console.WriteLine("  submission: " + Text(new TransactionSubmissionProcessor(db.CompanyId, db.CompanyName, server, database,
-                            db.DocumentServerName).SubmitTransactions(merchant)));
+                    Console.WriteLine("  submission: " + (settings.AutomateSubmitTransactions
+                        ? Text(new TransactionSubmissionProcessor(db.CompanyId, db.CompanyName, server, database, db.DocumentServerName).SubmitTransactions(merchant))
+                        : "not automated"));
                     Console.WriteLine("  settlement: " + Text(new TransactionSettlementProcessor(db).SettleTransactions(merchant)));
                     new OrphanProcessor(db).ProcessOrphans(merchant);
                     if (merchant.CardUpdateService)
