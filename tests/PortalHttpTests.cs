@@ -114,7 +114,7 @@ namespace Tests
         }
 
         /// <summary>Keeps the cookies between requests and follows no redirect, so each step's answer can be checked.</summary>
-        class Browser
+        internal class Browser
         {
             readonly CookieContainer _Cookies = new CookieContainer();
             public int Status;
@@ -148,12 +148,17 @@ namespace Tests
             /// <summary>Posts the login form of Default.aspx with its hidden fields.</summary>
             public string LogIn(string login, string password)
             {
-                string page = Send("/Default.aspx");
-                var fields = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
-                    .Cast<Match>().Select(m => _Pair(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
-                string form = string.Join("&", fields.Concat(new[]
-                    { _Pair("txtLoginName", login), _Pair("txtPassword", password), _Pair("btnLogin", "Log In") }));
-                return Send("/Default.aspx", form);
+                return PostBack("/Default.aspx", Send("/Default.aspx"), "txtLoginName", login, "txtPassword", password, "btnLogin", "Log In");
+            }
+
+            /// <summary>Posts a page's form back: its hidden fields, with the given name/value pairs set.</summary>
+            public string PostBack(string path, string page, params string[] fields)
+            {
+                var form = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+                    .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+                for (int i = 0; i < fields.Length; i += 2)
+                    form[fields[i]] = fields[i + 1];
+                return Send(path, string.Join("&", form.Select(f => _Pair(f.Key, f.Value))));
             }
 
             static string _Pair(string name, string value) => name + "=" + Uri.EscapeDataString(value);
