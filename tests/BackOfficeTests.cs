@@ -37,16 +37,7 @@ namespace Tests
         private readonly IQualelixConnectionFactory _db = new QualelixConnectionFactory(Cs);
         private readonly ACHTransactionHandler _ach = new ACHTransactionHandler(Cs);
 
-        private static object Sql(string text, params object[] args)
-        {
-            using (var cn = new SqlConnection(Cs))
-            using (var cmd = new SqlCommand(text, cn))
-            {
-                for (var i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
-                cn.Open();
-                return cmd.ExecuteScalar();
-            }
-        }
+        private static object Sql(string text, params object[] args) => PaymentJobTests.Sql(text, args);
 
         private class SlipDeposit : Deposit
         {

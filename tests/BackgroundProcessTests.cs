@@ -26,16 +26,7 @@ namespace Tests
             ?? "Data Source=127.0.0.1,1433;Initial Catalog=LansaLor;User ID=sa;Password=x";
         private static readonly IQualelixConnectionFactory Db = new QualelixConnectionFactory(Cs);
 
-        private static object Sql(string text, params object[] args)
-        {
-            using (var cn = new SqlConnection(Cs))
-            using (var cmd = new SqlCommand(text, cn))
-            {
-                for (var i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
-                cn.Open();
-                return cmd.ExecuteScalar();
-            }
-        }
+        private static object Sql(string text, params object[] args) => PaymentJobTests.Sql(text, args);
 
         private static MerchantInfo Merchant(string merchantId) => new MerchantHandler(Cs).Fetch(merchantId);
 
