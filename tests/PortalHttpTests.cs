@@ -16,7 +16,7 @@ namespace Tests
         const string SeedLogin = "demo@example.com";
         const string SeedPassword = "Demo#2024";
 
-        static readonly string Root = _FindRoot();
+        internal static readonly string Root = _FindRoot();
 
         [Fact]
         public void SeededUserLogsInAndSeesHome()
@@ -114,13 +114,13 @@ namespace Tests
         }
 
         /// <summary>Keeps the cookies between requests and follows no redirect, so each step's answer can be checked.</summary>
-        class Browser
+        internal class Browser
         {
             readonly CookieContainer _Cookies = new CookieContainer();
             public int Status;
             public string Location;
 
-            public string Send(string path, string form = null)
+            public string Send(string path, string form = null, string contentType = "application/x-www-form-urlencoded")
             {
                 var request = (HttpWebRequest)WebRequest.Create(Site + path);
                 request.CookieContainer = _Cookies;
@@ -129,7 +129,7 @@ namespace Tests
                 {
                     byte[] body = Encoding.UTF8.GetBytes(form);
                     request.Method = "POST";
-                    request.ContentType = "application/x-www-form-urlencoded";
+                    request.ContentType = contentType;
                     using (var stream = request.GetRequestStream())
                         stream.Write(body, 0, body.Length);
                 }

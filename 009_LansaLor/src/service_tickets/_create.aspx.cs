@@ -343,7 +343,7 @@ namespace LansaLor.service_tickets
             if (nServiceTicketNumber == 0)
             {
                 //something went wrong, and the service ticket was not stored in the database
-                Response.Redirect("./default.aspx", false);
+                Response.Redirect("./_default.aspx", false);
             }
             else
             {

@@ -51,7 +51,7 @@ namespace LansaLor.service_tickets
             }
             else
             {
-                Response.Redirect("~/service_tickets/default.aspx", true);
+                Response.Redirect("~/service_tickets/_default.aspx", true);
                 return;
             }
 
@@ -63,7 +63,7 @@ namespace LansaLor.service_tickets
 
             if (string.IsNullOrEmpty(lcServiceTicket.TicketID))
             {
-                Response.Redirect("~/service_tickets/default.aspx", true);
+                Response.Redirect("~/service_tickets/_default.aspx", true);
                 return;
             }
 
