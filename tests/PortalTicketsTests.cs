@@ -47,8 +47,8 @@ namespace Tests
             Assert.Contains(note, ticket);
             Assert.Contains("Error list", ticket);
             string mailFolder = Path.Combine(PortalHttpTests.Root, "run", "state", "mail", "new");
-            Assert.Contains(Directory.GetFiles(mailFolder).Select(File.ReadAllText),
-                mail => mail.Contains("To: service-desk@localhost") && mail.Contains("Service request " + number));
+            Assert.Contains(Directory.GetFiles(mailFolder).Select(f => Regex.Replace(File.ReadAllText(f), "=\r?\n", "")),
+                mail => mail.Contains("To: service-desk@localhost") && mail.Contains("Service request " + number) && mail.Contains(note));
         }
 
         [Fact]

@@ -9,8 +9,8 @@ INSERT INTO SV_Service_Company VALUES (1, '', '', '', 1), (2, 'ACMESVC', 'Acme S
 INSERT INTO SV_Service_Level VALUES (1, '', '', 0), (2, 'STD', 'Standard service', 85);
 INSERT INTO SV_Warranty VALUES (1, '', '', 0), (2, 'W24', '24 month warranty', 24);
 INSERT INTO SY_Panel_Type VALUES (1, '', ''), (2, 'DSC', 'DSC PowerSeries');
-INSERT INTO AR_Category VALUES (1, '', ''), (2, 'SVC', 'Service');
-INSERT INTO SV_Setup VALUES (1, 2);
+INSERT INTO AR_Category (Category_Id, Category_Code, Description) SELECT MAX(Category_Id) + 1, 'SVC', 'Service' FROM AR_Category;
+INSERT INTO SV_Setup SELECT 1, Category_Id FROM AR_Category WHERE Category_Code = 'SVC';
 UPDATE AR_Customer_System sy SET Customer_Id = s.Customer_Id FROM AR_Customer_Site s WHERE s.Customer_Site_Id = sy.Customer_Site_Id;
 UPDATE AR_Customer_System SET Service_Company_Id = 2, Service_Level_Id = 2, Warranty_Id = 2, Panel_Type_Id = 2,
     Warranty_Date = '2027-06-30', Next_Inspection_Date = '2027-01-15' WHERE Customer_System_Id IN (2, 3);
