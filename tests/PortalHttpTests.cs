@@ -120,7 +120,7 @@ namespace Tests
             public int Status;
             public string Location;
 
-            public string Send(string path, string form = null, string contentType = "application/x-www-form-urlencoded")
+            public string Send(string path, string form = null, string contentType = "application/x-www-form-urlencoded", bool retry = true)
             {
                 var request = (HttpWebRequest)WebRequest.Create(Site + path);
                 request.CookieContainer = _Cookies;
@@ -141,7 +141,9 @@ namespace Tests
                 {
                     Status = (int)response.StatusCode;
                     Location = response.Headers["Location"] ?? "";
-                    return reader.ReadToEnd();
+                    string text = reader.ReadToEnd();
+                    // fastcgi-mono-server4 now and then fails a request ("Unable to reset abort"; nginx answers 502): it is sent once more.
+                    return Status == 502 && retry ? Send(path, form, contentType, false) : text;
                 }
             }
 

@@ -75,6 +75,15 @@ namespace Tests
         }
 
         [Fact]
+        public void MasterAccountOpensANewTicketForItsSubAccount()
+        {
+            var browser = new Browser();
+            browser.LogIn("master@example.com", "Demo#2024");
+            string page = browser.Send("/service_tickets/_create.aspx?id=C1003&hidenav=y");
+            Assert.Contains("<option selected=\"selected\" value=\"3\">BURG (1003-01)", page);
+        }
+
+        [Fact]
         public void AnotherCustomersTicketIsRefused()
         {
             var browser = _LogIn();

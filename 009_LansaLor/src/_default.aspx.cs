@@ -201,7 +201,7 @@ namespace LansaLor
 
             private void LoadCustomer(string id)
             {
-                this.lbTNew.NavigateUrl = "~/service_tickets/create.aspx?id="
+                this.lbTNew.NavigateUrl = "~/service_tickets/_create.aspx?id="
                 + Uri.EscapeDataString(id)
                 + "&hidenav=y";
                 this.fillAccountDetails(id);

@@ -330,6 +330,10 @@ class Rw : TSqlFragmentVisitor
     {
         X = x; T = tokens;
         Txt = tokens.Select(t => t.TokenType is TSqlTokenType.SingleLineComment or TSqlTokenType.MultilineComment ? " " : t.Text).ToArray();
+        // T-SQL reads "= 3ORDER BY" as a number and a keyword; PostgreSQL needs the space between them.
+        for (int i = 0; i + 1 < tokens.Count; i++)
+            if (tokens[i].TokenType is TSqlTokenType.Integer or TSqlTokenType.Numeric && tokens[i + 1].Text is { Length: > 0 } next && char.IsLetter(next[0]))
+                Txt[i] += " ";
     }
 
     public static string Render(Exec x, TSqlFragment f, out Rw rw)

@@ -277,6 +277,9 @@ namespace LansaLor.service_tickets
 
             switch (code)
             {
+                case "SC":
+                    result = "Scheduled";
+                    break;
                 case "CL":
                     result = "Closed";
                     break;
