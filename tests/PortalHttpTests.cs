@@ -16,7 +16,7 @@ namespace Tests
         const string SeedLogin = "demo@example.com";
         const string SeedPassword = "Demo#2024";
 
-        static readonly string Root = _FindRoot();
+        internal static readonly string Root = _FindRoot();
 
         [Fact]
         public void SeededUserLogsInAndSeesHome()
