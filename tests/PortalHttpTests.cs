@@ -12,11 +12,11 @@ namespace Tests
     /// <summary>The portal's first jobs (W1, W2, W3, W6, W15) through HTTP against the site that ./start.sh start serves.</summary>
     public class PortalHttpTests
     {
-        const string Site = "http://127.0.0.1:8080";
+        internal const string Site = "http://127.0.0.1:8080";
         const string SeedLogin = "demo@example.com";
         const string SeedPassword = "Demo#2024";
 
-        static readonly string Root = _FindRoot();
+        internal static readonly string Root = _FindRoot();
 
         [Fact]
         public void SeededUserLogsInAndSeesHome()
@@ -85,7 +85,7 @@ namespace Tests
             string log = _NewestLog();
             Assert.True(string.CompareOrdinal(log, logged) > 0, "no new folder in App_Data/Logs");
             Assert.Contains(exception, File.ReadAllText(Path.Combine(log, "Error.txt")));
-            Assert.Contains("Subject: LansaLor - " + exception, File.ReadAllText(Directory.GetFiles(mail).Except(mailed).Single()));
+            Assert.Single(Directory.GetFiles(mail).Except(mailed), f => File.ReadAllText(f).Contains("Subject: LansaLor - " + exception));
         }
 
         static string _NewestLog()
@@ -114,7 +114,7 @@ namespace Tests
         }
 
         /// <summary>Keeps the cookies between requests and follows no redirect, so each step's answer can be checked.</summary>
-        class Browser
+        internal class Browser
         {
             readonly CookieContainer _Cookies = new CookieContainer();
             public int Status;
@@ -146,14 +146,18 @@ namespace Tests
             }
 
             /// <summary>Posts the login form of Default.aspx with its hidden fields.</summary>
-            public string LogIn(string login, string password)
+            public string LogIn(string login, string password) =>
+                Submit("/Default.aspx", "txtLoginName", login, "txtPassword", password, "btnLogin", "Log In");
+
+            /// <summary>Gets the page's form and posts it back with its hidden fields and the given name, value pairs.</summary>
+            public string Submit(string path, params string[] nameValues)
             {
-                string page = Send("/Default.aspx");
+                string page = Send(path);
                 var fields = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
                     .Cast<Match>().Select(m => _Pair(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
-                string form = string.Join("&", fields.Concat(new[]
-                    { _Pair("txtLoginName", login), _Pair("txtPassword", password), _Pair("btnLogin", "Log In") }));
-                return Send("/Default.aspx", form);
+                string form = string.Join("&", fields.Concat(Enumerable.Range(0, nameValues.Length / 2)
+                    .Select(i => _Pair(nameValues[2 * i], nameValues[2 * i + 1]))));
+                return Send(path, form);
             }
 
             static string _Pair(string name, string value) => name + "=" + Uri.EscapeDataString(value);

@@ -54,6 +54,7 @@ namespace LansaLor
             if (!sent)
             {
                 lblError.Text = "Email could not be sent.  If this problem continues, please contact support.";
+                lblError.Visible = true;
                 btnSubmit.Text = "Submit";
                 btnSubmit.Enabled = true;
                 return;

@@ -109,7 +109,7 @@ namespace LansaLor.home {
                 { "@mobile", string.Empty },
                 { "@collection_contact", "N" },
                 { "@invoice_contact", "N" },
-                { "@Notes", string.Format("Linked LansaLor account at {0:yyyy-dd-MM}", DateTime.Now) },
+                { "@Notes", string.Format("Linked LansaLor account at {0:yyyy-MM-dd}", DateTime.Now) },
                 { "@AddToBillContacts", NewAccountsAsBillContacts },
                 { "@AddToAllSites", NewAccountsAsSiteContacts }
             }, res);
