@@ -377,6 +377,13 @@ class Rw : TSqlFragmentVisitor
 
     public override void ExplicitVisit(VariableReference node) => Txt[node.FirstTokenIndex] = Param(X.Get(node.Name));
 
+    // "@v IS NULL" leaves PostgreSQL no type for a NULL parameter; any type will do for the test.
+    public override void ExplicitVisit(BooleanIsNullExpression node)
+    {
+        base.ExplicitVisit(node);
+        if (node.Expression is VariableReference v) Txt[v.FirstTokenIndex] = $"CAST({Txt[v.FirstTokenIndex]} AS text)";
+    }
+
     public override void ExplicitVisit(GlobalVariableExpression node) =>
         Txt[node.FirstTokenIndex] = node.Name.ToUpperInvariant() switch
         {
@@ -497,7 +504,8 @@ class Rw : TSqlFragmentVisitor
         }
         foreach (var t in from.TableReferences) Walk(t);
         var tr = refs.FirstOrDefault(n => n.Alias?.Value.Equals(name, StringComparison.OrdinalIgnoreCase) == true)
-            ?? refs.First(n => n.SchemaObject.BaseIdentifier.Value.Equals(name, StringComparison.OrdinalIgnoreCase));
+            ?? refs.FirstOrDefault(n => n.SchemaObject.BaseIdentifier.Value.Equals(name, StringComparison.OrdinalIgnoreCase));
+        if (tr == null) return; // a target not among the joins: PostgreSQL's own UPDATE ... FROM form
         var alias = tr.Alias?.Value ?? tr.SchemaObject.BaseIdentifier.Value;
         Replace(target, Q(tr.SchemaObject.BaseIdentifier.Value) + " __t");
         var tie = $"__t.ctid = {Q(alias)}.ctid";
