@@ -19,7 +19,7 @@ namespace Tests
         {
             string email = "new" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
             var browser = new Browser();
-            string page = _Register(browser, "REG2001", email);
+            string page = _Register(browser, "REG5001", email);
             Assert.Contains("Your login has been created", page);
 
             browser.LogIn(email, "Newreg#2026");
@@ -35,7 +35,7 @@ namespace Tests
         public void WrongRegistrationCodeCreatesNoLogin()
         {
             string email = "bad" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
-            Assert.Contains("Authentication information could not be verified.", _Register(new Browser(), "REG2002", email));
+            Assert.Contains("Authentication information could not be verified.", _Register(new Browser(), "REG5002", email));
         }
 
         [Fact]
@@ -61,12 +61,12 @@ namespace Tests
             browser.LogIn("linker@example.com", "Demo#2024");
             const string Ask = "/home/EmailLinkAuthentication.aspx";
             Assert.Contains("your email is not associated with the customer", browser.Submit(Ask,
-                "ctl00$cphContent$txtCustNum", "C2002", "ctl00$cphContent$btnSubmit", "Submit"));
+                "ctl00$cphContent$txtCustNum", "C5002", "ctl00$cphContent$btnSubmit", "Submit"));
             Assert.Contains("has been sent", browser.Submit(Ask,
-                "ctl00$cphContent$txtCustNum", "C2004", "ctl00$cphContent$btnSubmit", "Submit"));
+                "ctl00$cphContent$txtCustNum", "C5004", "ctl00$cphContent$btnSubmit", "Submit"));
             string code = Regex.Match(_MailTo("linker@example.com"), "The registration code is: (\\S+)").Groups[1].Value;
 
-            Assert.Contains("Customer Number linked.", browser.Submit("/home/customer_add.aspx", "ctl00$cphContent$txtCustNum", "C2004",
+            Assert.Contains("Customer Number linked.", browser.Submit("/home/customer_add.aspx", "ctl00$cphContent$txtCustNum", "C5004",
                 "ctl00$cphContent$txtRegistrationCode", code, "ctl00$cphContent$btnLinkAccount", "Link Customer"));
             browser.Send("/WebForm1.aspx");
             browser.LogIn("linker@example.com", "Demo#2024");
@@ -74,7 +74,7 @@ namespace Tests
         }
 
         static string _Register(Browser browser, string code, string email) =>
-            browser.Submit("/NewUser.aspx", "txtCustNum", "C2001", "txtRegistrationCode", code, "txtNameFirst", "Nora",
+            browser.Submit("/NewUser.aspx", "txtCustNum", "C5001", "txtRegistrationCode", code, "txtNameFirst", "Nora",
                 "txtNameLast", "Newreg", "txtEmail1", email, "txtEmail2", email, "txtPassword1", "Newreg#2026",
                 "txtPassword2", "Newreg#2026", "txtPhoneNum", "555-123-4567", "btnCreate", "Create Login");
 

@@ -1,5 +1,7 @@
 -- Stand-in for SQL Server: the columns and tables that web-account registration, password reset and
--- customer linking use (NewUser, home/customer_add, home/EmailLinkAuthentication, CustomerQueries).
+-- customer linking use (NewUser, home/customer_add, home/EmailLinkAuthentication, CustomerQueries). The code names the
+-- site contact's contact AR_Site_Contact.Contact_Id.
+ALTER TABLE AR_Site_Contact ADD COLUMN IF NOT EXISTS Contact_Id integer;
 ALTER TABLE AR_Customer ADD COLUMN IF NOT EXISTS Registration_Code varchar(20);
 ALTER TABLE AR_Customer_Contact ADD COLUMN IF NOT EXISTS Title varchar(50), ADD COLUMN IF NOT EXISTS Extension varchar(10),
     ADD COLUMN IF NOT EXISTS Fax varchar(12), ADD COLUMN IF NOT EXISTS Pager varchar(12), ADD COLUMN IF NOT EXISTS Mobile varchar(12),

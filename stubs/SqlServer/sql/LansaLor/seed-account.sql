@@ -1,20 +1,21 @@
 -- Stand-in for SQL Server: demo data for registering a login, resetting a password and linking customers.
--- C2001 has a registration code and no login yet (NewUser.aspx). reset@example.com (C2002) forgets its
--- password. linker@example.com (C2003) links C2004, whose bill-to carries its e-mail, so the code can be mailed.
+-- C5001 has a registration code and no login yet (NewUser.aspx). reset@example.com (C5002) forgets its
+-- password. linker@example.com (C5003) links C5004, whose bill-to carries its e-mail, so the code can be mailed.
 -- Logins use the password Demo#2024 (hashed as in seed.sql).
+UPDATE AR_Site_Contact SET Contact_Id = Customer_Contact_Id WHERE Contact_Id IS NULL;
 INSERT INTO AR_Customer (Customer_Number, Customer_Name, Print_Customer_Number, Registration_Code) VALUES
-    ('C2001', 'Newreg Security', 'C2001', 'REG2001'), ('C2002', 'Reset Pty Ltd', 'C2002', 'REG2002'),
-    ('C2003', 'Linker Holdings', 'C2003', 'REG2003'), ('C2004', 'Linker Storage', 'C2004', 'REG2004');
+    ('C5001', 'Newreg Security', 'C5001', 'REG5001'), ('C5002', 'Reset Pty Ltd', 'C5002', 'REG5002'),
+    ('C5003', 'Linker Holdings', 'C5003', 'REG5003'), ('C5004', 'Linker Storage', 'C5004', 'REG5004');
 INSERT INTO AR_Customer_Bill (Customer_Id, Business_Name, Address_1, GE1_Description, GE2_Short, GE2_Description, GE3_Description, Phone_1, E_Mail)
     SELECT Customer_Id, Customer_Name, '9 Test Rd', 'Newtown', 'NSW', 'New South Wales', '2042', '02 9555 0000',
-        CASE Customer_Number WHEN 'C2004' THEN 'linker@example.com' ELSE '' END
-    FROM AR_Customer WHERE Customer_Number IN ('C2001', 'C2002', 'C2003', 'C2004');
+        CASE Customer_Number WHEN 'C5004' THEN 'linker@example.com' ELSE '' END
+    FROM AR_Customer WHERE Customer_Number IN ('C5001', 'C5002', 'C5003', 'C5004');
 INSERT INTO AR_Customer_Site (Customer_Id, Customer_Bill_Id, Site_Number, Business_Name, Address_1, GE1_Description, GE2_Short)
     SELECT Customer_Id, Customer_Bill_Id, 'S1', Business_Name, Address_1, GE1_Description, GE2_Short
-    FROM AR_Customer_Bill WHERE Customer_Id IN (SELECT Customer_Id FROM AR_Customer WHERE Customer_Number IN ('C2001', 'C2002', 'C2003', 'C2004'));
+    FROM AR_Customer_Bill WHERE Customer_Id IN (SELECT Customer_Id FROM AR_Customer WHERE Customer_Number IN ('C5001', 'C5002', 'C5003', 'C5004'));
 INSERT INTO AR_Customer_Contact (Customer_Id, Contact_Name, First_Name, Last_Name, Phone, E_Mail)
     SELECT c.Customer_Id, l.first || ' ' || l.last, l.first, l.last, '0400 555 000', l.email
-    FROM (VALUES ('C2002', 'Rita', 'Reset', 'reset@example.com'), ('C2003', 'Lionel', 'Linker', 'linker@example.com')) l(num, first, last, email)
+    FROM (VALUES ('C5002', 'Rita', 'Reset', 'reset@example.com'), ('C5003', 'Lionel', 'Linker', 'linker@example.com')) l(num, first, last, email)
     JOIN AR_Customer c ON c.Customer_Number = l.num;
 INSERT INTO AR_Site_Contact (Site_Id, Contact_Id)
     SELECT s.Customer_Site_Id, cc.Customer_Contact_Id FROM AR_Customer_Contact cc JOIN AR_Customer_Site s ON s.Customer_Id = cc.Customer_Id

@@ -28,7 +28,7 @@ INSERT INTO AR_Customer_Bill (Customer_Bill_Id, Customer_Id, Business_Name, Firs
 INSERT INTO AR_Customer_Site (Customer_Site_Id, Customer_Id, Customer_Bill_Id, Site_Number, Business_Name, Address_1, GE1_Description, GE2_Short) VALUES
     (1, 1, 1, '', '', '', '', ''), (2, 2, 2, 'S1', 'Acme Warehouse', '1 Test Rd', 'Newtown', 'NSW'),
     (3, 4, 4, 'S1', 'Harbour Cafe', '7 Quay Ln', 'Sydney', 'NSW');
-INSERT INTO AR_Site_Contact (Site_Id, Contact_Id) VALUES (2, 2), (3, 3);
+INSERT INTO AR_Site_Contact (Site_Id, Customer_Contact_Id) VALUES (2, 2), (3, 3);
 INSERT INTO SY_System VALUES (1, '', ''), (2, 'BURG', 'Burglar alarm');
 INSERT INTO AR_Customer_System VALUES (1, 1, 1, '', ''), (2, 2, 2, '1001-01', 'Front office'), (3, 3, 2, '1003-01', 'Kitchen');
 INSERT INTO AR_Item VALUES (1, 'MON', 'Monitoring'), (2, 'SVC', 'Service call');
