@@ -9,7 +9,6 @@ namespace Tests
 {
     /// <summary>The portal's web-account jobs (W4 register, W5 reset password, W7 link a customer) through HTTP,
     /// with the users of seed-account.sql; mailed links and codes are read from the SMTP sink.</summary>
-    [Collection("Portal")]
     public class PortalAccountTests
     {
         static readonly string MailDir = Path.Combine(PortalHttpTests.Root, "run", "state", "mail", "new");

@@ -9,10 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The portal's first jobs (W1, W2, W3, W6, W15) through HTTP against the site that ./start.sh start serves.
-    /// The portal's HTTP test classes share the collection "Portal", so one request runs at a time: under Mono's FastCGI
-    /// host a redirect's thread abort can break a request that runs beside it (a 502).</summary>
-    [Collection("Portal")]
+    /// <summary>The portal's first jobs (W1, W2, W3, W6, W15) through HTTP against the site that ./start.sh start serves.</summary>
     public class PortalHttpTests
     {
         internal const string Site = "http://127.0.0.1:8080";
