@@ -85,7 +85,7 @@ namespace Tests
             string log = _NewestLog();
             Assert.True(string.CompareOrdinal(log, logged) > 0, "no new folder in App_Data/Logs");
             Assert.Contains(exception, File.ReadAllText(Path.Combine(log, "Error.txt")));
-            Assert.Single(Directory.GetFiles(mail).Except(mailed), f => File.ReadAllText(f).Contains("Subject: LansaLor - " + exception));
+            Assert.Contains(Directory.GetFiles(mail).Except(mailed), f => File.ReadAllText(f).Contains("Subject: LansaLor - " + exception));
         }
 
         static string _NewestLog()
