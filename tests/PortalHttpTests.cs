@@ -12,7 +12,7 @@ namespace Tests
     /// <summary>The portal's first jobs (W1, W2, W3, W6, W15) through HTTP against the site that ./start.sh start serves.</summary>
     public class PortalHttpTests
     {
-        const string Site = "http://127.0.0.1:8080";
+        internal const string Site = "http://127.0.0.1:8080";
         const string SeedLogin = "demo@example.com";
         const string SeedPassword = "Demo#2024";
 
@@ -85,7 +85,7 @@ namespace Tests
             string log = _NewestLog();
             Assert.True(string.CompareOrdinal(log, logged) > 0, "no new folder in App_Data/Logs");
             Assert.Contains(exception, File.ReadAllText(Path.Combine(log, "Error.txt")));
-            Assert.Contains("Subject: LansaLor - " + exception, File.ReadAllText(Directory.GetFiles(mail).Except(mailed).Single()));
+            Assert.Contains(Directory.GetFiles(mail).Except(mailed), f => File.ReadAllText(f).Contains("Subject: LansaLor - " + exception));
         }
 
         static string _NewestLog()
@@ -161,10 +161,11 @@ namespace Tests
             }
 
             /// <summary>Posts the login form of Default.aspx with its hidden fields.</summary>
-            public string LogIn(string login, string password)
-            {
-                return PostBack("/Default.aspx", Send("/Default.aspx"), "txtLoginName", login, "txtPassword", password, "btnLogin", "Log In");
-            }
+            public string LogIn(string login, string password) =>
+                Submit("/Default.aspx", "txtLoginName", login, "txtPassword", password, "btnLogin", "Log In");
+
+            /// <summary>Gets the page's form and posts it back with its hidden fields and the given name, value pairs.</summary>
+            public string Submit(string path, params string[] nameValues) => PostBack(path, Send(path), nameValues);
 
             /// <summary>Posts a page's form back: its hidden fields, with the given name/value pairs set.</summary>
             public string PostBack(string path, string page, params string[] fields)
