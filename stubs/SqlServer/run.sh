@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts and stops the SQL Server stand-in: a PostgreSQL cluster (one database per company database,
-# made from sql/compat.sql and sql/<database>/schema.sql, schema-*.sql, seed.sql, seed-*.sql when new) and the TDS server in front
+# made from sql/compat.sql and sql/<database>/schema.sql, schema-*.sql, seed.sql, seed-*.sql when new, each seed followed by sql/identities.sql) and the TDS server in front
 # of it on 127.0.0.1:${SQLSTANDIN_PORT:-1433}. Usage: run.sh start|stop|reset (reset drops the data).
 # The cluster's files go to $SQLSTANDIN_PGDATA (default .run/pg here; as root, the postgres user must be
 # able to reach that folder, else point it at e.g. /tmp/sqlstandin-pg).
@@ -27,8 +27,9 @@ start() {
         db=$(basename "$dir" | tr 'A-Z' 'a-z')
         if [ -z "$(psql_ -d postgres -tAc "SELECT 1 FROM pg_database WHERE datname = '$db'")" ]; then
             psql_ -d postgres -c "CREATE DATABASE $db" -c "ALTER DATABASE $db SET search_path = public, pg_catalog"
-            psql_ -d "$db" -f "$here/sql/compat.sql" $(for f in "$dir"schema.sql "$dir"schema-*.sql "$dir"seed.sql "$dir"seed-*.sql; do
-                [ -f "$f" ] && echo -f "$f"; done)
+            psql_ -d "$db" -f "$here/sql/compat.sql" $(for f in "$dir"schema.sql "$dir"schema-*.sql; do
+                [ -f "$f" ] && echo -f "$f"; done) $(for f in "$dir"seed.sql "$dir"seed-*.sql; do
+                [ -f "$f" ] && echo -f "$f" -f "$here/sql/identities.sql"; done)
         fi
     done
     if ! (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then

@@ -23,9 +23,3 @@ INSERT INTO AR_Invoice (Invoice_Id, Invoice_Number, Customer_Id, Customer_Bill_I
     Memo, AR_Account_Id)
     SELECT 4600 + n, 460000 + n, CASE WHEN n = 1 THEN 4601 ELSE 4602 END, CASE WHEN n = 1 THEN 4601 ELSE 4602 END, 46, '2026-11-01', '2026-12-01',
         '2026-11-01', 100, 100, 'November monitoring', 3 FROM generate_series(1, 3) n;
--- Identity columns carry on after the seeded ids.
-DO $$ DECLARE r record; BEGIN
-    FOR r IN SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = 'public' AND is_identity = 'YES' LOOP
-        EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), GREATEST((SELECT max(%I) FROM %I), 1))', r.table_name, r.column_name, r.column_name, r.table_name);
-    END LOOP;
-END $$;

@@ -28,9 +28,3 @@ INSERT INTO WS_Account_Password (Account_Id, Salt, Hash)
     SELECT Account_Id, salt, encode(sha256(convert_to('Demo#2024', 'UTF8') || decode(salt, 'base64')), 'base64')
     FROM (SELECT Account_Id, replace(encode(decode(md5(random()::text) || md5(random()::text) || md5(random()::text) || md5(random()::text), 'hex'), 'base64'), E'\n', '') AS salt
           FROM WS_Account WHERE Account_Id BETWEEN 1901 AND 1905) s;
--- Identity columns carry on after the seeded ids.
-DO $$ DECLARE r record; BEGIN
-    FOR r IN SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = 'public' AND is_identity = 'YES' LOOP
-        EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), GREATEST((SELECT max(%I) FROM %I), 1))', r.table_name, r.column_name, r.column_name, r.table_name);
-    END LOOP;
-END $$;

@@ -93,9 +93,3 @@ INSERT INTO AR_Setup_Aging VALUES (1, '1-30', '31-60', '61-90', '91-120', 'Over 
 INSERT INTO AR_Customer_Aging (Customer_Aging_Id, Customer_Id, Bal_Current, Bucket_1, Bucket_2, Bal_Unap_Credit, Bal_Advance_Dep, Date_Last_Aged) VALUES
     (1, 1, 0, 0, 0, 0, 0, NULL), (2, 2, 242, 0, 0, 0, 0, '2026-12-10'), (3, 3, 143, 0, 0, 0, 0, '2026-12-10'),
     (4, 4, 35, 55, 0, 0, 10, '2026-12-10') ON CONFLICT DO NOTHING;
--- Identity columns carry on after the seeded ids.
-DO $$ DECLARE r record; BEGIN
-    FOR r IN SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = 'public' AND is_identity = 'YES' LOOP
-        EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), GREATEST((SELECT max(%I) FROM %I), 1))', r.table_name, r.column_name, r.column_name, r.table_name);
-    END LOOP;
-END $$;

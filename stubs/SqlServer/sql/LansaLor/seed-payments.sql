@@ -43,9 +43,3 @@ INSERT INTO AR_Invoice (Invoice_Id, Invoice_Number, Customer_Id, Customer_Bill_I
     SELECT 100 + n, 200000 + n, 10, 10, '2026-11-01', '2026-12-01', '2026-11-01', 100, 100, 'November monitoring', 3 FROM generate_series(1, 9) n;
 INSERT INTO AR_Credit (Credit_Id, Credit_Number, Customer_Id, Description, Credit_Date, Amount, Customer_Site_Id) VALUES
     (10, 300001, 10, 'Overpayment credit', '2026-11-15', 50, 10);
--- Identity columns carry on after the seeded ids.
-DO $$ DECLARE r record; BEGIN
-    FOR r IN SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = 'public' AND is_identity = 'YES' LOOP
-        EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), GREATEST((SELECT max(%I) FROM %I), 1))', r.table_name, r.column_name, r.column_name, r.table_name);
-    END LOOP;
-END $$;

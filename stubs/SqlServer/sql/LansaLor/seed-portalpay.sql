@@ -26,9 +26,3 @@ INSERT INTO WS_Account_Password (Account_Id, Salt, Hash)
 INSERT INTO SS_Version VALUES ('6.2.0');
 UPDATE AR_ACH_Direct SET Transmit_Id = COALESCE(Transmit_Id, ''), Password = COALESCE(Password, ''), AVS_Password = COALESCE(AVS_Password, ''),
     PCI_APILoginId = COALESCE(PCI_APILoginId, ''), PCI_SecureKey = COALESCE(PCI_SecureKey, '');
--- Identity columns carry on after the seeded ids.
-DO $$ DECLARE r record; BEGIN
-    FOR r IN SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = 'public' AND is_identity = 'YES' LOOP
-        EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), GREATEST((SELECT max(%I) FROM %I), 1))', r.table_name, r.column_name, r.column_name, r.table_name);
-    END LOOP;
-END $$;

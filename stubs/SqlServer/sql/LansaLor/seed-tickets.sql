@@ -37,9 +37,3 @@ INSERT INTO SV_Service_Ticket_Parts (Service_Ticket_Id, Part_Id, Quantity, Locat
 INSERT INTO SV_Ticket_Userdef_Table3 VALUES (1, '', ''), (2, 'WARR', 'Warranty work'), (3, 'QUOTE', 'Quote before work');
 INSERT INTO SV_Ticket_Userdef (Service_Ticket_Id, Text1, Text2, Text3, Text4, Text5, Date1, Date2)
     SELECT Service_Ticket_Id, '', '', '', '', '', '1899-12-30', '1899-12-30' FROM SV_Service_Ticket;
--- Identity columns carry on after the seeded ids.
-DO $$ DECLARE r record; BEGIN
-    FOR r IN SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = 'public' AND is_identity = 'YES' LOOP
-        EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), GREATEST((SELECT max(%I) FROM %I), 1))', r.table_name, r.column_name, r.column_name, r.table_name);
-    END LOOP;
-END $$;

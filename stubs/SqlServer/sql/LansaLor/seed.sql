@@ -59,9 +59,3 @@ INSERT INTO SV_Service_Ticket (Ticket_Number, Ticket_Status, Customer_Id, Custom
     Resolution_Id, Creation_Date, Scheduled_For, ClosedDate, Requested_By, Requested_By_Phone, CustomerComments) VALUES
     (5001, 'OP', 2, 2, 2, 2, 2, 1, '2026-11-20 09:30', '2026-11-22 10:00', NULL, 'Jane Citizen', '0400 111 222', 'Siren sounds at night'),
     (5002, 'CL', 2, 2, 2, 2, 1, 2, '2026-10-02 14:00', '2026-10-03 09:00', '2026-10-03 11:00', 'Jane Citizen', '0400 111 222', 'Keypad fault');
--- Identity columns carry on after the seeded ids.
-DO $$ DECLARE r record; BEGIN
-    FOR r IN SELECT table_name, column_name FROM information_schema.columns WHERE table_schema = 'public' AND is_identity = 'YES' LOOP
-        EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), GREATEST((SELECT max(%I) FROM %I), 1))', r.table_name, r.column_name, r.column_name, r.table_name);
-    END LOOP;
-END $$;
