@@ -130,7 +130,7 @@ namespace Tests
                 for (int attempt = 1; ; attempt++)
                 {
                     string page = _Send(path, form, contentType);
-                    if (Status != 502 || attempt == 3)
+                    if (Status != 502 || attempt == 5)
                         return page;
                 }
             }
