@@ -11,7 +11,7 @@ using PaymentProcessing.Processors;
 using Xunit;
 
 /// <summary>
-/// Job L7 against the IntegraPay stand-in (stubs/IntegraPay, started by test.sh; its addresses are in App.config).
+/// The IntegraPay processor against the IntegraPay stand-in (stubs/IntegraPay, started by test.sh; its addresses are in App.config).
 /// Each test is a business of its own at the gateway.
 /// </summary>
 public class IntegraPayGatewayTests

@@ -7,7 +7,7 @@ using Browser = Tests.PortalHttpTests.Browser;
 
 namespace Tests
 {
-    /// <summary>The portal's web-account jobs (W4 register, W5 reset password, W7 link a customer) through HTTP,
+    /// <summary>The portal's web-account jobs (register, reset password, link a customer) through HTTP,
     /// with the users of seed-account.sql; mailed links and codes are read from the SMTP sink.</summary>
     public class PortalAccountTests
     {

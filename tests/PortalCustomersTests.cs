@@ -4,7 +4,7 @@ using Browser = Tests.PortalHttpTests.Browser;
 
 namespace Tests
 {
-    /// <summary>The customer pages (W6 change password, W8 manage customers and web users, W1's customer picker) through
+    /// <summary>The customer pages (change password, manage customers and web users, the login's customer picker) through
     /// HTTP against the started site, with the rows of seed-customers.sql (password Demo#2024).</summary>
     public class PortalCustomersTests
     {

@@ -9,7 +9,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The portal's first jobs (W1, W2, W3, W6, W15) through HTTP against the site that ./start.sh start serves.</summary>
+    /// <summary>The portal's first jobs (log in and out, start-up, errors, home, anonymous helpers) through HTTP against
+    /// the site that ./start.sh start serves.</summary>
     public class PortalHttpTests
     {
         internal const string Site = "http://127.0.0.1:8080";

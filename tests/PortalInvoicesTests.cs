@@ -8,7 +8,8 @@ using Browser = Tests.PortalHttpTests.Browser;
 namespace Tests
 {
     /// <summary>
-    /// The invoice and master-account jobs (W9, W10, W14) through HTTP against the site that ./start.sh start serves.
+    /// The invoice and master-account jobs (invoices, one invoice, master account) through HTTP against the site that
+    /// ./start.sh start serves.
     /// billing@harbour.example signs in as C1002, the customer of master account HARBOUR (sub-accounts C1002, C1003).
     /// </summary>
     public class PortalInvoicesTests

@@ -9,7 +9,7 @@ using Browser = Tests.PortalHttpTests.Browser;
 
 namespace Tests
 {
-    /// <summary>Service tickets (W13) through HTTP against the site that ./start.sh start serves, as demo@example.com
+    /// <summary>Service tickets through HTTP against the site that ./start.sh start serves, as demo@example.com
     /// (customer C1001: seeded tickets 5001 open and 5002 closed; 5003 belongs to another customer).</summary>
     public class PortalTicketsTests
     {

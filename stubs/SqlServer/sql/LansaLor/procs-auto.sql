@@ -1,5 +1,5 @@
--- Stand-in for SQL Server: the company database's procedures that 004's background EFT processes (AutoProcesses,
--- job L1) call, in T-SQL, run by the stand-in's interpreter; each written from what its callers pass and read back.
+-- Stand-in for SQL Server: the company database's procedures that 004's background EFT processes (AutoProcesses)
+-- call, in T-SQL, run by the stand-in's interpreter; each written from what its callers pass and read back.
 -- The transaction list, reconciliation timings and automation settings they read are procs-office.sql's.
 
 -- The gateway's settlement news for the transaction of this reference: its new status, message and settlement

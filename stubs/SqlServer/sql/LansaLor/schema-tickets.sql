@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: the company database's service ticket tables and columns (W13: service_tickets pages,
+-- Stand-in for SQL Server: the company database's service ticket tables and columns (the service_tickets pages,
 -- SWSSrv ServiceModule/ServiceTicket/FieldNotes, UserDef3DataService). Id 1 is the "none" row of each lookup table.
 ALTER TABLE AR_Site_Contact ADD COLUMN IF NOT EXISTS Contact_Id integer;
 ALTER TABLE AR_Customer_Site ADD COLUMN IF NOT EXISTS Address_2 varchar(60), ADD COLUMN IF NOT EXISTS GE3_Description varchar(20),

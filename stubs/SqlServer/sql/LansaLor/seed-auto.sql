@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: demo data for the background EFT processes (job L1: tests/BackgroundProcessTests.cs and
+-- Stand-in for SQL Server: demo data for the background EFT processes (tests/BackgroundProcessTests.cs and
 -- examples/EftProcesses). Branch AUTO's merchant is a second Forte location (400201 of organization 400200, account
 -- updater on) and branch AUTOIP's an IntegraPay business, both on their stand-ins; customers C4601-C4605 of these
 -- branches, with open invoices (100.00 due on each).

@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: demo data for service tickets (W13). Tickets 5001 (open) and 5002 (closed) of seed.sql
+-- Stand-in for SQL Server: demo data for service tickets. Tickets 5001 (open) and 5002 (closed) of seed.sql
 -- belong to C1001 (demo@example.com); 5003 (open) belongs to C1003, under the Harbour Group master account.
 UPDATE AR_Site_Contact SET Contact_Id = Customer_Contact_Id WHERE Contact_Id IS NULL;
 UPDATE AR_Customer_Site SET Address_2 = '', GE3_Description = '2042', Zip_Code_Plus4 = '' WHERE Customer_Site_Id = 2;
