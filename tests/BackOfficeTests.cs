@@ -25,7 +25,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 004's back-office handlers (job L5) against the SQL Server stand-in and the Forte stand-in (both started by
+    /// 004's back-office handlers against the SQL Server stand-in and the Forte stand-in (both started by
     /// test.sh), on the rows of seed-office.sql: customer C4001 of the East branch and its merchant 440101,
     /// transactions 4401-4406, invoices 440001-440003, credit memos 440101/440102.
     /// </summary>
@@ -87,6 +87,11 @@ namespace Tests
             Assert.Equal((440003, 45m), _ach.GetAchInvoices(4406).Select(i => (i.InvoiceNumber, i.InvoiceAmount)).Single());
             _ach.DeleteAchInvoice(achInvoice);
             Assert.Empty(_ach.GetAchInvoices(4406));
+
+            var queued = _ach.GetTransaction(4406);
+            (queued.Submitted, queued.SubmittedDate, queued.UserCode) = ("N", null, "OFFICE-Q");
+            int queuedId = _ach.AddTransaction(queued);
+            Assert.Equal(("READY", (DateTime?)null), (_ach.GetTransaction(queuedId).TransStatus, _ach.GetTransaction(queuedId).SubmittedDate));
 
             _ach.VoidTransaction(4406, "ADMIN");
             Assert.Equal(("VOIDED", "Y"), (_ach.GetTransaction(4406).TransStatus, _ach.GetTransaction(4406).Voided));

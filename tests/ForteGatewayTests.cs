@@ -44,7 +44,7 @@ namespace Tests
 
         private CreditCardInfo Card(string number, string type = "VISA", string customerToken = null)
         {
-            var card = new CreditCardInfo { CustomerNumber = "C1001", AccountName = "Jane Citizen", CardType = type, ExpirationMonth = "12", ExpirationYear = "2030", CustomerToken = customerToken };
+            var card = new CreditCardInfo { CustomerNumber = "C1001", AccountName = "Jane Citizen", CardType = type, ExpirationMonth = "12", ExpirationYear = "31", CustomerToken = customerToken };
             card.Encrypt(number);
             Assert.True(_forte.TokenizeAccount(card).IsSuccess);
             return card;

@@ -16,9 +16,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 004's money flow (jobs L2-L4) through its own classes, against the SQL Server stand-in and the Forte stand-in
-    /// (both started by test.sh). Customer C2001 of the seeded Forte merchant pays its own seeded invoices
-    /// 200001-200009 (100.00 due on each), one invoice per test.
+    /// 004's money flow (transaction queue, postings, payment client) through its own classes, against the SQL Server
+    /// stand-in and the Forte stand-in (both started by test.sh). Customer C2001 of the seeded Forte merchant pays its
+    /// own seeded invoices 200001-200009 (100.00 due on each), one invoice per test.
     /// </summary>
     [Collection("EFT licence flag")]
     public class PaymentJobTests
@@ -69,15 +69,13 @@ namespace Tests
         private static PostPayments Posting() =>
             new PostPayments("PAYTEST", Cs, "MAIN", "400101", TransactionGroup.CreditCards, false, DateTime.Today);
 
-        // L4 Payment client
+        // Payment client
 
         [Fact]
         public void CardsAndBanksAreTokenisedThroughTheGatewayAndStored()
         {
             var card = AddCard();
-            var bank = new BankPaymentInfo { CustomerNumber = Customer, AccountName = "Sam North", BankCode = "021000021", AccountType = BankAccountType.Checking };
-            bank.Encrypt("123456789");
-            _client.AddBank(bank);
+            var bank = _client.AddBank(Customer, "Sam North", "123456789", "021000021", BankAccountType.Checking);
 
             var stored = _client.GetCustomerCards(Customer).Single(c => c.Id == card.Id);
             Assert.False(string.IsNullOrEmpty(card.Token));
@@ -123,7 +121,7 @@ namespace Tests
             Assert.Equal(trans.BatchCode, Sql("SELECT b.Description FROM AR_Deposit_Batch b JOIN AR_Deposit_Check c ON c.Deposit_Batch_Id = b.Deposit_Batch_Id WHERE c.ACH_Id = @p0", trans.Id));
         }
 
-        // L3 Postings
+        // Postings
 
         [Fact]
         public void ReversePostingGivesTheInvoiceItsBalanceBack()
@@ -164,7 +162,7 @@ namespace Tests
             Assert.Equal(100m, NetDue(200004));
             Assert.Equal(-100m, Sql("SELECT c.Amount FROM AR_ACH a JOIN AR_Deposit_Check c ON c.Deposit_Check_Id = a.ZDeposit_Check_Id WHERE a.ACH_Id = @p0", trans.Id));
         }
-        // L2 Transaction queue
+        // Transaction queue
 
         /// <summary>A READY card payment of the invoice in the queue, as the back office enters it.</summary>
         private AchTransaction Queue(int invoice, decimal amount)

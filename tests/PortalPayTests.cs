@@ -9,7 +9,7 @@ using Browser = Tests.PortalHttpTests.Browser;
 namespace Tests
 {
     /// <summary>
-    /// The portal's payment pages (W11 pay invoices, W12 saved cards and banks) through HTTP against the started site,
+    /// The portal's payment pages (pay invoices, saved cards and banks) through HTTP against the started site,
     /// as the seeded web user of customer C3001 (seed-portalpay.sql), with the Forte stand-in doing Forte Checkout's part.
     /// The EFT licence flag is shared with PaymentJobTests, hence one collection.
     /// </summary>
@@ -36,18 +36,17 @@ namespace Tests
             return string.Join("&", hidden.Concat(fields.Select(f => f.Substring(0, f.IndexOf('=') + 1) + Uri.EscapeDataString(f.Substring(f.IndexOf('=') + 1)))));
         }
 
-        /// <summary>Adds a card as the page does: Forte Checkout (the stand-in) tokenises it with the button's signed
-        /// attributes, and the page method ProcessCard stores the token. Returns the stored card's id.</summary>
-        static int _AddCard(Browser browser, string autoPay, string autoDay)
+        /// <summary>Forte Checkout's part for the add page (`?add=cc` or `?add=b`): the stand-in tokenises the card or bank
+        /// account with the page's button's signed attributes. Returns a reader of the reply's fields.</summary>
+        static Func<string, string> _Checkout(Browser browser, string add, string method)
         {
-            string page = browser.Send(Methods + "?add=cc");
+            string page = browser.Send(Methods + "?add=" + add);
             string button = Regex.Match(page, "<input[^>]*api_access_id[^>]*>").Value;
             string attributes = string.Join(",", Regex.Matches(button, "(\\w+)=\"([^\"]*)\"").Cast<Match>()
                 .Select(m => "\"" + m.Groups[1].Value + "\":\"" + WebUtility.HtmlDecode(m.Groups[2].Value) + "\""));
             var checkout = WebRequest.Create("http://127.0.0.1:8601/checkout/v2/token");
             checkout.Method = "POST";
-            byte[] body = Encoding.UTF8.GetBytes("{\"attributes\":{" + attributes + "},\"card\":{\"name_on_card\":\"Pat Pymble\"," +
-                "\"account_number\":\"4111111111111111\",\"expire_month\":\"12\",\"expire_year\":\"2030\",\"card_verification_value\":\"123\"}}");
+            byte[] body = Encoding.UTF8.GetBytes("{\"attributes\":{" + attributes + "}," + method + "}");
             using (var stream = checkout.GetRequestStream())
                 stream.Write(body, 0, body.Length);
             string reply;
@@ -55,7 +54,15 @@ namespace Tests
                 reply = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
             Func<string, string> field = name => Regex.Match(reply, "\"" + name + "\": *\"([^\"]*)\"").Groups[1].Value;
             Assert.Equal("success", field("event"));
+            return field;
+        }
 
+        /// <summary>Adds a card as the page does: Forte Checkout tokenises it, and the page method ProcessCard stores the
+        /// token. Returns the stored card's id.</summary>
+        static int _AddCard(Browser browser, string autoPay, string autoDay)
+        {
+            var field = _Checkout(browser, "cc", "\"card\":{\"name_on_card\":\"Pat Pymble\",\"account_number\":\"4111111111111111\"," +
+                "\"expire_month\":\"12\",\"expire_year\":\"2030\",\"card_verification_value\":\"123\"}");
             string token = field("paymethod_token");
             string info = string.Join(",", token, field("method_used"), field("last_4"), field("expire_month"), field("expire_year"), "N", autoPay, autoDay);
             browser.Send(Methods + "/ProcessCard", "{\"cardInfo\":\"" + info + "\",\"customerNumber\":\"C3001\",\"accountName\":\"pay@example.com\"}",
@@ -80,6 +87,17 @@ namespace Tests
             browser.Send(Methods, _Form(page, "ctl00$cphContent$ddlEditCreditAutoDay=9", "ctl00$cphContent$txtEditCCNameOnCard=Pat Pymble",
                 "ctl00$cphContent$btnEditCCSubmit=Save"));
             Assert.Equal("N9", (string)Sql("SELECT UsedForAutoProcess || Auto_Process_Day FROM AR_Customer_CC WHERE Customer_CC_Id = @p0", card));
+
+            // A bank account: Forte Checkout tokenises it, and the page method ProcessBank stores the token.
+            var field = _Checkout(browser, "b", "\"echeck\":{\"account_holder\":\"Pat Pymble\",\"account_number\":\"987654321\"," +
+                "\"routing_number\":\"021000021\",\"account_type\":\"savings\"}");
+            string token = field("paymethod_token");
+            browser.Send(Methods + "/ProcessBank", "{\"bankInfo\":\"" + string.Join(",", token, field("method_used"), field("last_4"), "Y", "3") +
+                "\",\"customerNumber\":\"C3001\",\"accountName\":\"pay@example.com\"}", "application/json; charset=utf-8");
+            Assert.Equal(200, browser.Status);
+            Assert.Equal("S Y3 4321", (string)Sql("SELECT Checking_Or_Savings || ' ' || UsedForAutoProcess || Auto_Process_Day || ' ' || Last_Four_Digits " +
+                "FROM AR_Customer_Bank WHERE Customer_Id = 30 AND ACH_Direct_Token = @p0", token));
+            Assert.Contains("<td>021000021</td>", browser.Send(Methods));
         }
 
         [Fact]
@@ -88,9 +106,18 @@ namespace Tests
             var browser = _LogIn();
             int card = _AddCard(browser, "N", "1");
 
+            // From the invoice list, as its Pay Selected Invoices button does: its script fills SelectedInvoices with the
+            // ticked invoices and goes on to the cross-page postback to the payment page.
             string Pay(string invoices)
             {
-                string page = browser.Send("/payment_methods/payment.aspx", "ctl00$cphContent$SelectedInvoices=" + invoices);
+                string list = browser.Send("/invoices/Default.aspx");
+                foreach (string invoice in invoices.Split('~'))
+                    Assert.Contains("class=\"pay-invoice\" value=\"" + invoice + "\"", list);
+                string button = Regex.Match(list, "<input[^>]*PaySelectedInvoicesButton[^>]*>").Value;
+                Assert.DoesNotMatch("^\\s*return\\b", Regex.Match(button, "onclick=\"([^\"]*)\"").Groups[1].Value);
+                string page = browser.Send("/payment_methods/payment.aspx", _Form(list, "ctl00$cphContent$SelectedInvoices=" + invoices,
+                    "ctl00$cphContent$PaySelectedInvoicesButton=Pay Selected Invoices"));
+                Assert.Contains(">" + invoices.Split('~')[0] + "<", page);
                 page = browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$lbCreditCard=C" + card,
                     "ctl00$cphContent$txtPayAmount=200.00", "ctl00$cphContent$btnSubmit=Submit"));
                 return browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$btnConfirmSubmit=Confirm"));

@@ -201,7 +201,7 @@ namespace PaymentProcessing
             var info = new BankPaymentInfo
             {
                 CustomerNumber = customerNumber, AccountName = accountName,
-                AccountType = type,
+                AccountType = type, RoutingNumber = routingNumber,
                 LastFourDigits = accountNumber.Right(4)
             };
             info.Encrypt(accountNumber);
@@ -227,7 +227,7 @@ namespace PaymentProcessing
             var info = new BankPaymentInfo
             {
                 CustomerNumber = customerNumber, AccountName = accountName,
-                AccountType = type,
+                AccountType = type, RoutingNumber = routingNumber,
                 LastFourDigits = lastFourDigits, Token = token
             };
             return AddBank(info);

@@ -2192,8 +2192,8 @@ namespace PaymentProcessing.Forte
 		}
 
 		/// <summary>
-		/// Two-digit years are widened with the current culture's calendar rule, so the century
-		/// chosen follows that calendar's TwoDigitYearMax. Other lengths are returned unchanged,
+		/// Two-digit years are widened into the current century ("31" gives "2031" in the 2000s).
+		/// Other lengths are returned unchanged,
 		/// and blank input becomes an empty string. A two-digit value that is not numeric makes
 		/// int.Parse throw.
 		/// </summary>
@@ -2204,8 +2204,7 @@ namespace PaymentProcessing.Forte
 
 			if (year.Length == 2)
 			{
-				return System.Globalization.CultureInfo.CurrentCulture.Calendar
-					.ToFourDigitYear(int.Parse(year)).ToString();
+				return (DateTime.Today.Year / 100 * 100 + int.Parse(year)).ToString();
 			}
 
 			return year;

@@ -401,19 +401,30 @@ class Rw : TSqlFragmentVisitor
     void Append(int i, string s) => Post[i] = Post.GetValueOrDefault(i) + s;
     public static string Q(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
 
-    string Param(object v)
+    // A NULL variable keeps the type of its declaration (T-SQL types, as Var holds them).
+    string Param(object v, string type = null)
     {
         var p = new NpgsqlParameter { Value = v ?? DBNull.Value };
         switch (v)
         {
-            case null: case string: p.NpgsqlDbType = NpgsqlDbType.Unknown; break;
+            case null:
+                p.NpgsqlDbType = type switch
+                {
+                    "int" or "smallint" or "tinyint" => NpgsqlDbType.Integer, "bigint" => NpgsqlDbType.Bigint, "bit" => NpgsqlDbType.Boolean,
+                    "decimal" or "numeric" or "money" or "smallmoney" => NpgsqlDbType.Numeric, "float" => NpgsqlDbType.Double,
+                    "real" => NpgsqlDbType.Real, "datetime" or "smalldatetime" or "datetime2" => NpgsqlDbType.Timestamp,
+                    "date" => NpgsqlDbType.Date, "uniqueidentifier" => NpgsqlDbType.Uuid, "varbinary" or "binary" or "image" => NpgsqlDbType.Bytea,
+                    _ => NpgsqlDbType.Unknown
+                };
+                break;
+            case string: p.NpgsqlDbType = NpgsqlDbType.Unknown; break;
             case DateTime d: p.Value = DateTime.SpecifyKind(d, DateTimeKind.Unspecified); p.NpgsqlDbType = NpgsqlDbType.Timestamp; break;
         }
         Ps.Add(p);
         return "$" + Ps.Count;
     }
 
-    public override void ExplicitVisit(VariableReference node) => Txt[node.FirstTokenIndex] = Param(X.Get(node.Name));
+    public override void ExplicitVisit(VariableReference node) => Txt[node.FirstTokenIndex] = Param(X.Get(node.Name), X.V[node.Name].Type);
 
     // A table variable stands for the temporary table of its name.
     public override void ExplicitVisit(VariableTableReference node)

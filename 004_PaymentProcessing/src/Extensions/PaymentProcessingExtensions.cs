@@ -18,15 +18,15 @@ namespace PaymentProcessing.Extensions {
     public static class PaymentProcessingExtensions {
 
         /// <summary>
-        /// Blank or null input gives "". The century comes from the current culture's calendar
-        /// window: with a window ending at 2029, "29" gives "2029" and "30" gives "1930". Input
-        /// that is not a number throws from Convert.ToInt16.
+        /// Blank or null input gives "". A two-digit year is widened into the current century
+        /// ("31" gives "2031" in the 2000s); a four-digit year stays. Input that is not a number
+        /// throws from Convert.ToInt16.
         /// </summary>
         public static string ToFourDigitYear(this string twoDigitYear)
         {
-            return IsNullOrEmpty(twoDigitYear)
-                ? ""
-                : CultureInfo.CurrentCulture.Calendar.ToFourDigitYear(Convert.ToInt16(twoDigitYear)).ToString();
+            if (IsNullOrEmpty(twoDigitYear)) return "";
+            var year = Convert.ToInt16(twoDigitYear);
+            return (year < 100 ? DateTime.Today.Year / 100 * 100 + year : year).ToString();
         }
 
         public static bool IsNullOrEmpty(this string current)

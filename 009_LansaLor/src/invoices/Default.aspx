@@ -40,7 +40,7 @@
     <%-- The ticked invoices go to the payment page as "n~n~n" (payment_methods/payment.aspx reads SelectedInvoices). --%>
     <asp:HiddenField ID="SelectedInvoices" runat="server" />
     <asp:Button ID="PaySelectedInvoicesButton" runat="server" Text="Pay Selected Invoices" PostBackUrl="~/payment_methods/payment.aspx"
-        OnClientClick="return SelectInvoicesToPay();" />
+        OnClientClick="if (!SelectInvoicesToPay()) return false;" />
 </asp:Content>
 <asp:Content ContentPlaceHolderID="cphScripts" runat="server">
     <script type="text/javascript">

@@ -25,7 +25,7 @@ UPDATE AR_Invoice SET AR_Account_Id = 3, Posting_Date = Invoice_Date;
 -- The "none" rows the postings point at.
 INSERT INTO AR_Deposit_Batch (Deposit_Batch_Id, Description) VALUES (1, '');
 INSERT INTO AR_Deposit_Check (Deposit_Check_Id, Deposit_Batch_Id, Register_Number) VALUES (1, 1, 0);
-INSERT INTO AR_Deposit_Check_Detail (Deposit_Check_Detail_Id, Deposit_Check_Id, Deposit_Batch_Id) VALUES (1, 1, 1);
+INSERT INTO AR_Deposit_Check_Detail (Deposit_Check_Detail_Id, Deposit_Check_Id, Deposit_Batch_Id, Invoice_Id) VALUES (1, 1, 1, 0);
 INSERT INTO AR_Unapplied_Cash (Unapplied_Cash_Id, Deposit_Check_Id, Customer_Id) VALUES (1, 1, 1);
 INSERT INTO AR_Advance_Deposit (Advance_Deposit_Id, Deposit_Check_Id, Customer_Id) VALUES (1, 1, 1);
 INSERT INTO AR_Credit (Credit_Id, Credit_Number, Customer_Id) VALUES (1, 0, 1);

@@ -12,9 +12,11 @@ INSERT INTO AR_Customer_Bill (Customer_Bill_Id, Customer_Id, Business_Name, Firs
      'pay@example.com', 6);
 INSERT INTO AR_Customer_Site (Customer_Site_Id, Customer_Id, Customer_Bill_Id, Site_Number, Business_Name, Address_1, GE1_Description, GE2_Short) VALUES
     (30, 30, 30, 'S1', 'Pymble Office', '3 Pymble Ave', 'Pymble', 'NSW');
-INSERT INTO AR_Invoice (Invoice_Id, Invoice_Number, Customer_Id, Customer_Bill_Id, Invoice_Date, Aging_Date, Posting_Date, Amount, Net_Due, Memo,
-    AR_Account_Id)
-    SELECT 300 + n, 310000 + n, 30, 30, '2026-11-01', '2026-12-01', '2026-11-01', 100, 100, 'November monitoring', 3 FROM generate_series(1, 4) n;
+-- Pat is the bill's contact, so the invoice list (filtered by bill contact) shows the bill's invoices.
+INSERT INTO AR_Bill_Contact (Bill_Id, Contact_Id) VALUES (30, 30);
+INSERT INTO AR_Invoice (Invoice_Id, Invoice_Number, Customer_Id, Customer_Bill_Id, Customer_Site_Id, Sub_Customer_Site_Id, Invoice_Date, Aging_Date,
+    Posting_Date, Amount, Net_Due, Memo, AR_Account_Id)
+    SELECT 300 + n, 310000 + n, 30, 30, 30, 30, '2026-11-01', '2026-12-01', '2026-11-01', 100, 100, 'November monitoring', 3 FROM generate_series(1, 4) n;
 INSERT INTO AR_Invoice_Item (Invoice_Id, Item_Id, Customer_Site_Id, Description, Quantity, Rate, Amount, Service_Start_Date, Service_End_Date)
     SELECT 300 + n, 1, 30, 'Monitoring', 1, 100, 100, '2026-11-01', '2026-11-30' FROM generate_series(1, 4) n;
 INSERT INTO WS_Account (Account_Id, Account_Name, Account_PWD, Customer_Id, Customer_Contact_Id) VALUES (30, 'pay@example.com', '', 30, 30);
