@@ -108,7 +108,7 @@ namespace Tests
 
             // From the invoice list, as its Pay Selected Invoices button does: its script fills SelectedInvoices with the
             // ticked invoices and goes on to the cross-page postback to the payment page.
-            string Pay(string invoices)
+            string Pay(string invoices, int payWith, string amount)
             {
                 string list = browser.Send("/invoices/Default.aspx");
                 foreach (string invoice in invoices.Split('~'))
@@ -118,18 +118,29 @@ namespace Tests
                 string page = browser.Send("/payment_methods/payment.aspx", _Form(list, "ctl00$cphContent$SelectedInvoices=" + invoices,
                     "ctl00$cphContent$PaySelectedInvoicesButton=Pay Selected Invoices"));
                 Assert.Contains(">" + invoices.Split('~')[0] + "<", page);
-                page = browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$lbCreditCard=C" + card,
-                    "ctl00$cphContent$txtPayAmount=200.00", "ctl00$cphContent$btnSubmit=Submit"));
+                page = browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$lbCreditCard=C" + payWith,
+                    "ctl00$cphContent$txtPayAmount=" + amount, "ctl00$cphContent$btnSubmit=Submit"));
                 return browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$btnConfirmSubmit=Confirm"));
             }
 
-            Assert.Contains("Payment processing is unavailable.", Pay("310001~310002"));
+            Assert.Contains("Payment processing is unavailable.", Pay("310001~310002", card, "200.00"));
             Assert.Equal(100m, Sql("SELECT Net_Due FROM AR_Invoice WHERE Invoice_Number = '310001'"));
 
             Sql("UPDATE SS_Setup_Modules SET Use_EFT_API = 'Y' WHERE Setup_Id = 1");
             try
             {
-                Assert.Contains("Thank you for your payment.", Pay("310001~310002"));
+                Assert.Contains("Thank you for your payment.", Pay("310001~310002", card, "200.00"));
+
+                // A card its issuer has closed is declined: the page says so, and the invoice stays due.
+                int closed = _AddCard(browser, "N", "1");
+                using (var http = new WebClient())
+                {
+                    http.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    http.UploadString("http://127.0.0.1:8601/_standin/card-update", "{\"paymethod_token\":\"" +
+                        Sql("SELECT ACH_Direct_Token FROM AR_Customer_CC WHERE Customer_CC_Id = @p0", closed) + "\",\"closed\":true}");
+                }
+                Assert.Contains("Payment did not post.", Pay("310003", closed, "100.00"));
+                Assert.Equal(100m, Sql("SELECT Net_Due FROM AR_Invoice WHERE Invoice_Number = '310003'"));
             }
             finally
             {

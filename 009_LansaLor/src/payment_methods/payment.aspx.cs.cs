@@ -511,6 +511,10 @@ namespace LansaLor.payment_methods
                 _SetConfirmError(ex.Message);
                 return;
             }
+            catch (PaymentProcessing.Processors.Exceptions.QualelixEftException) {
+                // A declined payment has no response code, so the failure branch below tells the user.
+                result = new PaymentResult();
+            }
 
             // Succeeded
             if (result.Success) {
