@@ -36,7 +36,7 @@ namespace Tests
             };
         }
 
-        private static string Post(string path, object body)
+        internal static string Post(string path, object body)
         {
             using (var web = new WebClient())
                 return web.UploadString(Gateway + path, JsonConvert.SerializeObject(body));

@@ -133,12 +133,8 @@ namespace Tests
 
                 // A card its issuer has closed is declined: the page says so, and the invoice stays due.
                 int closed = _AddCard(browser, "N", "1");
-                using (var http = new WebClient())
-                {
-                    http.Headers[HttpRequestHeader.ContentType] = "application/json";
-                    http.UploadString("http://127.0.0.1:8601/_standin/card-update", "{\"paymethod_token\":\"" +
-                        Sql("SELECT ACH_Direct_Token FROM AR_Customer_CC WHERE Customer_CC_Id = @p0", closed) + "\",\"closed\":true}");
-                }
+                ForteGatewayTests.Post("/_standin/card-update", new
+                    { paymethod_token = Sql("SELECT ACH_Direct_Token FROM AR_Customer_CC WHERE Customer_CC_Id = @p0", closed), closed = true });
                 Assert.Contains("Payment did not post.", Pay("310003", closed, "100.00"));
                 Assert.Equal(100m, Sql("SELECT Net_Due FROM AR_Invoice WHERE Invoice_Number = '310003'"));
             }
