@@ -71,6 +71,8 @@ namespace Tests
         [Fact]
         public void SignedInUserComesBackFromTheFormsCookie() => InWebDomain(() =>
         {
+            // The host's forms module reads the <forms> settings (the ticket lifetime among them) before the first request.
+            FormsAuthentication.Initialize();
             var first = NewContext();
             var cookies = new FormsAuthenticationCookieWrapper(() => first.Response, () => first.Request);
             var user = new AppUser { Account_ID = 2, Account_Name = "master@example.com", Account_PWD = "Demo#2024", Customer_Number = "C1002", Is_Master_Account = true };
@@ -84,6 +86,12 @@ namespace Tests
             Assert.Equal("", principal.Account_PWD);
             Assert.True(principal.IsInRole("MasterAccount"));
             Assert.Equal("Anonymous", CookieSource(NewContext()).CurrentPrincipal.Identity.Name);
+
+            // A ticket past its expiration, or a cookie that can't be read, signs no one in.
+            var ticket = FormsAuthentication.Decrypt(first.Response.Cookies[FormsAuthentication.FormsCookieName].Value);
+            var expired = new FormsAuthenticationTicket(1, ticket.Name, DateTime.Now.AddHours(-2), DateTime.Now.AddHours(-1), false, ticket.UserData);
+            foreach (var value in new[] { FormsAuthentication.Encrypt(expired), "not-a-ticket" })
+                Assert.Null(CookieSource(NewContext(new HttpCookie(FormsAuthentication.FormsCookieName, value))).CurrentAppUser);
         });
 
         [Fact]

@@ -91,9 +91,20 @@ namespace Authentication
             if (authCookie == null || string.IsNullOrEmpty(authCookie.Value))
                 return null;
 
-            // Decrypt throws or gives null for a ticket that cannot be read; that case is not
-            // handled before UserData is read.
-            var authenticationTicket = FormsAuthentication.Decrypt(authCookie.Value);
+            // Decrypt throws or gives null for a ticket that cannot be read; such a ticket, or one
+            // that has expired, yields no user.
+            FormsAuthenticationTicket authenticationTicket;
+            try
+            {
+                authenticationTicket = FormsAuthentication.Decrypt(authCookie.Value);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+
+            if (authenticationTicket == null || authenticationTicket.Expired)
+                return null;
 
             return _Serializer.Deserialize<AppUser>(authenticationTicket.UserData);
         }
