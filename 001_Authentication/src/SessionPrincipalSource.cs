@@ -26,7 +26,7 @@ namespace Authentication
         {
             // Null becomes an unnamed principal for the context and thread, while the session gets
             // null.
-            var user = principal ?? new GenericPrincipal(new GenericIdentity("Unknown"), new string[0]);
+            var user = principal ?? new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
 
             _Context.User = _Thread.CurrentPrincipal = user;
             // Only an AppPrincipal is kept in the session; any other principal clears it.
