@@ -36,12 +36,13 @@ namespace PaymentProcessing.AutoProcesses
                 // means the feed is pulled at most once per day.
                 if (processor.SupportsCardUpdateService && merchantInfo.UpdateServiceLastRun < DateTime.Today)
                 {
-                    var updatedCards = processor.GetUpdatedCards(merchantInfo.UpdateServiceLastRun, DateTime.Today);
+                    var windowEnd = DateTime.Today;
+                    var updatedCards = processor.GetUpdatedCards(merchantInfo.UpdateServiceLastRun, windowEnd);
                     foreach (var updated in updatedCards)
                         ccHandler.Update(updated);
-                    // The run time is saved only after every card has been updated, so a failure
+                    // The window end is saved only after every card has been updated, so a failure
                     // partway repeats the same window on the next run.
-                    merchantInfo.UpdateServiceLastRun = DateTime.Now;
+                    merchantInfo.UpdateServiceLastRun = windowEnd;
                     merchantHandler.Update(merchantInfo);
                 }
             }
