@@ -86,8 +86,8 @@ namespace PaymentProcessing.AutoProcesses
                         continue;
                     }
 
-                    // The flag is N for the CreditCard type and Y for any other type, as written.
-                    takeOld.CreditCard = paymentType == PaymentType.CreditCard ? "N" : "Y";
+                    // The flag is Y for the CreditCard type and N for any other type.
+                    takeOld.CreditCard = paymentType == PaymentType.CreditCard ? "Y" : "N";
                     var tList = _service.GetTransactionsForSubmission(takeOld);
 
                     if (tList == null)
