@@ -106,6 +106,7 @@ namespace PaymentProcessing.Data.Customers
             catch (Exception ex)
             {
                 QualelixEftExceptions.TryEmailError(ex);
+                return null;
             }
             return result;
         }
@@ -190,8 +191,7 @@ namespace PaymentProcessing.Data.Customers
                 {
                     query.AddParameter("@CustNumber", customerNumber, DbType.String, ParameterDirection.Input);
                     query.AddParameter("@Print_Cycle_Invoices", printCycleInvoice ? "Y" : "N", DbType.String, ParameterDirection.Input);
-                    using (query.ExecuteReader())
-                        query.ExecuteVoid();
+                    query.ExecuteVoid();
                 }
             }
             catch (Exception ex)
