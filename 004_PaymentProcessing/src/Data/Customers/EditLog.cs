@@ -36,7 +36,7 @@ namespace PaymentProcessing.Data.Customers
                     comm.CommandTimeout = 0;
                     comm.Parameters.AddWithValue("@usercode", (userCode ?? DefaultUser));
                     comm.Parameters.AddWithValue("@tablename", tableName);
-                    comm.Parameters.AddWithValue("@edit_type_aud", editType.ToString());
+                    comm.Parameters.AddWithValue("@edit_type_aud", ((char)editType).ToString());
                     comm.Parameters.AddWithValue("@keyfield", keyField);
                     comm.Parameters.AddWithValue("@keydata", keyData);
                     comm.Parameters.AddWithValue("@systemcomm", (userComments ?? string.Empty));
