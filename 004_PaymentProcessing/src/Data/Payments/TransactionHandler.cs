@@ -45,8 +45,8 @@ namespace PaymentProcessing.Data.Payments
 
         /// <summary>
         /// Columns are read by fixed position, so the result set must keep this exact column order.
-        /// Positions 2, 7, 9 and 47 are never read. Columns 35 and 48 (payment method and token)
-        /// are shared by the bank and card layouts. The typed getters and the GetYN extension run
+        /// Positions 2, 7, 9, 38 and 47 are never read. Columns 35, 41 and 48 (payment method, last
+        /// four and token) are shared by the bank and card layouts. The typed getters and the GetYN extension run
         /// with no DBNull checks here, so any null handling has to come from those extensions or
         /// from the query.
         /// </summary>
@@ -96,7 +96,7 @@ namespace PaymentProcessing.Data.Payments
                 bankPaymentInfo.AccountName = record.GetString(27);
                 bankPaymentInfo.SavingsOrChecking = record.GetString(28);
                 bankPaymentInfo.PaymentMethod = record.GetString(35);
-                bankPaymentInfo.BankCode = record.GetString(38);
+                bankPaymentInfo.LastFourDigits = record.GetString(41);
                 bankPaymentInfo.Token = record.GetString(48);
                 item.PaymentInfo = bankPaymentInfo;
             }
@@ -525,7 +525,7 @@ namespace PaymentProcessing.Data.Payments
                 // A null SecondResponse sends empty strings for code and type.
                 cmd.Parameters.AddWithValue("@second_response_code", (object) item.SecondResponse?.Code ?? string.Empty);
                 cmd.Parameters.AddWithValue("@second_response_type", (object) item.SecondResponse?.Type ?? string.Empty);
-                cmd.Parameters.AddWithValue("@second_response_date", item.SecondResponse.Date);
+                cmd.Parameters.AddWithValue("@second_response_date", (object) item.SecondResponse?.Date ?? DBNull.Value);
                 // The token is read through the base PaymentInfo, so it is sent for card and bank
                 // rows alike.
                 cmd.Parameters.AddWithValue("@ach_direct_token", item.PaymentInfo.Token);
