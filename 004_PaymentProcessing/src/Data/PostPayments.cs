@@ -339,8 +339,9 @@ namespace PaymentProcessing.Data
 					_SetReversedOnPaymentApplication(DetailType.UnappliedCash, invoiceId);
 					// The reversing deposit check detail is pointed at the new offset record.
 					// _newDepositCheckDetailId must belong to the detail created just before this
-					// call.
-					_UpdateDepositCheckDetail(_newDepositCheckDetailId, invoiceId, paymentApplication.DetailType);
+					// call. Nested unwinds clear the id first and skip this step.
+					if (_newDepositCheckDetailId != 0)
+						_UpdateDepositCheckDetail(_newDepositCheckDetailId, invoiceId, paymentApplication.DetailType);
 					detailRecords = _GetPaymentApplicationDetails(DetailType.UnappliedCash, paymentApplication.Id);
 					break;
 
@@ -349,7 +350,8 @@ namespace PaymentProcessing.Data
 					_newDepositCheckId, paymentApplication.UsedAmount * -1), false);
 					invoiceId = _AdvanceDepositAdd(_newDepositCheckId, _customerNumber, DateTime.Today, paymentApplication.JobNumber, paymentApplication.Amount * -1, true);
 					_SetReversedOnPaymentApplication(DetailType.AdvancedDeposit, invoiceId);
-					_UpdateDepositCheckDetail(_newDepositCheckDetailId, invoiceId, paymentApplication.DetailType);
+					if (_newDepositCheckDetailId != 0)
+						_UpdateDepositCheckDetail(_newDepositCheckDetailId, invoiceId, paymentApplication.DetailType);
 					detailRecords = _GetPaymentApplicationDetails(DetailType.AdvancedDeposit, paymentApplication.Id);
 					break;
 
@@ -433,6 +435,7 @@ namespace PaymentProcessing.Data
 						// with nothing used is just zeroed and marked reversed.
 						if (pa.UsedAmount > 0)
 						{
+							_newDepositCheckDetailId = 0;
 							_UnwindPaymentApplication(pa);
 						}
 						else
@@ -446,6 +449,7 @@ namespace PaymentProcessing.Data
 						var pa2 = _GetPaymentApplication(DetailType.AdvancedDeposit, row.AdvanceDepositId);
 						if (pa2.UsedAmount > 0)
 						{
+							_newDepositCheckDetailId = 0;
 							_UnwindPaymentApplication(pa2);
 						}
 						else
@@ -620,6 +624,7 @@ namespace PaymentProcessing.Data
 						// This is the smaller of net due and invoice amount. For example, net due
 						// 80.00 on a 100.00 invoice gives 80.00.
 						var amtToUse = achInv.InvoiceNetDue > achInv.InvoiceAmount ? achInv.InvoiceAmount : achInv.InvoiceNetDue;
+						if (invoiceAmountToUse > 0 && amtToUse > invoiceAmountToUse) amtToUse = invoiceAmountToUse;
 						detailId = _CreateDepositCheckDetail(_depositBatch.DepositBatchId, depositCheck.Id, transaction.TypeUAIM
 							, 1										 // used when unapplied cash created as unapplied detail
 							, detailMiscellaneousId					 // Misc Account ID when adv dep and unapplied cash are created
@@ -937,9 +942,9 @@ namespace PaymentProcessing.Data
 			}
 			catch (Exception ex)
 			{
-				// Failures are emailed and reported as invoice id 0, and the reversal continues.
+				// Failures are emailed and rethrown, so the reversal rolls back.
 				QualelixEftExceptions.TryEmailError(ex);
-				return 0;
+				throw;
 			}
 		}
 
@@ -1044,7 +1049,7 @@ namespace PaymentProcessing.Data
 				cmd.Parameters.AddWithValue("@customerNumber", customerNumber);
 				cmd.Parameters.Add("@billId", SqlDbType.Int).Direction = ParameterDirection.Output;
 				cmd.ExecuteNonQuery();
-				var val = cmd.Parameters["@billId"].Value ?? 0;
+				var val = cmd.Parameters["@billId"].Value as int? ?? 0;
 				return (int)val;
 			}
 		}
