@@ -64,8 +64,8 @@ namespace PaymentProcessing.Data
 							Reference = custNumber;
 							RegisterType = "PYMT";
 							Start();
-							// This early return leaves the transaction open without a rollback.
-							if (PostingId == 0) return "Posting Start returned zero!";
+							// This early return rolls the transaction back first.
+							if (PostingId == 0) { RollbackTransaction(); return "Posting Start returned zero!"; }
 
 							_PostPayment(trans.AchId, depositCheckId);
 							Finish();
@@ -73,7 +73,7 @@ namespace PaymentProcessing.Data
 							// under a separate UNAP register, each with its own Start/Finish pair.
 							RegisterType = "UNAP";
 							Start();
-							if (PostingId == 0) return "Posting Start returned zero!";
+							if (PostingId == 0) { RollbackTransaction(); return "Posting Start returned zero!"; }
 
 							// Called before the credit detail is added so the credit row is
 							// checked while the transaction is held.
@@ -122,9 +122,9 @@ namespace PaymentProcessing.Data
 					var creditId = reader.ReadInt("Credit_Id") ?? 0;
 					var creditNumber = reader.ReadInt("Credit_Number") ?? 0;
 					var refundAmt = reader.ReadDecimal("Amount") ?? 0M;
-					// Both refundAmt and creditUsed come from the Amount column, so the later
-					// Used_Amount update is creditUsed - refundAmt, which here is zero.
-					var creditUsed = reader.ReadDecimal("Amount") ?? 0M;
+					// refundAmt comes from the Amount column and creditUsed from Used_Amount, so the
+					// later Used_Amount update is creditUsed - refundAmt.
+					var creditUsed = reader.ReadDecimal("Used_Amount") ?? 0M;
 					var acctCode = reader.ReadString("Account_Code");
 
 					return DoRefundFailedSettlement(custNumber, creditId, creditNumber, refundAmt, creditUsed, acctCode, achId);
@@ -150,7 +150,7 @@ namespace PaymentProcessing.Data
 					var creditId = reader.ReadInt("Credit_Id") ?? 0;
 					var creditNumber = reader.ReadInt("Credit_Number") ?? 0;
 					var refundAmt = reader.ReadDecimal("Amount") ?? 0M;
-					var creditUsed = reader.ReadDecimal("Amount") ?? 0M;
+					var creditUsed = reader.ReadDecimal("Used_Amount") ?? 0M;
 					var acctCode = reader.ReadString("Account_Code");
 
 					return DoRefundFailedSettlement(custNumber, creditId, creditNumber, refundAmt, creditUsed, acctCode, achId);
@@ -178,7 +178,7 @@ namespace PaymentProcessing.Data
 				Reference = custNumber;
 				RegisterType = "UNAP";
 				Start();
-				if (PostingId == 0) return "Posting Start returned zero!";
+				if (PostingId == 0) { RollbackTransaction(); return "Posting Start returned zero!"; }
 
 				LockTest();
 				// The negative amount offsets the credit detail added by DoPosting.
