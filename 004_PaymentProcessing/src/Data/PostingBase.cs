@@ -137,7 +137,7 @@ namespace PaymentProcessing.Data {
         {
             try
             {
-                // Failures are only logged. If Commit throws, _sqlTransaction keeps its value, so
+                // Failures are logged and rethrown. If Commit throws, _sqlTransaction keeps its value, so
                 // a later BeginTransaction will not start a new one.
                 _sqlTransaction.Commit();
                 _sqlTransaction.Dispose();
@@ -146,6 +146,7 @@ namespace PaymentProcessing.Data {
             catch (Exception e)
             {
 				if (_logger != null) _logger.Write(e);
+                throw;
             }
         }
 
@@ -285,6 +286,13 @@ namespace PaymentProcessing.Data {
                 cmd.Parameters.Add("@errordescription", SqlDbType.NVarChar, 255);
                 cmd.Parameters["@errordescription"].Direction = ParameterDirection.Output;
                 cmd.ExecuteNonQuery();
+                object code = cmd.Parameters["@errorcode"].Value;
+                if (code != null && code != DBNull.Value && (int)code != 0)
+                {
+                    ErrorCode = code.ToString();
+                    ErrorDescription = cmd.Parameters["@errordescription"].Value as string;
+                    throw new InvalidOperationException(ErrorDescription);
+                }
             }
         }
 
