@@ -500,7 +500,7 @@ namespace PaymentProcessing.Data.Processors
                 cmd.Parameters.AddWithValue("@expiration_month", transaction.CreditCardExpirationMonth);
                 cmd.Parameters.AddWithValue("@expiration_year", transaction.CreditCardExpirationYear);
                 cmd.Parameters.AddWithValue("@name_on_card", transaction.NameOnCreditCard);
-                cmd.Parameters.AddWithValue("@security_code", transaction.SecurityCode);
+                cmd.Parameters.AddWithValue("@security_code", string.Empty);
                 cmd.Parameters.AddWithValue("@payment_method", transaction.PaymentMethodCode);
                 cmd.Parameters.AddWithValue("@customer_address", transaction.CustomerAddress);
                 cmd.Parameters.AddWithValue("@customer_postal", transaction.CustomerPostalCode);
@@ -562,7 +562,7 @@ namespace PaymentProcessing.Data.Processors
                 cmd.Parameters.AddWithValue("@expiration_month", transaction.CreditCardExpirationMonth);
                 cmd.Parameters.AddWithValue("@expiration_year", transaction.CreditCardExpirationYear);
                 cmd.Parameters.AddWithValue("@name_on_card", transaction.NameOnCreditCard);
-                cmd.Parameters.AddWithValue("@security_code", transaction.SecurityCode);
+                cmd.Parameters.AddWithValue("@security_code", string.Empty);
                 cmd.Parameters.AddWithValue("@payment_method", transaction.PaymentMethodCode);
                 cmd.Parameters.AddWithValue("@customer_address", transaction.CustomerAddress);
                 cmd.Parameters.AddWithValue("@customer_postal", transaction.CustomerPostalCode);
