@@ -192,14 +192,14 @@ namespace PaymentProcessing.Forte.Service
             // are shared instance state, one client must not run requests concurrently.
             var message = "ForteClient: " + HttpAction + " " + Url;
 
-            // Only POST and PUT send a body, and only they log it. The request body may hold
-            // payment data and ends up in the log.
-            if (HttpAction == "POST" || HttpAction == "PUT") message += ": " + request;
+            // Only POST and PUT send a body. The body may hold payment data, so only its length
+            // is logged.
+            if (HttpAction == "POST" || HttpAction == "PUT") message += ": " + (request?.Length ?? 0) + " chars";
             _seftLogger.Write(message);
 
-            // UploadString sends the body for POST and PUT. Every other verb goes through
-            // DownloadString, which issues a GET, so the verb in HttpAction is not sent for those.
-            var response = (HttpAction == "POST" || HttpAction == "PUT") ? client.UploadString(Url, HttpAction, request) : client.DownloadString(Url);
+            // UploadString sends the verb in HttpAction for POST, PUT and DELETE. Every other verb
+            // goes through DownloadString, which issues a GET.
+            var response = (HttpAction == "POST" || HttpAction == "PUT" || HttpAction == "DELETE") ? client.UploadString(Url, HttpAction, request ?? "") : client.DownloadString(Url);
 
             _seftLogger.Write("Response: " + response);
 
@@ -326,7 +326,7 @@ namespace PaymentProcessing.Forte.Service
         private string _CreateTransaction(string request)
         {
             // On failure, breaks into an attached debugger and emails the error along with the
-            // request body, then rethrows with the original stack.
+            // request URL, then rethrows with the original stack.
             try
             {
                 HttpAction = "POST";
@@ -338,7 +338,7 @@ namespace PaymentProcessing.Forte.Service
             {
                 if (Debugger.IsAttached)
                     Debugger.Break();
-                QualelixEftExceptions.TryEmailError(e, $"Forte CreateTransaction failed: {request}", false);
+                QualelixEftExceptions.TryEmailError(e, $"Forte CreateTransaction failed: {Url}", false);
                 throw;
             }
         }
@@ -397,8 +397,7 @@ namespace PaymentProcessing.Forte.Service
         ////////////////////////////////////////////////////////////////////////////
         public string DeletePayMethod(string payMethodToken)
         {
-            // A verb other than POST or PUT goes through DownloadString, so this request is
-            // actually sent as a GET of the paymethod.
+            // Execute sends DELETE through UploadString, so the verb reaches the server.
             HttpAction = "DELETE";
             Url = UrlBase + "/" + UrlOrgLoc + "paymethods/" + payMethodToken;
 
