@@ -173,7 +173,7 @@ namespace PaymentProcessing.IntegraPay.Rest
         private static async Task<T> DeserializeResponse<T>(Task<HttpResponseMessage> responseMessage)
         {
             var response = new DataContractJsonSerializer(typeof(T));
-            var content = await responseMessage.Result.Content.ReadAsStringAsync();
+            var content = await (await responseMessage).Content.ReadAsStringAsync();
 
             // A null body becomes an empty string, which the serializer rejects instead of
             // returning a default value.
