@@ -479,7 +479,7 @@ namespace LansaLor.SWSBill
                     Database.SetParam("card_type", _NormalizeCardType(CardTypeCode.ToUpper()), ParameterDirection.Input, 4),
                     Database.SetParam("card_number", CardNumber, ParameterDirection.Input, 16),
                     Database.SetParam("expiration_month", ExpirationMonth, ParameterDirection.Input, 2),
-                    Database.SetParam("expiration_year", ExpirationYear.Remove(0,2), ParameterDirection.Input, 2),
+                    Database.SetParam("expiration_year", ExpirationYear.Length == 2 ? ExpirationYear : ExpirationYear.Remove(0,2), ParameterDirection.Input, 2),
                     Database.SetParam("account_name", AccountName, ParameterDirection.Input, 22), 
                     Database.SetParam("payment_method", Payment_method, ParameterDirection.Input, 25), 
                     Database.SetParam("customer_address", BillingAddress, ParameterDirection.Input, 35), 
