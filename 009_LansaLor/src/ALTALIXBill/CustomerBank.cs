@@ -397,7 +397,7 @@ namespace LansaLor.SWSBill
                     cmd.Parameters.Add(Database.SetParam("auto_day", AutoDay, ParameterDirection.Input, 15));
                     cmd.Parameters.Add(Database.SetParam("last_four", Last_Four, ParameterDirection.Input, 15));
                     cmd.Parameters.Add(Database.SetParam("scanned", "N", ParameterDirection.Input, 15));
-                    cmd.Parameters.Add(Database.SetParam("ach_direct_token", !string.IsNullOrEmpty(Ach_Direct_Token) ? Ach_Direct_Token : "", ParameterDirection.Input, 15));
+                    cmd.Parameters.Add(Database.SetParam("ach_direct_token", !string.IsNullOrEmpty(Ach_Direct_Token) ? Ach_Direct_Token : "", ParameterDirection.Input, 50));
                     cmd.Parameters.Add(Database.SetParam("Print_Cycle_Invoices", Print_Cycle_Invoices ? "Y" : "N", ParameterDirection.Input, 1));
                     if (!string.IsNullOrEmpty(UsedForNonRecurAuto))
                         cmd.Parameters.Add(Database.SetParam("UsedForNonRecurAuto", UsedForNonRecurAuto, ParameterDirection.Input));
