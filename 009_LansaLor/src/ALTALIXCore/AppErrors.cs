@@ -172,8 +172,9 @@ namespace LansaLor.SWSCore {
 
         private static void _AppendSessionData(StringBuilder body) {
             // The session is read through HttpContextBase; outside a request the lookup gives null
-            // and this line throws.
-            var session = _TryGetInstance<HttpContextBase>().Session;
+            // and no session data is added.
+            var httpContext = _TryGetInstance<HttpContextBase>();
+            var session = httpContext == null ? null : httpContext.Session;
             if (session == null) {
                 return;
             }
