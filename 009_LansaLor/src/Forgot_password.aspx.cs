@@ -43,7 +43,7 @@ namespace LansaLor
 
             Dictionary<string, string> pairs = new Dictionary<string, string>
             {
-                {"Url", $"{Page.Request.Url.Scheme}://{Page.Request.Url.Host}:{Page.Request.Url.Port}/ResetPassword.aspx?id={acct}&code={at}"},
+                {"Url", $"{s.GetString("SiteBaseUrl", $"{Page.Request.Url.Scheme}://{Page.Request.Url.Host}:{Page.Request.Url.Port}").TrimEnd('/')}/ResetPassword.aspx?id={acct}&code={at}"},
                 {"Email", txtEmailAddress.Text}
             };
 
