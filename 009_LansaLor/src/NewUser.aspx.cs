@@ -6,6 +6,7 @@ using MelneRex.Data;
 using LansaLor.SWSCore;
 using StructureMap;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace LansaLor
 {
@@ -170,7 +171,7 @@ namespace LansaLor
             if (numbers[0] == '(')
                 numbers = numbers.Substring(1);
 
-            numbers = numbers.Substring(0, 3) + numbers.Substring(4, 3) + numbers.Substring(8, 4);
+            numbers = new string(numbers.Where(char.IsDigit).ToArray());
 
             return numbers;
         }
