@@ -53,10 +53,13 @@ namespace LansaLor.SWSBill
 
                 using (SqlDataReader reader = cmd.ExecuteReader())
                 {
-                    // When no row matches, every property keeps its previous value, so data from
-                    // an earlier Refresh or Clear stays in place.
+                    // When no row matches, the merchant values are cleared, so no data from an
+                    // earlier Refresh stays in place.
                     if (!reader.Read())
+                    {
+                        this.Clear();
                         return;
+                    }
 
                     this.MerchantId = (string)reader["Merchant_Id"];
                     this.TransmitId = (string)reader["Transmit_Id"];
