@@ -35,12 +35,12 @@ namespace LansaLor.SWSBill
         {
             get
             {
-                // Only '$' is trimmed. A thousands separator such as "$1,234.50" parses under
+                // Only '$' is removed. A thousands separator such as "$1,234.50" parses under
                 // cultures that use ',' for grouping, and ".00" parses to 0. The net due replaces
                 // the amount only when it is above zero. Example: Amount "$100.00" and Net_Due
                 // "$40.00" give 40.
-                decimal amount = Amount == null ? 0 : decimal.Parse(Amount.Trim('$'));
-                decimal netDue = Net_Due == null ? 0 : decimal.Parse(Net_Due.Trim('$'));
+                decimal amount = Amount == null ? 0 : decimal.Parse(Amount.Replace("$", ""));
+                decimal netDue = Net_Due == null ? 0 : decimal.Parse(Net_Due.Replace("$", ""));
                 
                 if (netDue > 0) amount = netDue; //Use net due if one.
 
