@@ -625,9 +625,9 @@ namespace LansaLor.SWSBill
                     {
                         // Keeps paid invoices dated no earlier than that many months before today.
                         // For example, a setting of 6 keeps invoices from the same day six months
-                        // back onward. The date is written in the server's current culture format
+                        // back onward. The date is written as yyyyMMdd, independent of culture,
                         // inside quotes.
-                        sbWhere.Append(" AND inv.Invoice_Date >='" + DateTime.Today.AddMonths(-paidInvoiceMonths) + "'");
+                        sbWhere.Append(" AND inv.Invoice_Date >='" + DateTime.Today.AddMonths(-paidInvoiceMonths).ToString("yyyyMMdd", CultureInfo.InvariantCulture) + "'");
                     }
                 }
             }
@@ -716,7 +716,7 @@ namespace LansaLor.SWSBill
             // give one row each. Parts of a master item (Part_Id = 1) are collapsed into one row
             // per master item, site, service period and quantity.
             sb.Append(" FROM (SELECT ii.Invoice_Id, ii.Customer_Site_Id, ii.Customer_System_Id, ii.Invoice_Item_Id,");
-            sb.Append(" ii.Service_Start_Date, ii.Service_End_Date, Item_Description = ISNULL(ISNULL(ii.Description,''), it.Description),");
+            sb.Append(" ii.Service_Start_Date, ii.Service_End_Date, Item_Description = ISNULL(ISNULL(ii.Description, it.Description), ''),");
             sb.Append(" Item_Memo = ii.Memo, Item_Quantity = ii.Quantity, Item_Rate = ii.Rate, Item_Amount = ii.Amount,");
             sb.Append(" Item_Custom1 = ii.Custom_Text1, Item_Custom2 = ii.Custom_Text2, PO_Number = ii.PO_Number,");
             // Is_Part sorts ordinary items (0) before items with a Part_Id other than 1 (1),
@@ -904,7 +904,7 @@ WHERE (ach.Voided <> 'Y') AND (ach.Response_Type <> 'D') AND (ach.Response_Type 
 AND (ach.Response_Type <> 'R') AND (ach.Response_Type <> 'Z') AND (achinv.Invoice_Id = i.Invoice_id)),0),
 Invoice_Due_Date = (CASE tr.DateType WHEN 0 THEN i.Aging_Date ELSE DATEADD(d,tr.Days_Net_Due,i.Invoice_Date) END)
 FROM (SELECT ii.Invoice_Id, ii.Customer_Site_Id, ii.Customer_System_Id, ii.Invoice_Item_Id,
-ii.Service_Start_Date, ii.Service_End_Date, Item_Description = ISNULL(ISNULL(ii.Description,''), it.Description),
+ii.Service_Start_Date, ii.Service_End_Date, Item_Description = ISNULL(ISNULL(ii.Description, it.Description), ''),
 Item_Memo = ii.Memo, Item_Quantity = ii.Quantity, Item_Rate = ii.Rate, Item_Amount = ii.Amount,
 Item_Custom1 = ii.Custom_Text1, Item_Custom2 = ii.Custom_Text2, PO_Number = ii.PO_Number,
 Is_Part = (CASE Part_Id WHEN 1 THEN 0 ELSE 1 END)
