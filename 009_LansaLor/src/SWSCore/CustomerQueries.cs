@@ -46,12 +46,11 @@ namespace LansaLor.SWSCore
                     {
                         if (rdr.Read())
                         {
-                            // The Registration_Code cast to string throws on a database NULL; the
-                            // catch below logs that and null is returned.
+                            // A database NULL Registration_Code is read as a null string.
                             custRegCode = new AR_Customer_Reg_Code
                             {
                                 Customer_Id = (int)rdr["Customer_Id"],
-                                Registration_Code = (string)rdr["Registration_Code"]
+                                Registration_Code = rdr["Registration_Code"] as string
                             };
                         }
                     }
@@ -249,13 +248,13 @@ namespace LansaLor.SWSCore
                     {
                         while (rdr.Read())
                         {
-                            // These direct string casts throw on a NULL name, number or code; the
+                            // These direct string casts throw on a NULL name or number; the
                             // error is logged and the rows read so far are returned.
                             custList.Add(new AR_Customer_By_Email
                             {
                                 Customer_Name = (string)rdr["Customer_Name"],
                                 Customer_Number = (string)rdr["Customer_Number"],
-                                Registration_Code = (string)rdr["Registration_Code"]
+                                Registration_Code = rdr["Registration_Code"] as string
                             });
                         }
                     }
@@ -436,7 +435,7 @@ namespace LansaLor.SWSCore
                                 Customer_Name = (string)rdr["Customer_Name"],
                                 Customer_Number = (string)rdr["Customer_Number"],
                                 E_mail = rdr["E_Mail"] as string,
-                                Registration_Code = (string)rdr["Registration_Code"]
+                                Registration_Code = rdr["Registration_Code"] as string
                             });
                         }
                     }
