@@ -55,12 +55,12 @@ namespace LansaLor.SWSCore
                     return phoneNumber;
             }
 
-            // The extension is appended with no separator or 'x', so "5551234567x12" gives "(555)
-            // 123-456712".
+            // The extension is appended after " x", so "5551234567x12" gives "(555)
+            // 123-4567 x12".
             string phoneNum = regex.Replace(num, newNumber);
             if (phoneExt.Length > 1)
             {
-                phoneNum += phoneExt[1];
+                phoneNum += " x" + phoneExt[1];
             }
 
             return phoneNum;
