@@ -113,7 +113,7 @@ namespace LansaLor.SWSSrv
                     string zticket_status = "OP";
                     string zisinspection = "N";
                     // The same fixed date is sent as both @scheduled_for and @closed_date.
-                    DateTime zscheduled_for = DateTime.Parse("12/30/1899 12:00:00 AM");
+                    DateTime zscheduled_for = DateTime.Parse("12/30/1899 12:00:00 AM", System.Globalization.CultureInfo.InvariantCulture);
                     string zbillable = "N";
                     string zmultiple_systems = "N";
                     string zbypass_warranty = "N";
@@ -264,6 +264,10 @@ namespace LansaLor.SWSSrv
             {
                 AppErrors.HandleError(ex);
                 return false;
+            }
+            finally
+            {
+                dbConn.Dispose();
             }
             return true;
         }
