@@ -88,9 +88,10 @@ namespace LansaLor.SWSSrv
             strSQLF += " INNER JOIN AR_Customer_Site cst ON st.Customer_Site_Id = cst.Customer_Site_Id ";
             strSQLF += " INNER JOIN AR_Customer_System csy ON st.Customer_System_Id = csy.Customer_System_Id ";
             strSQLF += " INNER JOIN SY_System sys ON csy.System_Id = sys.System_Id ";
-            // Joining site contacts gives one row per contact on the site. Without a contactID
-            // filter, a ticket repeats once for each contact.
-            strSQLF += " INNER JOIN AR_Site_Contact ON st.Customer_Site_Id = AR_Site_Contact.Site_Id ";
+            // Joining site contacts gives one row per contact on the site, so the join is only
+            // added when a contactID filter narrows it to one contact.
+            if (contactID > 0)
+                strSQLF += " INNER JOIN AR_Site_Contact ON st.Customer_Site_Id = AR_Site_Contact.Site_Id ";
             string strSQLW = " WHERE Ticket_Status <> 'CL' and st.Customer_id=" + custId.ToString();
             if (status == true)
             {
@@ -204,10 +205,10 @@ namespace LansaLor.SWSSrv
                         objST.TicketStatus = reader["TicketStatus"].ToString();
                         objST.TicketNumber = reader["TicketNumber"].ToString();
                         // ScheduledFor is converted to text in SQL and parsed again here. A NULL
-                        // column becomes an empty string, and DateTime.Parse then throws a
-                        // FormatException. Example: 2024-03-05 14:30 becomes "03/05/2024 2:30 PM"
+                        // column leaves ScheduledFor as an empty string. Example: 2024-03-05 14:30
+                        // becomes "03/05/2024 2:30 PM"
                         // under en-US culture.
-                        objST.ScheduledFor = DateTime.Parse(reader["ScheduledFor"].ToString()).ToString("MM/dd/yyyy") + " " + DateTime.Parse(reader["ScheduledFor"].ToString()).ToString("t");
+                        objST.ScheduledFor = reader["ScheduledFor"] == DBNull.Value ? "" : DateTime.Parse(reader["ScheduledFor"].ToString()).ToString("MM/dd/yyyy") + " " + DateTime.Parse(reader["ScheduledFor"].ToString()).ToString("t");
                         objST.SiteCity = reader["SiteCity"].ToString();
                         objST.CustomerID = reader["Customer_Id"].ToString();
                         objST.CustomerNumber = reader["CustomerNumber"].ToString();
