@@ -98,43 +98,43 @@ namespace LansaLor
                                 lblCustNum.Text = customerReader["Customer_Number"].ToString();
                                 if (!string.IsNullOrEmpty(customerReader["Bill_Name"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "<br />" + customerReader["Bill_Name"].ToString();
+                                    lblCustNum.Text = lblCustNum.Text + "<br />" + Server.HtmlEncode(customerReader["Bill_Name"].ToString());
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Bill_Address1"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "<br />" + customerReader["Bill_Address1"].ToString();
+                                    lblCustNum.Text = lblCustNum.Text + "<br />" + Server.HtmlEncode(customerReader["Bill_Address1"].ToString());
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Bill_Address2"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "<br />" + customerReader["Bill_Address2"].ToString();
+                                    lblCustNum.Text = lblCustNum.Text + "<br />" + Server.HtmlEncode(customerReader["Bill_Address2"].ToString());
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Bill_City"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "<br />" + customerReader["Bill_City"].ToString() + " ";
+                                    lblCustNum.Text = lblCustNum.Text + "<br />" + Server.HtmlEncode(customerReader["Bill_City"].ToString()) + " ";
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Bill_State"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "," + customerReader["Bill_State"].ToString() + " ";
+                                    lblCustNum.Text = lblCustNum.Text + "," + Server.HtmlEncode(customerReader["Bill_State"].ToString()) + " ";
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Bill_ZipCode"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "," + customerReader["Bill_ZipCode"].ToString();
+                                    lblCustNum.Text = lblCustNum.Text + "," + Server.HtmlEncode(customerReader["Bill_ZipCode"].ToString());
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Bill_ZIP4"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "-" + customerReader["Bill_ZIP4"].ToString();
+                                    lblCustNum.Text = lblCustNum.Text + "-" + Server.HtmlEncode(customerReader["Bill_ZIP4"].ToString());
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Bill_Phone1"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "<br />" + customerReader["Bill_Phone1"].ToString();
+                                    lblCustNum.Text = lblCustNum.Text + "<br />" + Server.HtmlEncode(customerReader["Bill_Phone1"].ToString());
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Bill_Phone2"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "<br />" + customerReader["Bill_Phone2"].ToString();
+                                    lblCustNum.Text = lblCustNum.Text + "<br />" + Server.HtmlEncode(customerReader["Bill_Phone2"].ToString());
                                 }
                                 if (!string.IsNullOrEmpty(customerReader["Master_Account"].ToString()))
                                 {
-                                    lblCustNum.Text = lblCustNum.Text + "<br /><b>Master Account:</b>" + customerReader["Master_Account"].ToString();
+                                    lblCustNum.Text = lblCustNum.Text + "<br /><b>Master Account:</b>" + Server.HtmlEncode(customerReader["Master_Account"].ToString());
                                 }
                                 lblCurrentBalDue.Text = double.Parse(customerReader["Net_Due"].ToString()).ToString("C");
                                 lblActiveRMR.Text = double.Parse(customerReader["Total_RMR"].ToString()).ToString("C");
