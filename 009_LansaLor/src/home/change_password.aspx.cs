@@ -19,6 +19,8 @@ namespace LansaLor.home
 
         protected void bUpdate_Click(object sender, System.Web.UI.WebControls.CommandEventArgs e)
         {
+            this.Page.Validate();
+            if (!this.Page.IsValid) return;
             if (this.tbNewPassword.Text != this.tbVerifyPassword.Text) return;
 
             var newPass = this.tbNewPassword.Text;
