@@ -98,7 +98,7 @@ namespace LansaLor.home
             }
 
             // The values are concatenated into an HTML attribute as they are.
-            return " title=\"" + account.InactivatedBy + " " + account.DateInactivated.Value.ToShortDateString() + "\"";
+            return " title=\"" + HttpUtility.HtmlAttributeEncode(account.InactivatedBy + " " + account.DateInactivated.Value.ToShortDateString()) + "\"";
         }
 
         protected string GetActiveLink(bool inactive, int rowAccountId)
@@ -189,9 +189,9 @@ namespace LansaLor.home
                                     {"@Customer_Number", custNum}
                                 });
                         
-                        // Uses the first customer site found. The (int) cast throws if no site
+                        // Uses the first customer site found. The id is null if no site
                         // contact row exists.
-                        var siteContactId = (int)Db.GetScalarStmt(details, 
+                        var siteContactId = Db.GetScalarStmt(details, 
                                     @"
                             SELECT Site_Contact_Id
                             FROM AR_Site_Contact
@@ -208,14 +208,15 @@ namespace LansaLor.home
                                new Dictionary<string, object> {
                                     {"@Customer_Id", custId}, 
                                     {"@Contact_Id", custContactId}
-                                });
+                                }) as int?;
 
                         // Deletes run in order: the link first, then the site contact, then the
                         // customer contact. They use separate calls with no transaction shown.
                         Db.Delete(details, "WS_CustomerList", 
                                     new Db.DbCol("CustomerList_Id", customerListId));
-                        Db.Delete(details, "AR_Site_Contact",
-                                    new Db.DbCol("Site_Contact_Id", siteContactId));
+                        if (siteContactId.HasValue)
+                            Db.Delete(details, "AR_Site_Contact",
+                                    new Db.DbCol("Site_Contact_Id", siteContactId.Value));
                         Db.Delete(details, "AR_Customer_Contact",  
                                     new Db.DbCol("Customer_Contact_Id", custContactId));
 
