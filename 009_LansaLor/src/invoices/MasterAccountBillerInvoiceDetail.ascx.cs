@@ -79,7 +79,7 @@ namespace LansaLor.invoices
                     _WriteRegularRow(reader, tr);
                 }
 
-                Total = Total + (decimal)reader[7];
+                Total = Total + (reader.IsDBNull(7) ? 0.00M : (decimal)reader[7]);
 
             } while (reader.Read());
 
