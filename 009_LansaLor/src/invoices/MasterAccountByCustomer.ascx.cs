@@ -45,7 +45,7 @@ namespace LansaLor.invoices
 
         private static TableCell _PaddedCell(string text)
         {
-            return new TableCell { Text = text, CssClass = "TableCellAlignLeft"};
+            return new TableCell { Text = System.Web.HttpUtility.HtmlEncode(text), CssClass = "TableCellAlignLeft"};
         }
 
         private TableRow _GetSiteTotalRow(decimal siteTotal)
