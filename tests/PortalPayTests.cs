@@ -108,6 +108,7 @@ namespace Tests
 
             // From the invoice list, as its Pay Selected Invoices button does: its script fills SelectedInvoices with the
             // ticked invoices and goes on to the cross-page postback to the payment page.
+            string confirm = null;
             string Pay(string invoices, int payWith, string amount)
             {
                 string list = browser.Send("/invoices/Default.aspx");
@@ -120,7 +121,8 @@ namespace Tests
                 Assert.Contains(">" + invoices.Split('~')[0] + "<", page);
                 page = browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$lbCreditCard=C" + payWith,
                     "ctl00$cphContent$txtPayAmount=" + amount, "ctl00$cphContent$btnSubmit=Submit"));
-                return browser.Send("/payment_methods/payment.aspx", _Form(page, "ctl00$cphContent$btnConfirmSubmit=Confirm"));
+                confirm = _Form(page, "ctl00$cphContent$btnConfirmSubmit=Confirm");
+                return browser.Send("/payment_methods/payment.aspx", confirm);
             }
 
             Assert.Contains("Payment processing is unavailable.", Pay("310001~310002", card, "200.00"));
@@ -130,6 +132,8 @@ namespace Tests
             try
             {
                 Assert.Contains("Thank you for your payment.", Pay("310001~310002", card, "200.00"));
+                // Reloading the page sends the confirm again: nothing more is charged.
+                browser.Send("/payment_methods/payment.aspx", confirm);
 
                 // A card its issuer has closed is declined: the page says so, and the invoice stays due.
                 int closed = _AddCard(browser, "N", "1");

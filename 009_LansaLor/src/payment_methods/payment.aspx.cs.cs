@@ -520,6 +520,8 @@ namespace LansaLor.payment_methods
             if (result.Success) {
                 // On success only Confirm is hidden and Cancel is relabelled, so the user can
                 // leave but not pay again.
+                Session.Remove(_MakePaymentSessionKey);
+                Session.Remove(_InvoiceItemsSessionKey);
                 _SetConfirmSuccess(result.GetResultMessage());
             }
             // Failed
@@ -633,7 +635,7 @@ namespace LansaLor.payment_methods
             }
 
             // credit card max
-            if (lbCreditCard.SelectedIndex >= 0) {
+            if (lbBankAccount.SelectedIndex < 0 && lbCreditCard.SelectedIndex >= 0) {
                 // The card list is usually preselected, so this check runs in most cases.
                 var maxPaymentCreditCard = _GetDecimalSettingValue("MaxPaymentCreditCard");
                 if (maxPaymentCreditCard > decimal.Zero && actualAmount > maxPaymentCreditCard) {
