@@ -425,11 +425,11 @@ namespace LansaLor.service_tickets
                                 oEmailVariableList["SystemLocation"] = sysReader["Panel_Location"].ToString();
                                 oEmailVariableList["SystemWarranty"] = sysReader["Warranty_Description"].ToString();
                                 oEmailVariableList["SystemWarrantyExpires"] = DateTime.Parse(sysReader["Warranty_Date"].ToString()).ToShortDateString();
-                                if (DateTime.Parse(oEmailVariableList["SystemWarrantyExpires"]) <= DateTime.Parse("12/30/1899"))
+                                if (DateTime.Parse(oEmailVariableList["SystemWarrantyExpires"]) <= new DateTime(1899, 12, 30))
                                     oEmailVariableList["SystemWarrantyExpires"] = String.Empty;
                                 oEmailVariableList["SystemServiceLevel"] = sysReader["Service_Level_Description"].ToString();
                                 oEmailVariableList["SystemNextInspection"] = DateTime.Parse(sysReader["Next_Inspection_Date"].ToString()).ToShortDateString();
-                                if (DateTime.Parse(oEmailVariableList["SystemNextInspection"]) <= DateTime.Parse("12/30/1899"))
+                                if (DateTime.Parse(oEmailVariableList["SystemNextInspection"]) <= new DateTime(1899, 12, 30))
                                     oEmailVariableList["SystemNextInspection"] = String.Empty;
                             }
                         }
