@@ -110,7 +110,10 @@ namespace LansaLor.service_tickets
                 MasterAccountText.Text = AppUser.Master_Account_Desc;
                 MasterAccountText.Visible = true;
                 var accountNumber = ObjectFactory.GetInstance<IWsAccount>().GetCustomerNumber(lcServiceTicket.CustomerID);
-                Customer_HyperLink.NavigateUrl += "?id=" + Uri.EscapeDataString(accountNumber);
+                if (!IsPostBack)
+                {
+                    Customer_HyperLink.NavigateUrl += "?id=" + Uri.EscapeDataString(accountNumber);
+                }
             }
 
 
@@ -149,7 +152,8 @@ namespace LansaLor.service_tickets
                 DateTime.Parse(lcServiceTicket.LastDispatchTime) > DateTime.Parse("12/30/1899"))
             { tcDispatchedText.Text = lcServiceTicket.LastDispatchTime; }
 
-            if (DateTime.Parse(lcWarrantyDate) > DateTime.Parse("12/30/1899"))
+            if (!string.IsNullOrWhiteSpace(lcWarrantyDate) &&
+                DateTime.Parse(lcWarrantyDate) > DateTime.Parse("12/30/1899"))
             {
                 SystemExpiresField.Text = $"{DateTime.Parse(lcWarrantyDate):d}";
             }
@@ -158,7 +162,8 @@ namespace LansaLor.service_tickets
             SystemServiceLevelField.Text = lcServiceCode;
             SystemLocationField.Text = lcLocation;
 
-            if (DateTime.Parse(lcNextInspectionDate) > DateTime.Parse("12/30/1899"))
+            if (!string.IsNullOrWhiteSpace(lcNextInspectionDate) &&
+                DateTime.Parse(lcNextInspectionDate) > DateTime.Parse("12/30/1899"))
             {
                 SystemNextInspectionField.Text = $"{DateTime.Parse(lcNextInspectionDate):d}";
             }
