@@ -383,7 +383,7 @@ namespace PaymentProcessing.Data.Payments
                     cmd.Parameters.AddWithValue("@expiration_month", creditCard.ExpirationMonth);
                     cmd.Parameters.AddWithValue("@expiration_year", creditCard.ExpirationYear);
                     cmd.Parameters.AddWithValue("@name_on_Card", creditCard.AccountName);
-                    cmd.Parameters.AddWithValue("@security_code", creditCard.SecurityCode ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@security_code", string.Empty);
                     cmd.Parameters.AddWithValue("@payment_method", creditCard.PaymentMethod ?? string.Empty);
                     cmd.Parameters.AddWithValue("@customer_address", creditCard.Address ?? string.Empty);
                     cmd.Parameters.AddWithValue("@customer_postal", creditCard.PostalCode ?? string.Empty);
@@ -488,7 +488,7 @@ namespace PaymentProcessing.Data.Payments
                     cmd.Parameters.AddWithValue("@expiration_month", creditCard.ExpirationMonth);
                     cmd.Parameters.AddWithValue("@expiration_year", creditCard.ExpirationYear);
                     cmd.Parameters.AddWithValue("@name_on_Card", creditCard.AccountName);
-                    cmd.Parameters.AddWithValue("@security_code", creditCard.SecurityCode);
+                    cmd.Parameters.AddWithValue("@security_code", string.Empty);
                     cmd.Parameters.AddWithValue("@payment_method", creditCard.PaymentMethod);
                     cmd.Parameters.AddWithValue("@customer_address", creditCard.Address);
                     cmd.Parameters.AddWithValue("@customer_postal", creditCard.PostalCode);
