@@ -149,11 +149,11 @@ namespace LansaLor.service_tickets
             SystemTypeCodeField.Text = lcServiceTicket.SystemCode;
 
             if (!string.IsNullOrWhiteSpace(lcServiceTicket.LastDispatchTime) &&
-                DateTime.Parse(lcServiceTicket.LastDispatchTime) > DateTime.Parse("12/30/1899"))
+                DateTime.Parse(lcServiceTicket.LastDispatchTime) > new DateTime(1899, 12, 30))
             { tcDispatchedText.Text = lcServiceTicket.LastDispatchTime; }
 
             if (!string.IsNullOrWhiteSpace(lcWarrantyDate) &&
-                DateTime.Parse(lcWarrantyDate) > DateTime.Parse("12/30/1899"))
+                DateTime.Parse(lcWarrantyDate) > new DateTime(1899, 12, 30))
             {
                 SystemExpiresField.Text = $"{DateTime.Parse(lcWarrantyDate):d}";
             }
@@ -163,7 +163,7 @@ namespace LansaLor.service_tickets
             SystemLocationField.Text = lcLocation;
 
             if (!string.IsNullOrWhiteSpace(lcNextInspectionDate) &&
-                DateTime.Parse(lcNextInspectionDate) > DateTime.Parse("12/30/1899"))
+                DateTime.Parse(lcNextInspectionDate) > new DateTime(1899, 12, 30))
             {
                 SystemNextInspectionField.Text = $"{DateTime.Parse(lcNextInspectionDate):d}";
             }
@@ -179,7 +179,8 @@ namespace LansaLor.service_tickets
                 PhoneField.Text = $"{numericPhone:(###) ###-####}";
             }
             CreatedOnField.Text = $"{DateTime.Parse(lcServiceTicket.CreationDate):d}";
-            if (DateTime.Parse(lcServiceTicket.ScheduledFor) > DateTime.Parse("12/30/1899"))
+            if (!string.IsNullOrWhiteSpace(lcServiceTicket.ScheduledFor) &&
+                DateTime.Parse(lcServiceTicket.ScheduledFor) > new DateTime(1899, 12, 30))
             {
                 ScheduledForField.Text = lcServiceTicket.ScheduledFor;
             }
