@@ -28,8 +28,8 @@ namespace LansaLor
 
                 while (customer.Read())
                     {
-                        lblCompanyName.Text = customer["Bill_Name"].ToString();
-                        lblAddress1.Text    = customer["Bill_Address1"].ToString();
+                        lblCompanyName.Text = Server.HtmlEncode(customer["Bill_Name"].ToString());
+                        lblAddress1.Text    = Server.HtmlEncode(customer["Bill_Address1"].ToString());
                         
                         City = customer["Bill_City"].ToString();
                         St   = customer["Bill_State"].ToString();
@@ -38,7 +38,7 @@ namespace LansaLor
                         branch = customer["CustomerBranch"].ToString();
                     }
 
-                lblCityStateZip.Text = City + ", " + St + " " + Zip;
+                lblCityStateZip.Text = Server.HtmlEncode(City + ", " + St + " " + Zip);
                 lblCustomerStatus.Text = s;
                 lblCustomerBranch.Text = branch;
 

@@ -111,7 +111,7 @@ namespace LansaLor.invoices
         private void _WriteDescriptionRow(System.Data.IDataReader reader, TableRow tr)
         {
             // Write a line for the message
-            var tc = new TableCell { Text = (string)reader[4] };
+            var tc = new TableCell { Text = System.Web.HttpUtility.HtmlEncode((string)reader[4]) };
             tc.Font.Bold = true;
             tc.ColumnSpan = 5;
             tr.Cells.Add(tc);
@@ -129,11 +129,11 @@ namespace LansaLor.invoices
 
 
             //write customer name
-            tc = new TableCell { Text = reader[1].ToString() };
+            tc = new TableCell { Text = System.Web.HttpUtility.HtmlEncode(reader[1].ToString()) };
             tr.Cells.Add(tc);
 
             //Write Address
-            tc = new TableCell { Text = reader[2].ToString() };
+            tc = new TableCell { Text = System.Web.HttpUtility.HtmlEncode(reader[2].ToString()) };
             tr.Cells.Add(tc);
 
             //write daily transaction message
