@@ -2,13 +2,13 @@
 # Starts and stops everything the portal needs, in order, all on 127.0.0.1:
 #   the SQL Server stand-in (stubs/SqlServer/run.sh, which runs PostgreSQL under it), the other stand-ins
 #   (stubs/*/run.sh), an SMTP sink on port 2525 saving each mail as a file in run/state/mail/new/,
-#   fastcgi-mono-server4 serving 009_LansaLor/src on port 9009, and nginx on port 8080 (run/nginx.conf).
+#   fastcgi-mono-server4 serving LansaLor/src on port 9009, and nginx on port 8080 (run/nginx.conf).
 # Usage: ./start.sh start | stop | status        The portal is then at http://127.0.0.1:8080/
 set -u
 exec 3>&- 4>&- 5>&- 6>&- 7>&- 8>&- 9>&-   # the servers started here must not inherit a caller's lock (test.sh)
 ROOT="$(cd "$(dirname "$0")" && pwd)"
 STATE="$ROOT/run/state"
-SITE="$ROOT/009_LansaLor/src"
+SITE="$ROOT/LansaLor/src"
 HTTP_PORT=8080
 FCGI_PORT=9009
 SMTP_PORT=2525
@@ -88,8 +88,8 @@ start() {
     fi
 
     if [ ! -f "$SITE/bin/LansaLor.dll" ]; then
-        say "building the portal (009_LansaLor/src/bin/LansaLor.dll is missing)"
-        dotnet build "$ROOT/009_LansaLor/LansaLor.csproj" -nologo -v q || { say "build failed"; exit 1; }
+        say "building the portal (LansaLor/src/bin/LansaLor.dll is missing)"
+        dotnet build "$ROOT/LansaLor/LansaLor.csproj" -nologo -v q || { say "build failed"; exit 1; }
     fi
 
     if ! alive "$STATE/fastcgi.pid"; then

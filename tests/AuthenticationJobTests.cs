@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Authentication: 001's principal sources, forms cookie and web-account admin, against the SQL Server stand-in.
+    /// Authentication's principal sources, forms cookie and web-account admin, against the SQL Server stand-in.
     /// </summary>
     public class AuthenticationJobTests
     {

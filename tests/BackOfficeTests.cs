@@ -25,7 +25,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 004's back-office handlers against the SQL Server stand-in and the Forte stand-in (both started by
+    /// PaymentProcessing's back-office handlers against the SQL Server stand-in and the Forte stand-in (both started by
     /// test.sh), on the rows of seed-office.sql: customer C4001 of the East branch and its merchant 440101,
     /// transactions 4401-4406, invoices 440001-440003, credit memos 440101/440102.
     /// </summary>

@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 004's background EFT processes through their own classes, against the SQL Server stand-in and the Forte
+    /// PaymentProcessing's background EFT processes through their own classes, against the SQL Server stand-in and the Forte
     /// and IntegraPay stand-ins (all started by test.sh). Forte merchant 400201 (branch AUTO) and IntegraPay merchant
     /// IP4600 (branch AUTOIP) and their customers C4601-C4605 are seed-auto.sql's; each test has a customer of its own.
     /// </summary>

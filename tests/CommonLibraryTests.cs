@@ -17,7 +17,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The common library (002) against the SQL Server stand-in, with the desktop client's registry
+    /// The common library (MelneRex) against the SQL Server stand-in, with the desktop client's registry
     /// (Mono's registry emulation, in a temporary folder) naming the stand-in as the master server.
     /// </summary>
     public class CommonLibraryTests

@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The headless error report (003 ErrorProcessorForm through 007 QualelixEftExceptions), mailed to the
+    /// The headless error report (ComForms ErrorProcessorForm through PaymentProcessing.Processors QualelixEftExceptions), mailed to the
     /// SMTP server of the test App.config's smtpSettings, where a one-message SMTP listener takes it.
     /// </summary>
     public class ErrorReportTests

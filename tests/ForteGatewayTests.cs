@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 005's ForteProcessor against the Forte stand-in (stubs/Forte, started by test.sh). Each test works in a
+    /// PaymentProcessing.Forte's ForteProcessor against the Forte stand-in (stubs/Forte, started by test.sh). Each test works in a
     /// location of its own; what the networks and issuers do comes from the stand-in's /_standin/ calls.
     /// </summary>
     public class ForteGatewayTests

@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 004's money flow (transaction queue, postings, payment client) through its own classes, against the SQL Server
+    /// PaymentProcessing's money flow (transaction queue, postings, payment client) through its own classes, against the SQL Server
     /// stand-in and the Forte stand-in (both started by test.sh). Customer C2001 of the seeded Forte merchant pays its
     /// own seeded invoices 200001-200009 (100.00 due on each), one invoice per test.
     /// </summary>

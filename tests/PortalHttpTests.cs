@@ -91,7 +91,7 @@ namespace Tests
 
         static string _NewestLog()
         {
-            string logs = Path.Combine(Root, "009_LansaLor", "src", "App_Data", "Logs");
+            string logs = Path.Combine(Root, "LansaLor", "src", "App_Data", "Logs");
             return Directory.Exists(logs) ? Directory.GetDirectories(logs, "Error-*").OrderBy(d => d, StringComparer.Ordinal).LastOrDefault() ?? "" : "";
         }
 
@@ -99,7 +99,7 @@ namespace Tests
         public void AnonymousHelpersAnswer()
         {
             var browser = new Browser();
-            string version = File.ReadAllLines(Path.Combine(Root, "009_LansaLor", "src", "version.txt"))[0];
+            string version = File.ReadAllLines(Path.Combine(Root, "LansaLor", "src", "version.txt"))[0];
             Assert.Equal(version, browser.Send("/anonymous/GetVersion"));
 
             string encrypted = browser.Send("/anonymous/e/secret");

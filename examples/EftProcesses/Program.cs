@@ -1,4 +1,4 @@
-// Example host of 004's background EFT processes: the part of the outside multi-company service that runs
+// Example host of PaymentProcessing's background EFT processes: the part of the outside multi-company service that runs
 // them for one company database. For each merchant of the database, in order: submission of the queued transactions
 // (when the company automates it), settlement, orphans, card updates (when the merchant takes the account updater)
 // and customer linking.

@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stands in for the Forte payment gateway, which can't be reached from here: its REST API v3 (what
-# 005's ForteService and ForteClient call) and the Forte Checkout v2 script (checkout.js beside this file).
+# PaymentProcessing.Forte's ForteService and ForteClient call) and the Forte Checkout v2 script (checkout.js beside this file).
 # A local HTTP server on 127.0.0.1:$FORTE_STANDIN_PORT (8601) that keeps the customers, pay methods,
 # transactions, settlements, fundings, disputes and documents made by the requests it gets (saved in
 # .run/state.json) and answers from them. Point a merchant's Options JSON at it:

@@ -1,6 +1,6 @@
 # Stands in for the IntegraPay gateway, which can't be reached from here: one local HTTP server with the REST API
 # (auth login, card transactions, scheduled payments, new status updates and their acknowledgement), the PayLink
-# SOAP service (the operations the 006 processor calls) and the card vault (service commands and the browser
+# SOAP service (the operations the PaymentProcessing.IntegraPay processor calls) and the card vault (service commands and the browser
 # page). Payers, pay methods, transactions and status updates are kept in memory from the requests it gets.
 # Usage: python3 integrapay.py [port]   (default 8602, on 127.0.0.1)
 import html
@@ -257,7 +257,7 @@ def soap(body):
 # ---------------------------------------------------------------- REST API
 
 def get(obj, name):
-    """A JSON member by name, in any case (006 sends camelCase, 004 PascalCase)."""
+    """A JSON member by name, in any case (PaymentProcessing.IntegraPay sends camelCase, PaymentProcessing PascalCase)."""
     return next((v for k, v in (obj or {}).items() if k.lower() == name.lower()), None)
 
 

@@ -1,7 +1,7 @@
 -- Stand-in for SQL Server: the stored procedure of web-account registration and customer linking, in T-SQL,
 -- run by the stand-in's interpreter; written from what its callers pass and read back.
 
--- Registers a contact for a customer (9 NewUser, home/customer_add) once the customer number and its
+-- Registers a contact for a customer (LansaLor NewUser, home/customer_add) once the customer number and its
 -- registration code match: the contact goes on the customer's bill-to and on all its sites when asked, and
 -- with an account name a web account (Inactive as passed) is made for it and linked to the customer.
 -- @ErrCode is 'OK' or why nothing was added; the ids of what was added come back.

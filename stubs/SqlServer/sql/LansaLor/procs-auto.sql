@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: the company database's procedures that 004's background EFT processes (AutoProcesses)
+-- Stand-in for SQL Server: the company database's procedures that PaymentProcessing's background EFT processes (AutoProcesses)
 -- call, in T-SQL, run by the stand-in's interpreter; each written from what its callers pass and read back.
 -- The transaction list, reconciliation timings and automation settings they read are procs-office.sql's.
 

@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: the company database's procedures behind 004's back-office handlers (the ACH grid
+-- Stand-in for SQL Server: the company database's procedures behind PaymentProcessing's back-office handlers (the ACH grid
 -- and transaction edits, lookups, customers, deposits, refunds, the dispute and document cache, reconciliation
 -- history, application settings), in T-SQL, run by the stand-in's interpreter. Each is written from what its
 -- callers pass and read back.

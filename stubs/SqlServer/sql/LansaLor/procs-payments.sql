@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: the company database's payment procedures that 004 (PaymentClient, the postings and
+-- Stand-in for SQL Server: the company database's payment procedures that PaymentProcessing (PaymentClient, the postings and
 -- the transaction queue) calls, in T-SQL, run by the stand-in's interpreter. Each is written from what its callers
 -- pass and read back. Codes (payment method, account, category, bank) are looked up to their ids; an unknown
 -- code gives id 1, the "none" row.

@@ -1,7 +1,7 @@
 -- Stand-in for SQL Server: the company database's stored procedures that the portal calls, in T-SQL,
 -- run by the stand-in's interpreter. Each is written from what its callers pass and read back.
 
--- The account's active salt and hash, newest first (001 AuthenticationDataService).
+-- The account's active salt and hash, newest first (Authentication AuthenticationDataService).
 CREATE PROCEDURE WS_Account_Password_Lookup @account_name nvarchar(256)
 AS
     SELECT a.Account_Id, p.Password_Id, p.Salt, p.Hash

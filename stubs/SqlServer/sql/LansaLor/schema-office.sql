@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: the company database's tables behind 004's back-office handlers (ACH metadata,
+-- Stand-in for SQL Server: the company database's tables behind PaymentProcessing's back-office handlers (ACH metadata,
 -- deposits, dispute and document cache, reconciliation history, application settings), as far as those
 -- handlers and their procedures (procs-office.sql) use them.
 ALTER TABLE AR_Customer ADD COLUMN IF NOT EXISTS Print_Cycle_Invoices varchar(1) DEFAULT 'Y';

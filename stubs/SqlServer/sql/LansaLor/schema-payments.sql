@@ -1,5 +1,5 @@
 -- Stand-in for SQL Server: the company database's payment tables (merchants, stored cards and banks, EFT
--- transactions, deposits, payment applications, the posting register), as far as 004's code and its procedures
+-- transactions, deposits, payment applications, the posting register), as far as PaymentProcessing's code and its procedures
 -- (procs-payments.sql) use them. Id 1 is the "none" row of each table the postings point at.
 ALTER TABLE AR_Invoice ALTER COLUMN Invoice_Number TYPE integer USING Invoice_Number::integer;
 ALTER TABLE AR_Invoice ADD COLUMN IF NOT EXISTS AR_Account_Id integer DEFAULT 1;

@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: demo data for 001's web-account admin and DB-backed principal. A web user of
+-- Stand-in for SQL Server: demo data for Authentication's web-account admin and DB-backed principal. A web user of
 -- Harbour Cafe whose contact has no name and whose Inactive flag is NULL; it last logged in on 1 Dec. Password Cafe#2024.
 INSERT INTO AR_Customer_Contact (Customer_Id, Contact_Name, First_Name, Last_Name, Phone, E_Mail) VALUES (4, NULL, 'Cafe', 'Staff', '', 'cafe@example.com');
 INSERT INTO WS_Account (Account_Name, Account_PWD, Customer_Id, Customer_Contact_Id, Inactive, Last_Login)

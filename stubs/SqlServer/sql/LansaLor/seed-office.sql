@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: demo data for 004's back-office handlers. The East branch and its Forte merchant
+-- Stand-in for SQL Server: demo data for PaymentProcessing's back-office handlers. The East branch and its Forte merchant
 -- 440101 (a location of its own on the Forte stand-in, 127.0.0.1:8601), customer C4001 with three invoices, two
 -- credit memos, a stored card and bank, and six EFT transactions (card and bank, ready, approved, settled,
 -- one inactive); ACH response codes of both code lists and the automation settings (all off).

@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: the master database's stored procedures that 002 OP_Login calls, in T-SQL,
+-- Stand-in for SQL Server: the master database's stored procedures that MelneRex OP_Login calls, in T-SQL,
 -- run by the stand-in's interpreter. Each is written from what its caller passes and reads back.
 
 -- The desktop user's active salt and hash, newest first.
