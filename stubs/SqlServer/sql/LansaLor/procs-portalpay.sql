@@ -1,4 +1,4 @@
--- Stand-in for SQL Server: the procedures the portal's payment pages call (ALTALIXBill/CreditCard, CustomerBank),
+-- Stand-in for SQL Server: the procedures the portal's payment pages call (SWSBill/CreditCard, CustomerBank),
 -- in T-SQL, run by the stand-in's interpreter. Each is written from what its callers pass and read back.
 
 -- One stored card, by column name.
