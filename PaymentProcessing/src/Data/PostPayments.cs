@@ -1049,8 +1049,7 @@ namespace PaymentProcessing.Data
 				cmd.Parameters.AddWithValue("@customerNumber", customerNumber);
 				cmd.Parameters.Add("@billId", SqlDbType.Int).Direction = ParameterDirection.Output;
 				cmd.ExecuteNonQuery();
-				var val = cmd.Parameters["@billId"].Value as int? ?? 0;
-				return (int)val;
+				return cmd.Parameters["@billId"].Value as int? ?? 0;
 			}
 		}
 
