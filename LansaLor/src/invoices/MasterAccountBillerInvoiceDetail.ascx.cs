@@ -33,8 +33,8 @@ namespace LansaLor.invoices
 
         private void _PopulateMasterAccountBillingDetailsFieldsFromReader(System.Data.IDataReader reader)
         {
-            string currentSystemNumber = "";
-            string currentdailyTransactionsMessage = "";
+            string currentItemRange = "";
+            string currentItemDescription = "";
             bool populate = true;
 
             if (!reader.Read())
@@ -47,8 +47,8 @@ namespace LansaLor.invoices
                 // We have a blank row after each system and other rows
                 TableRow tr = new TableRow();
 
-                //If the system number changes
-                if (currentSystemNumber != (string)reader[3])
+                //If the item range changes
+                if (currentItemRange != (string)reader[3])
                 {
                     // Write a blank row, except for the first time thru.
                     if (!populate) 
@@ -59,16 +59,16 @@ namespace LansaLor.invoices
 
                     populate = false;
 
-                    currentSystemNumber = (string)reader[3];
-                    currentdailyTransactionsMessage = (string)reader[4];
+                    currentItemRange = (string)reader[3];
+                    currentItemDescription = (string)reader[4];
 
                     // Write a date range row
                     _WriteDateRangeRow(reader, tr);
                 }
-                //Otherwise if the dailytransactionsmessage changes
-                else if (currentdailyTransactionsMessage != (string)reader[4])
+                //Otherwise if the item description changes
+                else if (currentItemDescription != (string)reader[4])
                 {
-                    currentdailyTransactionsMessage = (string)reader[4];
+                    currentItemDescription = (string)reader[4];
 
                     // Write a description row
                     _WriteDescriptionRow(reader, tr);
@@ -136,7 +136,7 @@ namespace LansaLor.invoices
             tc = new TableCell { Text = System.Web.HttpUtility.HtmlEncode(reader[2].ToString()) };
             tr.Cells.Add(tc);
 
-            //write daily transaction message
+            //write the item range
             tc = new TableCell { Text = reader[3].ToString()};
             tc.HorizontalAlign = HorizontalAlign.Center;
             if (tc.Text == "PRORATED CHARGES/CREDITS")
