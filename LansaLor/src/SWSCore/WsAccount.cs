@@ -97,7 +97,7 @@ namespace LansaLor.SWSCore
                 using (var cmd = _Db.CreateQuery("update WS_Account set Token_Request = @TokenRequest where Account_Id = @AccountId"))
                 {
                     cmd.AddParameter("TokenRequest", tokenJson, DbType.String, ParameterDirection.Input, null);
-                    cmd.AddParameter("AccountId", (object)accountId, DbType.Int32, ParameterDirection.Input, null);
+                    cmd.AddParameter("AccountId", accountId, DbType.Int32, ParameterDirection.Input, null);
                     cmd.ExecuteVoid();
 
                     // if no rows affected 

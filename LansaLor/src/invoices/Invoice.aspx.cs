@@ -338,7 +338,7 @@ namespace LansaLor.invoices
 
                 // The subtotal is summed in decimal from the same column each item row shows. For
                 // example, items of 40.00 and 25.50 give $65.50.
-                subtotal = subtotal + (decimal)reader.GetDecimal(reader.GetOrdinal("Invoice_Item_Amount"));
+                subtotal = subtotal + reader.GetDecimal(reader.GetOrdinal("Invoice_Item_Amount"));
                 counter++;
             } while (reader.Read());
 

@@ -179,9 +179,7 @@ namespace PaymentProcessing.Data.Payments
 
                 cmd.Parameters.AddWithValue("@ach_id", achId);
                 cmd.Parameters.AddWithValue("@submit_date", submitDate);
-                // The cast to object only changes which AddWithValue argument type is used. A null
-                // batch code is still passed as a null value.
-                cmd.Parameters.AddWithValue("@batch_code", (object) batchCode);
+                cmd.Parameters.AddWithValue("@batch_code", batchCode);
                 cmd.Parameters.AddWithValue("@user_code", user);
 
                 cn.Open();
@@ -359,8 +357,8 @@ namespace PaymentProcessing.Data.Payments
                 cmd.Parameters.AddWithValue("@ready_to_post", item.ReadyToPost.ToYN());
                 // Response may be null on a new transaction. In that case empty strings are sent
                 // for type and code.
-                cmd.Parameters.AddWithValue("@response_type", (object) item.Response?.Type ?? string.Empty);
-                cmd.Parameters.AddWithValue("@response_code", (object) item.Response?.Code ?? string.Empty);
+                cmd.Parameters.AddWithValue("@response_type", item.Response?.Type ?? string.Empty);
+                cmd.Parameters.AddWithValue("@response_code", item.Response?.Code ?? string.Empty);
                 cmd.Parameters.AddWithValue("@posted", item.Posted.ToYN());
                 cmd.Parameters.AddWithValue("@hold_date", item.HoldDate.MinDate());
                 cmd.Parameters.AddWithValue("@category_code", item.Category ?? string.Empty);
@@ -462,8 +460,8 @@ namespace PaymentProcessing.Data.Payments
                 cmd.Parameters.AddWithValue("@batch_code", item.BatchCode ?? string.Empty);
                 cmd.Parameters.AddWithValue("@usercode", item.UserCode ?? "QualelixEFT");
                 cmd.Parameters.AddWithValue("@ready_to_post", item.ReadyToPost.ToYN());
-                cmd.Parameters.AddWithValue("@response_type", (object)item.Response?.Type ?? string.Empty);
-                cmd.Parameters.AddWithValue("@response_code", (object)item.Response?.Code ?? string.Empty);
+                cmd.Parameters.AddWithValue("@response_type", item.Response?.Type ?? string.Empty);
+                cmd.Parameters.AddWithValue("@response_code", item.Response?.Code ?? string.Empty);
                 cmd.Parameters.AddWithValue("@posted", item.Posted.ToYN());
                 cmd.Parameters.AddWithValue("@hold_date", item.HoldDate.MinDate());
                 cmd.Parameters.AddWithValue("@category_code", item.Category);
@@ -523,8 +521,8 @@ namespace PaymentProcessing.Data.Payments
 
                 cmd.Parameters.AddWithValue("@avs_response", item.AvsResponse);
                 // A null SecondResponse sends empty strings for code and type.
-                cmd.Parameters.AddWithValue("@second_response_code", (object) item.SecondResponse?.Code ?? string.Empty);
-                cmd.Parameters.AddWithValue("@second_response_type", (object) item.SecondResponse?.Type ?? string.Empty);
+                cmd.Parameters.AddWithValue("@second_response_code", item.SecondResponse?.Code ?? string.Empty);
+                cmd.Parameters.AddWithValue("@second_response_type", item.SecondResponse?.Type ?? string.Empty);
                 cmd.Parameters.AddWithValue("@second_response_date", (object) item.SecondResponse?.Date ?? DBNull.Value);
                 // The token is read through the base PaymentInfo, so it is sent for card and bank
                 // rows alike.

@@ -67,11 +67,11 @@ WHERE ACH_Direct_Id = @ACH_Direct_Id", cn))
             {
                 cmd.CommandType = CommandType.Text;
                 cmd.CommandTimeout = 0;
-                cmd.Parameters.AddWithValue("@Merchant_Name", (object)info.MerchantName ?? "");
-                cmd.Parameters.AddWithValue("@Provider_Name", (object)info.ProviderName ?? "");
-                cmd.Parameters.AddWithValue("@Login", (object)info.Login ?? "");
-                cmd.Parameters.AddWithValue("@Secure_Key", (object)info.SecureKey ?? "");
-                cmd.Parameters.AddWithValue("@Organization_Id", (object)info.OrganizationId ?? "");
+                cmd.Parameters.AddWithValue("@Merchant_Name", info.MerchantName ?? "");
+                cmd.Parameters.AddWithValue("@Provider_Name", info.ProviderName ?? "");
+                cmd.Parameters.AddWithValue("@Login", info.Login ?? "");
+                cmd.Parameters.AddWithValue("@Secure_Key", info.SecureKey ?? "");
+                cmd.Parameters.AddWithValue("@Organization_Id", info.OrganizationId ?? "");
                 cmd.Parameters.AddWithValue("@Options", (object)info.Options ?? DBNull.Value);
                 cmd.Parameters.AddWithValue("@Test_Service", info.TestService ? "Y" : "N");
                 cmd.Parameters.AddWithValue("@Card_Update_Service", info.CardUpdateService ? "Y" : "N");

@@ -40,9 +40,9 @@ namespace PaymentProcessing.Models.Payments
                 invoice.Id = reader.ReadInt("Invoice_Id") ?? 0;
                 invoice.InvoiceNumber = reader.ReadInt("Invoice_Number") ?? 0;
                 invoice.InvoiceDate = reader.ReadDate("Invoice_Date") ?? new DateTime();
-                invoice.NetDue = Math.Round((decimal)(reader.ReadDecimal("Net_Due") ?? decimal.Zero), 2);
+                invoice.NetDue = Math.Round(reader.ReadDecimal("Net_Due") ?? decimal.Zero, 2);
                 invoice.InvoiceDescription = reader.ReadString("Inv_Desc_Code", string.Empty);
-                invoice.InvoiceAmount = Math.Round((decimal)(reader.ReadDecimal("Amount") ?? decimal.Zero), 2);
+                invoice.InvoiceAmount = Math.Round(reader.ReadDecimal("Amount") ?? decimal.Zero, 2);
                 invoice.HasPendingEft = reader.ReadString("Has_Pending_EFT", "N") == "Y";
 
                 invoices.Add(invoice);
