@@ -12,7 +12,7 @@ namespace Authentication
         {
             // Every string starts empty instead of null, so a new user serializes and compares
             // without null checks.
-            Account_ID = 0;
+            Account_ID = Constants.AccountIdDefaultValue;
             Account_Name = "";
             Account_PWD = "";
             Customer_Contact_ID = 0;

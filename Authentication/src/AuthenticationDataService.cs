@@ -110,11 +110,10 @@ namespace Authentication
                 if (p.Result.ReturnValue != _WsLoginCustomerValidationOk)
                 {
                     user.Customer_ID = 1;
-                    user.Account_ID = 0;
+                    user.Account_ID = Constants.AccountIdDefaultValue;
                     user.Customer_Contact_ID = 1;
                     user.Phone = user.Customer_Name = user.Full_Name = string.Empty;
                     user.Is_Employee = user.Is_Master_Account = false;
-                    user.Master_Account_ID = 1;
                     user.Master_Account_ID = 1;
                     user.Service_Company_ID = 1;
                     user.Tech_ID = 1;
@@ -126,7 +125,7 @@ namespace Authentication
                 // Each output falls back to a default when the database returns nothing; a
                 // non-numeric value makes int.Parse throw.
                 user.Validate_Code = int.Parse( outValidateCode.Value.ToStringOrDefault( _WsLoginCustomerInvalidPassword.ToString() ) );
-                user.Account_ID = int.Parse( outAccountid.Value.ToStringOrDefault( ( 0 ).ToString() ) );
+                user.Account_ID = int.Parse( outAccountid.Value.ToStringOrDefault( Constants.AccountIdDefaultValue.ToString() ) );
                 user.Customer_ID = int.Parse( outCustomerId.Value.ToStringOrDefault( "1" ) );
                 user.Customer_Contact_ID = int.Parse( outContactId.Value.ToStringOrDefault( "1" ) );
                 user.Last_Name = outLastname.Value.ToStringOrDefault();

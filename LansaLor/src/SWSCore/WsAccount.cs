@@ -138,7 +138,7 @@ namespace LansaLor.SWSCore
             using (var query = _Db.CreateQuery("WS_Account_Password_Add", CommandType.StoredProcedure))
             {
                 query.AddParameter("Account_Id", accountId, DbType.Int32, ParameterDirection.Input, null);
-                var salt = _Hasher.CreateSaltString(64);
+                var salt = _Hasher.CreateSaltString(PasswordHasher.DefaultSaltLength);
                 query.AddParameter("Salt", salt, DbType.String, ParameterDirection.Input, null);
                 var hashedPassword = _Hasher.HashInputString(input, salt);
                 query.AddParameter("Hash", hashedPassword, DbType.String, ParameterDirection.Input, null);

@@ -171,7 +171,7 @@ namespace PaymentProcessing.Controllers
                     else
                     {
                         //orphaned transactions
-                        var updateProblem = _UpdateTransactionOnSubmissionResponse(transaction, transaction.TransactionReference ?? "", TransactionStatus.Ready, "", "", Properties.Resources.OrphanProcessReturnedToReady, "", false, new DateTime(1899, 12, 30));
+                        var updateProblem = _UpdateTransactionOnSubmissionResponse(transaction, transaction.TransactionReference ?? "", TransactionStatus.Ready, "", "", Properties.Resources.OrphanProcessReturnedToReady, "", false, PaymentProcessingConstants.NullDate);
 
                         if (updateProblem.Problem != ProcessProblem.None)
                         {

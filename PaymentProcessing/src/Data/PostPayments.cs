@@ -766,7 +766,7 @@ namespace PaymentProcessing.Data
 		{
 			// This date is passed for every date field that has no real value on the reversal
 			// invoice.
-			var sqlMinimumDate = new DateTime(1899, 12, 30);
+			var sqlMinimumDate = PaymentProcessingConstants.NullDate;
 			var invoiceNumber = _GetNextInvoiceNumber();
 			// An invoice being reversed keeps its own AR account. A new invoice raised for
 			// unapplied cash or advance deposit uses the account set up for that type.
@@ -950,7 +950,7 @@ namespace PaymentProcessing.Data
 
 		private int _CreateInvoiceItem(int invoiceNumber, int customerSiteId, decimal amount)
 		{
-			var sqlMinimumDate = new DateTime(1899, 12, 30);
+			var sqlMinimumDate = PaymentProcessingConstants.NullDate;
 			try
 			{
 				// These two are affected by language and therefore NOT hard coded values

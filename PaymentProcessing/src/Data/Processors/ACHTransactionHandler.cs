@@ -362,7 +362,7 @@ namespace PaymentProcessing.Data.Processors
 
         public void UpdateTransactionOnSubmission(int achId, string transactionReference, TransactionStatus status, string message, string responseType, string responseCode, bool submitted = true, DateTime? submittedDate = null)
         {
-            var emptyDate = new DateTime(1899, 12, 30);
+            var emptyDate = PaymentProcessingConstants.NullDate;
             var transDate = submittedDate ?? emptyDate;
             using (var spUpdSubmit = _db.CreateQuery(
                 "update AR_ACH set Submitted = @submitted, Submit_Date = @submitDate, Trans_Reference = @transReference, Trace_Number = @transReference, " +

@@ -1,3 +1,5 @@
+using PaymentProcessing.Utility;
+
 namespace PaymentProcessing.Models.Miscellaneous
 {
     public class LockTableParameters
@@ -8,16 +10,16 @@ namespace PaymentProcessing.Models.Miscellaneous
 
         public string UserCode { get; set; } = "";
 
-        public string TableName { get; set; } = "AR ACH";
+        public string TableName { get; set; } = PaymentProcessingConstants.LockTableTableName;
         
         public string Form { get; set; } = "";
 
-        public string Description { get; set; } = "Qualelix Payment Processing";
+        public string Description { get; set; } = PaymentProcessingConstants.LockTableDescription;
 
-        public string TableOrProcedure { get; set; } = "T";
+        public string TableOrProcedure { get; set; } = PaymentProcessingConstants.LockTableTableOrProc;
 
-        public int ApplicationId { get; set; } = 5;
+        public int ApplicationId { get; set; } = PaymentProcessingConstants.LockTableApplicationId;
 
-        public bool LockAcquired() { return LockTableId > 0 ? true : false; }
+        public bool LockAcquired() { return LockTableId > 0; }
     }
 }
