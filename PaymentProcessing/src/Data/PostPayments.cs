@@ -936,8 +936,7 @@ namespace PaymentProcessing.Data
 					cmd.Parameters.Add("@invoice_id", SqlDbType.Int).Direction = ParameterDirection.Output;
 					// Out ID
 					cmd.ExecuteNonQuery();
-					var invId = cmd.Parameters["@invoice_id"].Value ?? 0;
-					return (int)invId;
+					return (int)(cmd.Parameters["@invoice_id"].Value ?? 0);
 				}
 			}
 			catch (Exception ex)
@@ -1000,8 +999,7 @@ namespace PaymentProcessing.Data
 					// Out ID
 					cmd.CommandType = CommandType.StoredProcedure;
 					cmd.ExecuteNonQuery();
-					var invoiceItemId = cmd.Parameters["@invoice_item_id"].Value ?? 0;
-					return (int)invoiceItemId;
+					return (int)(cmd.Parameters["@invoice_item_id"].Value ?? 0);
 				}
 			}
 			catch (Exception ex)
@@ -1022,8 +1020,7 @@ namespace PaymentProcessing.Data
 				cmd.CommandType = CommandType.StoredProcedure;
 				cmd.Parameters.Add("@invoice", SqlDbType.Int).Direction = ParameterDirection.Output;
 				cmd.ExecuteNonQuery();
-				var invoice = cmd.Parameters["@invoice"].Value ?? 0;
-				return (int)invoice;
+				return (int)(cmd.Parameters["@invoice"].Value ?? 0);
 			}
 		}
 
@@ -1294,8 +1291,7 @@ namespace PaymentProcessing.Data
 				cmd.Parameters.AddWithValue("@Customer_Number", customerNumber);
 				cmd.Parameters.Add("@Customer_Id", SqlDbType.Int).Direction = ParameterDirection.Output;
 				cmd.ExecuteNonQuery();
-				var id = cmd.Parameters["@Customer_Id"].Value ?? 0;
-				return (int)id;
+				return (int)(cmd.Parameters["@Customer_Id"].Value ?? 0);
 			}
 		}
 
