@@ -44,8 +44,8 @@ namespace Authentication
             using (var q = _Db.CreateQuery(@"SELECT TOP 1 Account_PWD FROM WS_Account WHERE Account_Name = @p1", CommandType.Text))
             {
                 q.AddParameter("p1", accountName, DbType.String, ParameterDirection.Input);
-                var passwordSql = q.ExecuteScalar().Result.ToStringOrDefault();
-                var model = new AppPrincipal( new AppUser { Account_Name = accountName, Account_PWD = passwordSql } );
+                var storedPassword = q.ExecuteScalar().Result.ToStringOrDefault();
+                var model = new AppPrincipal( new AppUser { Account_Name = accountName, Account_PWD = storedPassword } );
                 // The result is ignored: if authentication fails the model still comes back, but
                 // with Account_ID 0, so it reads as not authenticated.
                 _AuthData.Authenticate(model);

@@ -24,7 +24,7 @@ namespace LansaLor
 
             using (SqlDataReader customer = ServiceTicket.FetchView("ImageCustomer", user.Customer_Number))
             {
-                string City = "", St = "", Zip = "", s = string.Empty, branch = string.Empty;
+                string City = "", St = "", Zip = "", status = string.Empty, branch = string.Empty;
 
                 while (customer.Read())
                     {
@@ -34,12 +34,12 @@ namespace LansaLor
                         City = customer["Bill_City"].ToString();
                         St   = customer["Bill_State"].ToString();
                         Zip  = customer["Bill_ZipCode"].ToString();
-                        s    = customer["CustomerStatus"].ToString();
+                        status = customer["CustomerStatus"].ToString();
                         branch = customer["CustomerBranch"].ToString();
                     }
 
                 lblCityStateZip.Text = Server.HtmlEncode(City + ", " + St + " " + Zip);
-                lblCustomerStatus.Text = s;
+                lblCustomerStatus.Text = status;
                 lblCustomerBranch.Text = branch;
 
                 if (!string.IsNullOrEmpty(Request.QueryString["HideNav"]))

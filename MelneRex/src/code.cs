@@ -630,10 +630,10 @@ namespace MelneRex
 
         private static string _TryGetUserInfo(bool lookupUserPrincipalOnDomain)
         {
-            var foo = "User Domain \\ User Name: " + Environment.UserDomainName + "\\" + Environment.UserName;
-            if (lookupUserPrincipalOnDomain) return TryGetUserPrincipal(foo);
+            var userInfo = "User Domain \\ User Name: " + Environment.UserDomainName + "\\" + Environment.UserName;
+            if (lookupUserPrincipalOnDomain) return TryGetUserPrincipal(userInfo);
 
-            return foo;
+            return userInfo;
         }
 
         private static string TryGetUserPrincipal(string info)
@@ -669,8 +669,8 @@ namespace MelneRex
             if (current == null) return defaultValue;
 
             // A value whose ToString is only white space also yields the default.
-            var foo = current.ToString().Trim();
-            return string.IsNullOrEmpty(foo) ? defaultValue : foo;
+            var trimmed = current.ToString().Trim();
+            return string.IsNullOrEmpty(trimmed) ? defaultValue : trimmed;
         }
 
         /// <summary>

@@ -1730,9 +1730,9 @@ namespace PaymentProcessing.Forte
 				// fewer are logged as empty.
 				if (_forte.ApiAccessId != null && _forte.ApiAccessId.Length > 4)
 				{
-					var post = _forte.ApiAccessId.Length;
+					var accessIdLength = _forte.ApiAccessId.Length;
 					maskedKey = _forte.ApiAccessId.Substring(0, 4) + "..."
-						+ _forte.ApiAccessId.Substring(post - 4, 4);
+						+ _forte.ApiAccessId.Substring(accessIdLength - 4, 4);
 				}
 				string maskedSecureKey = "";
 				// The secure key itself is never logged, only "****" when a key is present.

@@ -269,7 +269,7 @@ namespace LansaLor.SWSBill
             int id = 0;
             try
             {
-                AppPrincipal use = ObjectFactory.GetInstance<IPrincipalSource>().CurrentAppUser;
+                AppPrincipal user = ObjectFactory.GetInstance<IPrincipalSource>().CurrentAppUser;
                 using (SqlCommand cmd = new SqlCommand())
                 {
                     cmd.CommandText = "Collection_Event_ADD";
@@ -282,7 +282,7 @@ namespace LansaLor.SWSBill
                     cmd.Parameters.Add(Database.SetParam("collection_activity_id", 16, ParameterDirection.Input));
                     cmd.Parameters.Add(Database.SetParam("posting_date", DateTime.Now, ParameterDirection.Input));
                     cmd.Parameters.Add(Database.SetParam("description", "EFT Payment Entered (LansaLor)", ParameterDirection.Input));
-                    cmd.Parameters.Add(Database.SetParam("usercode", use.Full_Name.Substring(0, Math.Min(use.Full_Name.Length, 15)), ParameterDirection.Input));
+                    cmd.Parameters.Add(Database.SetParam("usercode", user.Full_Name.Substring(0, Math.Min(user.Full_Name.Length, 15)), ParameterDirection.Input));
                     cmd.Parameters.Add(Database.SetParam("payment", amount, ParameterDirection.Input));
                     cmd.Parameters.Add(Database.SetParam("balance", 0, ParameterDirection.Input));
                     cmd.Parameters.Add(Database.SetParam("collection_event_id", id, ParameterDirection.Output));

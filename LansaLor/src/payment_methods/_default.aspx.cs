@@ -612,8 +612,8 @@ namespace LansaLor.payment_methods
 							info.Bill_Phone1 = reader["Bill_Phone1"].ToString();
 							info.Bill_Phone2 = reader["Bill_Phone2"].ToString();
 							/* This value is "Country_Id" in the DB. It's "Bill_CountryId" in the customer table. */
-							int? countryName = reader["Bill_CountryId"] as int?;
-							info.Bill_Country = (countryName == null ? null : CustomerBillingHandler.GetCountryCode(countryName.Value)?.ToUpper());
+							int? countryId = reader["Bill_CountryId"] as int?;
+							info.Bill_Country = (countryId == null ? null : CustomerBillingHandler.GetCountryCode(countryId.Value)?.ToUpper());
 						}
 					}
 				}

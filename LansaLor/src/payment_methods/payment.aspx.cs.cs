@@ -300,7 +300,7 @@ namespace LansaLor.payment_methods
             var dt = _Payments.FetchAccounts("CustomerCreditCards", AppUser.Customer_Number, "", "", false);
             // An empty table shows the "No Credit Cards on File" placeholder.
             if (dt.Rows.Count > 0) {
-                int expired = 0, i = 0;
+                int expired = 0, validCards = 0;
                 DateTime now = DateTime.Now;
                 // Builds a comparable year-month value, for example March 2025 gives 202503.
                 int nowValue = (now.Year * 100) + now.Month;
@@ -313,7 +313,7 @@ namespace LansaLor.payment_methods
                         // character as the payment type. Masking X's are stripped from the card
                         // number shown.
                         lbCreditCard.Items.Add(new ListItem(dr["Card_Description"] + " - " + dr["Card_Number"].ToString().Replace("X", ""), "C" + dr["Card_Id"]));
-                        ++i;
+                        ++validCards;
                     }
                     else {
                         // Expired cards are counted for the warning but are not listed.
@@ -328,7 +328,7 @@ namespace LansaLor.payment_methods
                 }
 
                 // Add cards to list
-                if (i > 0) {
+                if (validCards > 0) {
                     // The first valid card is preselected. This makes _GetMakePay use the card
                     // when no bank account is selected.
                     lbCreditCard.SelectedIndex = 0;

@@ -67,8 +67,8 @@ namespace LansaLor.service_tickets
                 return;
             }
 
-            var companies = int.Parse(ConfigurationManager.AppSettings["COMPANY_ID"]);
-            rgUploadedDocuments.DataSource = DocumentDAL.GetServiceTicketDocuments(lcServiceTicket.TicketID, companies);
+            var companyId = int.Parse(ConfigurationManager.AppSettings["COMPANY_ID"]);
+            rgUploadedDocuments.DataSource = DocumentDAL.GetServiceTicketDocuments(lcServiceTicket.TicketID, companyId);
             rgUploadedDocuments.DataBind();
             pnlDocButtons.Visible = WebSettings.UsesQualelixDocs && rgUploadedDocuments.Items.Count > 0;
             pnlDocUploadButton.Visible = WebSettings.UsesQualelixDocs;
@@ -354,8 +354,8 @@ namespace LansaLor.service_tickets
                 return;
             }
             ServiceTicket ticket = ServiceTicket.FetchServiceTicket(Uri.UnescapeDataString(TicketServiceNumberHiddenField.Value), AppUser.Account_ID, AppUser.Is_Employee);
-            var companies = int.Parse(ConfigurationManager.AppSettings["COMPANY_ID"]);
-            rgUploadedDocuments.DataSource = DocumentDAL.GetServiceTicketDocuments(ticket.TicketID, companies);
+            var companyId = int.Parse(ConfigurationManager.AppSettings["COMPANY_ID"]);
+            rgUploadedDocuments.DataSource = DocumentDAL.GetServiceTicketDocuments(ticket.TicketID, companyId);
             pnlDocButtons.Visible = rgUploadedDocuments.Items.Count > 0;
         }
 

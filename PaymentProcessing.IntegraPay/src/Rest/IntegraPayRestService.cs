@@ -172,12 +172,12 @@ namespace PaymentProcessing.IntegraPay.Rest
         /// </summary>
         private static async Task<T> DeserializeResponse<T>(Task<HttpResponseMessage> responseMessage)
         {
-            var response = new DataContractJsonSerializer(typeof(T));
+            var serializer = new DataContractJsonSerializer(typeof(T));
             var content = await (await responseMessage).Content.ReadAsStringAsync();
 
             // A null body becomes an empty string, which the serializer rejects instead of
             // returning a default value.
-            return (T)response.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(content ?? "")));
+            return (T)serializer.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(content ?? "")));
         }
 
         /// <summary>

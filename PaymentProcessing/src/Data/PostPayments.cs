@@ -386,7 +386,7 @@ namespace PaymentProcessing.Data
 						}
 						// The offset detail points to the adjusted invoice when the period is
 						// open, and to the new invoice when it is closed.
-						var pintInvId = isOpen ? row.InvoiceId : miscellaneousId;
+						var offsetInvoiceId = isOpen ? row.InvoiceId : miscellaneousId;
 						_logger.Write(string.Format(Resources.PostPaymentsOffsetDetail, "I", (row.Amount * -1)), false);
 						// Each offset detail is the negative of the original one and is attached
 						// to the new offset record, not the original. The original unapplied cash
@@ -397,9 +397,9 @@ namespace PaymentProcessing.Data
 						,
 							Amount = (row.Amount * -1)
 						,
-							InvoiceId = pintInvId
+							InvoiceId = offsetInvoiceId
 						,
-							InvoiceNumber = _GetInvoiceNumber(pintInvId)
+							InvoiceNumber = _GetInvoiceNumber(offsetInvoiceId)
 						,
 							ParentTableId = invoiceId
 						,

@@ -474,9 +474,9 @@ namespace MelneRex.Data.SqlScripts
         private static string _GetIncrementMessage(int? currentNumber, int targetNumber)
         {
             string curNum = currentNumber == null ? "the baseline" : "ScriptNumber " + currentNumber.Value;
-            string version = String.Format("Cannot update from {0} to {1}: change scripts must increment by one version at each step.",
+            string message = String.Format("Cannot update from {0} to {1}: change scripts must increment by one version at each step.",
                 curNum, targetNumber);
-            return version;
+            return message;
         }
 
         /// <summary>Returns whether the change in script number is valid (under the increment by one rule.)</summary> 

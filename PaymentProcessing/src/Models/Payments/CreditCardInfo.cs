@@ -22,7 +22,7 @@ namespace PaymentProcessing.Models.Payments
 
         public static bool ValidCard(string cardType, string cardNumber)
         {
-            int num = 0;
+            int digitCount = 0;
             byte[] cardArray = new byte[16];
             char[] cardDigits = new char[16];
 
@@ -32,14 +32,14 @@ namespace PaymentProcessing.Models.Payments
                 if (Char.IsDigit(cardNumber, i))
                 {
                     // card numbers are at maximum 16 characters long
-                    if (num == 16)
+                    if (digitCount == 16)
                     {
                         return false;
                     }
                     // if the character is a digit, store in both char array and byte array
-                    cardArray[num] = byte.Parse(cardNumber[i].ToString());
-                    cardDigits[num] = cardNumber[i];
-                    num++;
+                    cardArray[digitCount] = byte.Parse(cardNumber[i].ToString());
+                    cardDigits[digitCount] = cardNumber[i];
+                    digitCount++;
                 }
                 // if character is not a digit, cancel all operations
                 else
@@ -52,7 +52,7 @@ namespace PaymentProcessing.Models.Payments
             switch (cardType)
             {
                 case "MAST":
-                    if (num != 16)
+                    if (digitCount != 16)
                     {
                         return false;
                     }
@@ -60,7 +60,7 @@ namespace PaymentProcessing.Models.Payments
                         return false;
                     break;
                 case "VISA":
-                    if (num != 16 && num != 13)
+                    if (digitCount != 16 && digitCount != 13)
                     {
                         return false;
                     }
@@ -70,7 +70,7 @@ namespace PaymentProcessing.Models.Payments
                     }
                     break;
                 case "AMER":
-                    if (num != 15)
+                    if (digitCount != 15)
                     {
                         return false;
                     }
@@ -80,7 +80,7 @@ namespace PaymentProcessing.Models.Payments
                     }
                     break;
                 case "DISC":
-                    if (num != 16)
+                    if (digitCount != 16)
                     {
                         return false;
                     }
@@ -90,7 +90,7 @@ namespace PaymentProcessing.Models.Payments
                     }
                     break;
                 case "DINE":
-                    if (num != 14)
+                    if (digitCount != 14)
                     {
                         return false;
                     }
@@ -100,7 +100,7 @@ namespace PaymentProcessing.Models.Payments
                     }
                     break;
                 case "JCB":
-                    if (num != 16 && num != 15)
+                    if (digitCount != 16 && digitCount != 15)
                     {
                         return false;
                     }
@@ -112,22 +112,22 @@ namespace PaymentProcessing.Models.Payments
             }
 
             // Step 1: Alternate doubling each digit (and subtracting off numbers greater than 9, then sum all the digit)
-            int num2 = 0;
-            for (int i = num - 1; i >= 0; i--)
+            int checksum = 0;
+            for (int i = digitCount - 1; i >= 0; i--)
             {
                 // run through the array alternating between 2 digits (i.e. 4415123456789019 --> 
                 // evaluate all numbers at an even index, then all the numbers at an odd index)
-                if (i % 2 == num % 2)
+                if (i % 2 == digitCount % 2)
                 {
-                    int num3 = cardArray[i] * 2;
-                    num2 += ((num3 / 10) + (num3 % 10));
+                    int doubled = cardArray[i] * 2;
+                    checksum += ((doubled / 10) + (doubled % 10));
                 }
                 else
-                    num2 += cardArray[i];
+                    checksum += cardArray[i];
             }
 
             // Step 2: If the final sum is divisible by 10, the number is valid
-            return ((num2 % 10) == 0);
+            return ((checksum % 10) == 0);
         }
 
         public static string CreditCardType(string cardNumber)
