@@ -134,78 +134,78 @@ namespace LansaLor.SWSSrv
                     }
 
                     //Query Insert
-                    using (SqlCommand cmdTest1 = new SqlCommand())
+                    using (SqlCommand addTicketCommand = new SqlCommand())
                     {
-                        cmdTest1.Connection = cn.Connection;
-                        cmdTest1.Transaction = cn.Transaction;
-                        cmdTest1.CommandType = System.Data.CommandType.StoredProcedure;
-                        cmdTest1.CommandText = "Service_Ticket_ADD";
-                        cmdTest1.Parameters.AddWithValue("@ticket_number", iTicketNumber);
-                        cmdTest1.Parameters.AddWithValue("@customer_number", sCustomerNumber);
-                        cmdTest1.Parameters.AddWithValue("@customer_site_id", iSiteId);
-                        cmdTest1.Parameters.AddWithValue("@customer_system_id", sSystemId);
-                        cmdTest1.Parameters.AddWithValue("@multiple_systems", zmultiple_systems);
-                        cmdTest1.Parameters.AddWithValue("@creation_date", zcreation_date);
-                        cmdTest1.Parameters.AddWithValue("@requested_by", sRequestedBy);
-                        cmdTest1.Parameters.AddWithValue("@phone_number", sPhoneNumber);
-                        cmdTest1.Parameters.AddWithValue("@problem_code", sProblemCode);
-                        cmdTest1.Parameters.AddWithValue("@sub_problem_code", sSubProblemCode);
-                        cmdTest1.Parameters.AddWithValue("@scheduled_for", zscheduled_for);
-                        cmdTest1.Parameters.AddWithValue("@service_tech_id", sServiceTechId);
-                        cmdTest1.Parameters.AddWithValue("@estimated_length", zestimated_length);
-                        cmdTest1.Parameters.AddWithValue("@resolution_code", "");
-                        cmdTest1.Parameters.AddWithValue("@billable", zbillable);
-                        cmdTest1.Parameters.AddWithValue("@billed", "N");
-                        cmdTest1.Parameters.AddWithValue("@equipment_charge", "0.00");
-                        cmdTest1.Parameters.AddWithValue("@labor_charge", "0.00");
-                        cmdTest1.Parameters.AddWithValue("@other_charge", "0.00");
-                        cmdTest1.Parameters.AddWithValue("@totaltax", "0.00");
-                        cmdTest1.Parameters.AddWithValue("@customercomments", sCustomerComments);
-                        cmdTest1.Parameters.AddWithValue("@regular_hours", "0.00");
-                        cmdTest1.Parameters.AddWithValue("@overtime_hours", "0.00");
-                        cmdTest1.Parameters.AddWithValue("@holiday_hours", "0.00");
-                        cmdTest1.Parameters.AddWithValue("@trip_charge", dTripCharge);
-                        cmdTest1.Parameters.AddWithValue("@invoice_number", "0");
-                        cmdTest1.Parameters.AddWithValue("@ticket_status", zticket_status);
-                        cmdTest1.Parameters.AddWithValue("@regular_rate", "");
-                        cmdTest1.Parameters.AddWithValue("@overtime_rate", "");
-                        cmdTest1.Parameters.AddWithValue("@holiday_rate", "");
-                        cmdTest1.Parameters.AddWithValue("@bypass_warranty", zbypass_warranty);
-                        cmdTest1.Parameters.AddWithValue("@bypass_svclevel", zbypass_svclevel);
-                        cmdTest1.Parameters.AddWithValue("@isinspection", zisinspection);
-                        cmdTest1.Parameters.AddWithValue("@closed_date", zscheduled_for);
-                        cmdTest1.Parameters.AddWithValue("@manual_labor", zmanual_labor);
-                        cmdTest1.Parameters.AddWithValue("@service_company", sSvcCompany);
-                        cmdTest1.Parameters.AddWithValue("@priority", sPriority);
-                        cmdTest1.Parameters.AddWithValue("@category_code", sSvcCategory);
-                        cmdTest1.Parameters.AddWithValue("@expertise", zexpertise);
+                        addTicketCommand.Connection = cn.Connection;
+                        addTicketCommand.Transaction = cn.Transaction;
+                        addTicketCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                        addTicketCommand.CommandText = "Service_Ticket_ADD";
+                        addTicketCommand.Parameters.AddWithValue("@ticket_number", iTicketNumber);
+                        addTicketCommand.Parameters.AddWithValue("@customer_number", sCustomerNumber);
+                        addTicketCommand.Parameters.AddWithValue("@customer_site_id", iSiteId);
+                        addTicketCommand.Parameters.AddWithValue("@customer_system_id", sSystemId);
+                        addTicketCommand.Parameters.AddWithValue("@multiple_systems", zmultiple_systems);
+                        addTicketCommand.Parameters.AddWithValue("@creation_date", zcreation_date);
+                        addTicketCommand.Parameters.AddWithValue("@requested_by", sRequestedBy);
+                        addTicketCommand.Parameters.AddWithValue("@phone_number", sPhoneNumber);
+                        addTicketCommand.Parameters.AddWithValue("@problem_code", sProblemCode);
+                        addTicketCommand.Parameters.AddWithValue("@sub_problem_code", sSubProblemCode);
+                        addTicketCommand.Parameters.AddWithValue("@scheduled_for", zscheduled_for);
+                        addTicketCommand.Parameters.AddWithValue("@service_tech_id", sServiceTechId);
+                        addTicketCommand.Parameters.AddWithValue("@estimated_length", zestimated_length);
+                        addTicketCommand.Parameters.AddWithValue("@resolution_code", "");
+                        addTicketCommand.Parameters.AddWithValue("@billable", zbillable);
+                        addTicketCommand.Parameters.AddWithValue("@billed", "N");
+                        addTicketCommand.Parameters.AddWithValue("@equipment_charge", "0.00");
+                        addTicketCommand.Parameters.AddWithValue("@labor_charge", "0.00");
+                        addTicketCommand.Parameters.AddWithValue("@other_charge", "0.00");
+                        addTicketCommand.Parameters.AddWithValue("@totaltax", "0.00");
+                        addTicketCommand.Parameters.AddWithValue("@customercomments", sCustomerComments);
+                        addTicketCommand.Parameters.AddWithValue("@regular_hours", "0.00");
+                        addTicketCommand.Parameters.AddWithValue("@overtime_hours", "0.00");
+                        addTicketCommand.Parameters.AddWithValue("@holiday_hours", "0.00");
+                        addTicketCommand.Parameters.AddWithValue("@trip_charge", dTripCharge);
+                        addTicketCommand.Parameters.AddWithValue("@invoice_number", "0");
+                        addTicketCommand.Parameters.AddWithValue("@ticket_status", zticket_status);
+                        addTicketCommand.Parameters.AddWithValue("@regular_rate", "");
+                        addTicketCommand.Parameters.AddWithValue("@overtime_rate", "");
+                        addTicketCommand.Parameters.AddWithValue("@holiday_rate", "");
+                        addTicketCommand.Parameters.AddWithValue("@bypass_warranty", zbypass_warranty);
+                        addTicketCommand.Parameters.AddWithValue("@bypass_svclevel", zbypass_svclevel);
+                        addTicketCommand.Parameters.AddWithValue("@isinspection", zisinspection);
+                        addTicketCommand.Parameters.AddWithValue("@closed_date", zscheduled_for);
+                        addTicketCommand.Parameters.AddWithValue("@manual_labor", zmanual_labor);
+                        addTicketCommand.Parameters.AddWithValue("@service_company", sSvcCompany);
+                        addTicketCommand.Parameters.AddWithValue("@priority", sPriority);
+                        addTicketCommand.Parameters.AddWithValue("@category_code", sSvcCategory);
+                        addTicketCommand.Parameters.AddWithValue("@expertise", zexpertise);
                         // @entered_by and @usercode are both written as "Web: " plus the account
                         // name. For example, account "jdoe" is stored as "Web: jdoe".
-                        cmdTest1.Parameters.AddWithValue("@entered_by", "Web: " + zentered_by);
-                        cmdTest1.Parameters.AddWithValue("@invoice_contact", "");
-                        cmdTest1.Parameters.AddWithValue("@service_level", sSvcLevel);
-                        cmdTest1.Parameters.AddWithValue("@usercode", "Web: " + zentered_by);
-                        cmdTest1.Parameters.AddWithValue("@ponumber", "");
-                        cmdTest1.Parameters.AddWithValue("@routecode", "");
-                        cmdTest1.Parameters.AddWithValue("@subcustsiteid", "1");
-                        cmdTest1.Parameters.AddWithValue("@customer_cc_id", "0");
-                        cmdTest1.Parameters.AddWithValue("@customer_bank_id", "");
-                        cmdTest1.Parameters.AddWithValue("@auto_notify", sAccountName);
-                        cmdTest1.Parameters.AddWithValue("@cust_bill_id", 1);
-                        cmdTest1.Parameters.AddWithValue("@cust_contact_id", 1);
-                        cmdTest1.Parameters.AddWithValue("@phone_number_ext", "");
-                        cmdTest1.Parameters.AddWithValue("@inspection_id", 1);
-                        cmdTest1.Parameters.AddWithValue("@service_coordinator_employee_id", 1);
-                        cmdTest1.Parameters.AddWithValue("@bypass_ticketservicecompany", "N");
+                        addTicketCommand.Parameters.AddWithValue("@entered_by", "Web: " + zentered_by);
+                        addTicketCommand.Parameters.AddWithValue("@invoice_contact", "");
+                        addTicketCommand.Parameters.AddWithValue("@service_level", sSvcLevel);
+                        addTicketCommand.Parameters.AddWithValue("@usercode", "Web: " + zentered_by);
+                        addTicketCommand.Parameters.AddWithValue("@ponumber", "");
+                        addTicketCommand.Parameters.AddWithValue("@routecode", "");
+                        addTicketCommand.Parameters.AddWithValue("@subcustsiteid", "1");
+                        addTicketCommand.Parameters.AddWithValue("@customer_cc_id", "0");
+                        addTicketCommand.Parameters.AddWithValue("@customer_bank_id", "");
+                        addTicketCommand.Parameters.AddWithValue("@auto_notify", sAccountName);
+                        addTicketCommand.Parameters.AddWithValue("@cust_bill_id", 1);
+                        addTicketCommand.Parameters.AddWithValue("@cust_contact_id", 1);
+                        addTicketCommand.Parameters.AddWithValue("@phone_number_ext", "");
+                        addTicketCommand.Parameters.AddWithValue("@inspection_id", 1);
+                        addTicketCommand.Parameters.AddWithValue("@service_coordinator_employee_id", 1);
+                        addTicketCommand.Parameters.AddWithValue("@bypass_ticketservicecompany", "N");
                         // This parameter is declared with an explicit Int type and an initial
                         // value of 0 so that it can be both sent and read back as InputOutput.
-                        cmdTest1.Parameters.Add("@service_ticket_id", SqlDbType.Int);
-                        cmdTest1.Parameters["@service_ticket_id"].Direction = System.Data.ParameterDirection.InputOutput;
-                        cmdTest1.Parameters["@service_ticket_id"].Value = 0;
-                        cmdTest1.ExecuteNonQuery();
+                        addTicketCommand.Parameters.Add("@service_ticket_id", SqlDbType.Int);
+                        addTicketCommand.Parameters["@service_ticket_id"].Direction = System.Data.ParameterDirection.InputOutput;
+                        addTicketCommand.Parameters["@service_ticket_id"].Value = 0;
+                        addTicketCommand.ExecuteNonQuery();
                         // @service_ticket_id is the row key produced by Service_Ticket_ADD. It
                         // differs from iTicketNumber, and it is what this method returns.
-                        iTicket = Convert.ToInt32(cmdTest1.Parameters["@service_ticket_id"].Value.ToString());
+                        iTicket = Convert.ToInt32(addTicketCommand.Parameters["@service_ticket_id"].Value.ToString());
                     }
                     foreach (string s in notes)
                     {
