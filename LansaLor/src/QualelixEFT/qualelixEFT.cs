@@ -80,7 +80,7 @@ namespace LansaLor.QualelixEFT
                 //********IntegraPay.Net**********
                 if (_paymentProcType == ProcessorType.IntegraPay)
                 {
-                    return bankAccountTokenizationInetgraPay(_bankPaymentInfo);
+                    return bankAccountTokenizationIntegraPay(_bankPaymentInfo);
                 }
 
                 if (_paymentProcType == ProcessorType.Forte)
@@ -145,7 +145,7 @@ namespace LansaLor.QualelixEFT
 
                 if (_paymentProcType == ProcessorType.IntegraPay)
                 {
-                    return creditCardTokenizationInetgraPay(_creditCardInfo);
+                    return creditCardTokenizationIntegraPay(_creditCardInfo);
                 }
 
                 if (_paymentProcType == ProcessorType.Forte)
@@ -221,7 +221,7 @@ namespace LansaLor.QualelixEFT
        
 
         #region - integraPay -
-        private string creditCardTokenizationInetgraPay(CreditCardInfo cc)
+        private string creditCardTokenizationIntegraPay(CreditCardInfo cc)
         {
             try
             {
@@ -274,7 +274,7 @@ namespace LansaLor.QualelixEFT
             return string.Empty;
         }
 
-        private string bankAccountTokenizationInetgraPay(BankPaymentInfo bankAcct)
+        private string bankAccountTokenizationIntegraPay(BankPaymentInfo bankAcct)
         {
             try
             {

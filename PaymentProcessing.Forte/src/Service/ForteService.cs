@@ -701,7 +701,7 @@ namespace PaymentProcessing.Forte.Service
         Task<HttpResponseMessage> PostAsync<T>(string uri, T value, string query = null, DebugLogger logger = null)
         {
             HttpRequestMessage request = GenerateRequestMessage(HttpMethod.Post, uri, query);
-            request.Content = JasonContent(value);
+            request.Content = JsonContent(value);
             if (logger != null)
             {
                 // Logs the content object itself, not the serialized JSON, so the payload is not
@@ -721,7 +721,7 @@ namespace PaymentProcessing.Forte.Service
         Task<HttpResponseMessage> PutAsync<T>(string uri, T value, string query = null)
         {
             HttpRequestMessage request = GenerateRequestMessage(HttpMethod.Put, uri, query);
-            request.Content = JasonContent(value);
+            request.Content = JsonContent(value);
             return _httpClient.SendAsync(request);
         }
 
@@ -838,7 +838,7 @@ namespace PaymentProcessing.Forte.Service
             return stream;
         }
 
-        static HttpContent JasonContent<T>(T data)
+        static HttpContent JsonContent<T>(T data)
         {
             DataContractJsonSerializer dcs = new DataContractJsonSerializer(typeof(T));
             MemoryStream stream = new MemoryStream();
@@ -859,7 +859,7 @@ namespace PaymentProcessing.Forte.Service
         static HttpContent DocumentContent(Document document, Stream data)
         {
             MultipartContent content = new MultipartContent();
-            HttpContent serializedContent = JasonContent(document);
+            HttpContent serializedContent = JsonContent(document);
             serializedContent.Headers.Add("Content-Disposition", "form-data");
             content.Add(serializedContent);
             StreamContent data_content = new StreamContent(data);

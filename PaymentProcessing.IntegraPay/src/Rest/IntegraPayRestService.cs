@@ -113,7 +113,7 @@ namespace PaymentProcessing.IntegraPay.Rest
         {
             // Login goes to a separate auth host and carries no Authorization header.
             var message = new HttpRequestMessage(HttpMethod.Post, ConfigurationManager.AppSettings["IntegraPayAuthUrl"] ?? (UseTestServer ? AUTH_URL_TEST : AUTH_URL_LIVE));
-            message.Content = JasonContent(request);
+            message.Content = JsonContent(request);
             return DeserializeResponse<LoginResponse>(_httpClient.SendAsync(message));
         }
         
@@ -142,7 +142,7 @@ namespace PaymentProcessing.IntegraPay.Rest
         private Task<HttpResponseMessage> PostAsync<T>(string uri, T value, string query = null)
         {
             var message = GenerateRequestMessage(HttpMethod.Post, uri, query);
-            message.Content = JasonContent(value);
+            message.Content = JsonContent(value);
             return _httpClient.SendAsync(message);
         }
 
@@ -156,7 +156,7 @@ namespace PaymentProcessing.IntegraPay.Rest
         private Task<HttpResponseMessage> PutAsync<T>(string uri, T value, string query = null)
         {
             var message = GenerateRequestMessage(HttpMethod.Put, uri, query);
-            message.Content = JasonContent(value);
+            message.Content = JsonContent(value);
             return _httpClient.SendAsync(message);
         }
 
@@ -183,7 +183,7 @@ namespace PaymentProcessing.IntegraPay.Rest
         /// <summary>
         /// The JSON keys come from the DataMember Name values, not from the property names.
         /// </summary>
-        private static HttpContent JasonContent<T>(T data)
+        private static HttpContent JsonContent<T>(T data)
         {
             var jsonDataContractSerializer = new DataContractJsonSerializer(typeof(T));
             var stream = new MemoryStream();
