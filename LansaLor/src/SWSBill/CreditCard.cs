@@ -522,7 +522,7 @@ namespace LansaLor.SWSBill
         }
 
         /// <summary>
-        /// Per bug #54279 - Check to see if a card exists with the name and last four already.
+        /// Checks whether a card with this name and last four already exists.
         /// If a card exists then let the user know - confirm a new credit card or throw an error.  
         /// </summary>
         /// <param name="cardType"></param>
