@@ -14,6 +14,9 @@ namespace LansaLor
     {
         protected void btnCreate_Click(object sender, EventArgs e)
         {
+            if (!IsValid)
+                return;
+
             int contactId = 0;
             int billContactId = 0;
             int accountId = 0;
