@@ -63,7 +63,7 @@ namespace MelneRex
                 id = (int) RetryCode.ExecuteObject(() => cmd.ExecuteScalar());
             }
             catch (SqlException ex) {
-                ShowEx(ex, sqlStmt);
+                ThrowWithSql(ex, sqlStmt);
                 throw;
             }
             finally {
@@ -102,7 +102,7 @@ namespace MelneRex
                 RetryCode.ExecuteVoid(() => sda.Fill(ds));
             }
             catch (SqlException ex) {
-                ShowEx(ex, sqlStmt);
+                ThrowWithSql(ex, sqlStmt);
                 throw;
             }
             finally {
@@ -142,7 +142,7 @@ namespace MelneRex
                 RetryCode.ExecuteVoid(() => cmd.ExecuteNonQuery());
             }
             catch (SqlException ex) {
-                ShowEx(ex, sqlStmt);
+                ThrowWithSql(ex, sqlStmt);
                 throw;
             }
             finally {
@@ -171,7 +171,7 @@ namespace MelneRex
 
             }
             catch (SqlException ex) {
-                ShowEx(ex, sqlStmt);
+                ThrowWithSql(ex, sqlStmt);
                 throw;
             }
             finally {
@@ -312,7 +312,7 @@ namespace MelneRex
             }
             catch (SqlException ex)
             {
-                ShowEx(ex, procName);
+                ThrowWithSql(ex, procName);
                 throw;
             }
             finally {
@@ -345,7 +345,7 @@ namespace MelneRex
                 RetryCode.ExecuteVoid(() => sda.Fill(ds));
             }
             catch (SqlException ex) {
-                ShowEx(ex, sql);
+                ThrowWithSql(ex, sql);
                 throw;
             }
             finally {
@@ -379,7 +379,7 @@ namespace MelneRex
                 
             }
             catch (SqlException ex) {
-                ShowEx(ex, procName);
+                ThrowWithSql(ex, procName);
                 throw;
             }
             finally {
@@ -411,7 +411,7 @@ namespace MelneRex
                 obj = RetryCode.ExecuteObject(() => cmd.ExecuteScalar());
             }
             catch (SqlException ex) {
-                ShowEx(ex, sql);
+                ThrowWithSql(ex, sql);
                 throw;
             }
             finally {
@@ -441,7 +441,7 @@ namespace MelneRex
                 obj = RetryCode.ExecuteObject(() => cmd.ExecuteScalar());
             }
             catch (SqlException ex) {
-                ShowEx(ex, procName);
+                ThrowWithSql(ex, procName);
                 throw;
             }
             finally {
@@ -461,12 +461,12 @@ namespace MelneRex
             return d.ToString("yyyy-MM-dd");
         }
 
-        private static void ShowEx(Exception ex, string sd)
+        private static void ThrowWithSql(Exception ex, string sql)
         {
             // Every SqlException caught by the Db methods reaches this throw, so callers receive
             // this wrapper with the SqlException as InnerException; the "throw;" after each call
             // never runs.
-            string errorSql = "SQL for Exception:\r\n" + sd + "\r\n";
+            string errorSql = "SQL for Exception:\r\n" + sql + "\r\n";
             throw new Exception(errorSql, ex);
         }
     }
