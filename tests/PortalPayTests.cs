@@ -92,9 +92,14 @@ namespace Tests
             var field = _Checkout(browser, "b", "\"echeck\":{\"account_holder\":\"Pat Pymble\",\"account_number\":\"987654321\"," +
                 "\"routing_number\":\"021000021\",\"account_type\":\"savings\"}");
             string token = field("paymethod_token");
-            browser.Send(Methods + "/ProcessBank", "{\"bankInfo\":\"" + string.Join(",", token, field("method_used"), field("last_4"), "Y", "3") +
-                "\",\"customerNumber\":\"C3001\",\"accountName\":\"pay@example.com\"}", "application/json; charset=utf-8");
+            void ProcessBank(string customer) => browser.Send(Methods + "/ProcessBank", "{\"bankInfo\":\"" + string.Join(",", token,
+                field("method_used"), field("last_4"), "Y", "3") + "\",\"customerNumber\":\"" + customer + "\",\"accountName\":\"pay@example.com\"}",
+                "application/json; charset=utf-8");
+            ProcessBank("C3001");
             Assert.Equal(200, browser.Status);
+            // The page method stores nothing for a customer other than the signed-in one (C2001 has a merchant too).
+            ProcessBank("C2001");
+            Assert.Equal((500, 1L), (browser.Status, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AR_Customer_Bank WHERE ACH_Direct_Token = @p0", token))));
             Assert.Equal("S Y3 4321", (string)Sql("SELECT Checking_Or_Savings || ' ' || UsedForAutoProcess || Auto_Process_Day || ' ' || Last_Four_Digits " +
                 "FROM AR_Customer_Bank WHERE Customer_Id = 30 AND ACH_Direct_Token = @p0", token));
             Assert.Contains("<td>021000021</td>", browser.Send(Methods));

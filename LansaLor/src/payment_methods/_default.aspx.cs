@@ -621,9 +621,20 @@ namespace LansaLor.payment_methods
 			return info;
 		}
 
+		/// <summary>
+		/// The page sends the signed-in user's customer and login; a call for any other is refused.
+		/// </summary>
+		private static void _TestUserIsCustomer(string customerNumber, string accountName)
+		{
+			Authentication.AppPrincipal user = ObjectFactory.GetInstance<Authentication.IPrincipalSource>().CurrentAppUser;
+			if (user == null || user.Customer_Number != customerNumber || user.Account_Name != accountName)
+				throw new LansaLorException("The signed-in user may not add a payment method for this customer.");
+		}
+
 		[WebMethod]
 		public static void ProcessCard(string cardInfo, string customerNumber, string accountName)
 		{
+			_TestUserIsCustomer(customerNumber, accountName);
 			CreditCardInfo cardInfoObject = new CreditCardInfo();
 			CustomerInfo customerInfo = new CustomerInfo();
 			string[] cardInfoSplit = cardInfo.Split(new Char[] { ',' });
@@ -657,6 +668,7 @@ namespace LansaLor.payment_methods
 		[WebMethod]
 		public static void ProcessBank(string bankInfo, string customerNumber, string accountName)
 		{
+			_TestUserIsCustomer(customerNumber, accountName);
 			BankPaymentInfo bankPaymentInfo = new BankPaymentInfo();
 			CustomerInfo customerInfo = new CustomerInfo();
 			string[] bankInfoSplit = bankInfo.Split(new Char[] { ',' });
