@@ -121,6 +121,12 @@ namespace Tests
             var stored = new CreditCardHandler(Cs).Fetch(card.Id);
             Assert.Equal(("11", "34"), (stored.ExpirationMonth, stored.ExpirationYear));
             Assert.Equal(DateTime.Today, Merchant("400201").UpdateServiceLastRun.Date);
+
+            // An updater record whose token carries the prefix still finds the card, which keeps its own token.
+            new CreditCardHandler(Cs).Update(new PaymentProcessing.Processors.UpdatedCardInfo
+                { Token = "mth_" + card.Token, ExpirationMonth = "10", ExpirationYear = "2035", LastFourDigits = "1111" });
+            stored = new CreditCardHandler(Cs).Fetch(card.Id);
+            Assert.Equal(("10", "35", card.Token), (stored.ExpirationMonth, stored.ExpirationYear, stored.Token));
         }
 
         [Fact]

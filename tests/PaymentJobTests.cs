@@ -43,7 +43,8 @@ namespace Tests
         {
             var card = new CreditCardInfo
             {
-                CustomerNumber = Customer, AccountName = "Sam North", ExpirationMonth = "12", ExpirationYear = "2030", Address = "9 North Rd", PostalCode = "2067"
+                CustomerNumber = Customer, AccountName = "Sam North", ExpirationMonth = "12", ExpirationYear = "2030", Address = "9 North Rd", PostalCode = "2067",
+                SecurityCode = "123"
             };
             card.Encrypt("4111111111111111");
             return _client.AddCreditCard(card);
@@ -79,7 +80,8 @@ namespace Tests
 
             var stored = _client.GetCustomerCards(Customer).Single(c => c.Id == card.Id);
             Assert.False(string.IsNullOrEmpty(card.Token));
-            Assert.Equal(new[] { card.Token, "1111", "2067", "CC" }, new[] { stored.Token, stored.LastFourDigits, stored.PostalCode, stored.PaymentMethod });
+            // The security code goes to the gateway only; the stored card keeps none.
+            Assert.Equal(new[] { card.Token, "1111", "2067", "CC", "" }, new[] { stored.Token, stored.LastFourDigits, stored.PostalCode, stored.PaymentMethod, stored.SecurityCode });
             var storedBank = _client.GetBankPaymentInfo(bank.Id);
             Assert.Equal(new[] { bank.Token, "021000021", "EFT", "C" }, new[] { storedBank.Token, storedBank.BankCode, storedBank.PaymentMethod, storedBank.SavingsOrChecking });
 

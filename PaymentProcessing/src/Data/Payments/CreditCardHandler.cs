@@ -204,7 +204,7 @@ WHERE cc.ACH_Direct_Token = @token
                 cmd.Parameters.AddWithValue("@payment_method", item.PaymentMethod);
                 cmd.Parameters.AddWithValue("@customer_address", item.Address);
                 cmd.Parameters.AddWithValue("@customer_postalcode", item.PostalCode);
-                cmd.Parameters.AddWithValue("@security_code", item.SecurityCode ?? string.Empty);
+                cmd.Parameters.AddWithValue("@security_code", string.Empty);
                 cmd.Parameters.AddWithValue("@auto_process", item.UseForAutoProcess.ToYN());
                 cmd.Parameters.AddWithValue("@auto_day", item.AutoProcessDay);
                 cmd.Parameters.AddWithValue("@last_four", item.LastFourDigits);
@@ -250,7 +250,7 @@ WHERE cc.ACH_Direct_Token = @token
                 cmd.Parameters.AddWithValue("@payment_method", item.PaymentMethod);
                 cmd.Parameters.AddWithValue("@customer_address", item.Address);
                 cmd.Parameters.AddWithValue("@customer_postalcode", item.PostalCode);
-                cmd.Parameters.AddWithValue("@security_code", item.SecurityCode);
+                cmd.Parameters.AddWithValue("@security_code", string.Empty);
                 cmd.Parameters.AddWithValue("@auto_process", item.UseForAutoProcess.ToYN());
                 cmd.Parameters.AddWithValue("@auto_day", item.AutoProcessDay);
                 cmd.Parameters.AddWithValue("@last_four", item.LastFourDigits);
@@ -272,9 +272,12 @@ WHERE cc.ACH_Direct_Token = @token
             IList<CreditCardInfo> cards = FindCardByToken(item.Token);
 
             // UpdatedCardInfo should never have mth_ in the Token, but having that prefix can happen
-            // and it causes 0 records to be found.
+            // and it causes 0 records to be found; the card keeps its stored token without the prefix.
             if(cards.Count == 0 && item.Token.Substring(0, 4) == "mth_")
-                cards = FindCardByToken(item.Token.Substring(4));
+            {
+                item.Token = item.Token.Substring(4);
+                cards = FindCardByToken(item.Token);
+            }
 
             foreach(CreditCardInfo card in cards)
             {
