@@ -112,6 +112,14 @@ namespace Tests
             Assert.Equal("C1003", user.Customer_Number);
             Assert.Same(user, session["AppUser"]);
             Assert.Same(user, source.CurrentPrincipal);
+
+            // Once the start-up has cleared the plain password, the rebuild fails: no user, and none kept in the session.
+            using (var q = db.CreateQuery("UPDATE WS_Account SET Account_PWD = '' WHERE Account_Name = 'cafe@example.com'"))
+                q.ExecuteVoid();
+            var cleared = new Session();
+            Assert.Null(new DbBackedPrincipalSource(db, new AuthenticationDataService(db, new EmployeeCompanySettings(), new PasswordHasher()),
+                NewContext(), cleared, new ThreadPrincipalWrapper()).CurrentAppUser);
+            Assert.Null(cleared["AppUser"]);
         });
 
         [Fact]

@@ -46,9 +46,10 @@ namespace Authentication
                 q.AddParameter("p1", accountName, DbType.String, ParameterDirection.Input);
                 var storedPassword = q.ExecuteScalar().Result.ToStringOrDefault();
                 var model = new AppPrincipal( new AppUser { Account_Name = accountName, Account_PWD = storedPassword } );
-                // The result is ignored: if authentication fails the model still comes back, but
-                // with Account_ID 0, so it reads as not authenticated.
-                _AuthData.Authenticate(model);
+                // A failed authentication, such as once the start-up has moved the password to a
+                // hash and cleared Account_PWD, gives no user and stores none in the session.
+                if (!_AuthData.Authenticate(model))
+                    return null;
 
                 // Stores the rebuilt user in the session so later calls find it through
                 // base.CurrentAppUser.
