@@ -64,7 +64,16 @@ namespace Tests
         }
 
         [Fact]
-        public void TableQueryCarriesTheProcedureReturnValue()
+        public void ResolvedConnectionStringKeepsTheGivenOptions()
+        {
+            var resolved = new SqlConnectionStringBuilder(new ServerNameResolver("server=" + Server +
+                "; database=QualelixMaster; uid=sa; pwd=x; Application Name=Office; Connect Timeout=7; Pooling=false").ConnectionString);
+
+            Assert.Equal((7, false, "Office"), (resolved.ConnectTimeout, resolved.Pooling, resolved.ApplicationName));
+        }
+
+        [Fact]
+        public void TableAndReaderQueriesCarryTheProcedureReturnValue()
         {
             var db = DbConnectionFactory.FromConnectionString(Cs);
             var proc = "Test_Customers_From_" + Guid.NewGuid().ToString("N");
@@ -77,6 +86,14 @@ namespace Tests
                 var result = q.ExecuteTable();
                 Assert.Equal(new[] { "C1002", "C1003" }, result.Table.Rows.Cast<DataRow>().Select(r => (string)r["Customer_Number"]).Take(2));
                 Assert.Equal(7, result.ReturnValue);
+            }
+            using (var q = db.CreateQuery(proc, CommandType.StoredProcedure))
+            {
+                q.AddParameter("first", 3, DbType.Int32);
+                using (var reader = q.ExecuteReader())
+                    while (reader.Read()) { }
+                // A reader's return value is there once the reader is closed.
+                Assert.Equal(7, q.Result.ReturnValue);
             }
         }
 

@@ -147,8 +147,8 @@ namespace MelneRex.Data
 
             var rdr = Command.ExecuteReader(CommandBehavior.CloseConnection);
 
-            var returnValue = _ReturnValue.GetIntParameterValue();
-            Result = new QueryResult(rdr, returnValue);
+            // The return parameter is filled only once the reader is closed, so it is read then.
+            Result = new QueryResult(rdr, () => _ReturnValue.GetIntParameterValue());
             return rdr;
         }
 
@@ -254,17 +254,24 @@ namespace MelneRex.Data
 
     /// <summary>
     /// Depending on the Execute method, Result holds a scalar, a row count, a DataTable or the open
-    /// IDataReader. ReturnValue is 0 when the parameter was not set.
+    /// IDataReader. ReturnValue is 0 when the parameter was not set; after ExecuteReader it is set
+    /// once the reader is closed.
     /// </summary>
     public class QueryResult
     {
-        public QueryResult(object result, int returnValue)
+        private readonly Func<int> _ReturnValue;
+
+        public QueryResult(object result, int returnValue) : this(result, () => returnValue)
         {
-            Result = result;
-            ReturnValue = returnValue;
         }
 
-        public int ReturnValue { get; private set; }
+        public QueryResult(object result, Func<int> returnValue)
+        {
+            Result = result;
+            _ReturnValue = returnValue;
+        }
+
+        public int ReturnValue => _ReturnValue();
         public object Result { get; protected set; }
     }
 

@@ -158,10 +158,10 @@ namespace MelneRex.Data
 			}
 
 			/// <summary>
-			/// Only these five keys are written back, so other options in the original string are
-			/// dropped. An unset part appears empty, as in "uid=; pwd=".
+			/// These five keys are written back first, then the original string's other options as
+			/// they were given. An unset part appears empty, as in "uid=; pwd=".
 			/// </summary>
-			public string ConnectionString { get { return "server=" + Server + "; database=" + Database + "; uid=" + UserId + "; pwd=" + Password + "; Application Name=" + ApplicationName; } }
+			public string ConnectionString { get { return "server=" + Server + "; database=" + Database + "; uid=" + UserId + "; pwd=" + Password + "; Application Name=" + ApplicationName + OtherOptions; } }
 
 			public string Server { get; set; }
 			public string Database { get; set; }
@@ -169,6 +169,7 @@ namespace MelneRex.Data
 			private string UserId { get; set; }
 			private string Password { get; set; }
 			private string ApplicationName { get; set; }
+			private string OtherOptions { get; set; }
 
 			private void ParseConnectionString( string connectionString )
 			{
@@ -192,6 +193,8 @@ namespace MelneRex.Data
 						Password = KeyValue[1];
 					else if ( KeyValue[0] == "application name" )
 						ApplicationName = KeyValue[1];
+					else if ( KeyValue[0] != "" )
+						OtherOptions += "; " + option.Trim();
 				}
 			}
 		}
