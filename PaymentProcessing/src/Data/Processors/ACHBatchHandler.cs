@@ -11,6 +11,15 @@ namespace PaymentProcessing.Data.Processors
 		string _connectionString;
 
 		/// <summary>
+		/// Refresh and Add work on the caller's connection; Update and Delete open their own on
+		/// this connection string.
+		/// </summary>
+		public ACHBatchHandler(string connectionString = null)
+		{
+			_connectionString = connectionString;
+		}
+
+		/// <summary>
 		/// Fills item from the stored batch matching BatchCode; when the code is blank or no row is
 		/// found, item is left unchanged. Columns are read by position, so their order must match
 		/// what dbo.ACH_Batch_Get returns.
@@ -85,7 +94,7 @@ namespace PaymentProcessing.Data.Processors
 		}
 
 		/// <summary>
-		/// Uses _connectionString, which nothing in this class assigns, and runs outside any caller
+		/// Uses the connection string given to the constructor, and runs outside any caller
 		/// transaction.
 		/// </summary>
 		public void Update(ACHBatch item)
