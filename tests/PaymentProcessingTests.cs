@@ -4,6 +4,7 @@ using PaymentProcessing.Forte;
 using PaymentProcessing.IntegraPay;
 using PaymentProcessing.Models.Payments;
 using PaymentProcessing.Models.Processors;
+using PaymentProcessing.Processors;
 using PaymentProcessing.Utility;
 using Xunit;
 
@@ -42,6 +43,16 @@ public class PaymentProcessingTests
         Assert.Equal(2, System.Linq.Enumerable.Count(submit.Problems));
         Assert.False(submit.Completed);
         Assert.Contains("posting failed", submit.ToString());
+    }
+
+    [Fact]
+    public void ForteSettlement_ASettledCardSaleIsNoSettledRefund()
+    {
+        var sale = new TransactionResult { Method = PaymentType.CreditCard, ResponseCode = "S01", ResponseType = "deposit" };
+        var refund = new TransactionResult { Method = PaymentType.CreditCard, ResponseCode = "S01", ResponseType = "withdrawal" };
+
+        Assert.Equal((true, false), (sale.IsSettled(ProcessorType.Forte), sale.IsSettledRefund(ProcessorType.Forte)));
+        Assert.True(refund.IsSettledRefund(ProcessorType.Forte));
     }
 
     [Fact]

@@ -208,14 +208,14 @@ namespace PaymentProcessing.Extensions {
         public static Boolean IsSettledRefund(this TransactionResult result, ProcessorType type) {
             switch (type) {
                 case ProcessorType.Forte:
-                    // A Forte check refund has no response code and a "withdrawal" type. For other
-                    // methods the test matches IsSettled exactly, so such a result satisfies both
-                    // methods.
+                    // A Forte check refund has no response code and a "withdrawal" type. Other
+                    // methods need a response code starting with "s" and a "withdrawal" type too,
+                    // so a settled sale ("deposit") is no settled refund.
                     if (result.Method == PaymentType.Check) {
                         return result.ResponseCode == null && result.ResponseType.ToLower() == "withdrawal";
                     }
                     return (result.ResponseCode.StartsWith("s", StringComparison.CurrentCultureIgnoreCase))
-                        && (result.ResponseType != null);
+                        && string.Equals(result.ResponseType, "withdrawal", StringComparison.CurrentCultureIgnoreCase);
 
                 case ProcessorType.IntegraPay:
                     return result.ResponseCode.Equals("rf", StringComparison.CurrentCultureIgnoreCase);
