@@ -197,11 +197,11 @@ namespace PaymentProcessing.Forte
 					p.echeck.account_number = info.IsAccountNumberEncrypted ? info.GetAccountNumber(GetQualelixDayCode()) : info.GetAccountNumber();
 				}
 
-				// Passing an existing token sends it along with the account details in the create
-				// request.
+				// Passing an existing token sends it, with its prefix, along with the account details
+				// in the create request.
 				if(!string.IsNullOrWhiteSpace(info.Token))
 				{
-					p.paymethod_token = info.Token;
+					p.paymethod_token = info.Token.AppendPrefix("mth_");
 				}
 
 				response = _GetService().CreatePayMethod(p);
