@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Newtonsoft.Json;
 using PaymentProcessing.Forte;
 using PaymentProcessing.Models.Payments;
@@ -210,8 +211,22 @@ namespace Tests
             File.Delete(file);
             Assert.Equal(24, _forte.GetDocuments(range).Single(d => d.DocumentId == document.DocumentId).Size);
             Assert.Equal(DisputeStatus.Reviewing, _forte.GetDisputeDtail(dispute.DisputeToken).Status);
-            _forte.DeleteDocument(document);
-            Assert.DoesNotContain(_forte.GetDocuments(range), d => d.DocumentId == document.DocumentId);
+            // From a thread whose context runs posted work only on that (now waiting) thread, as a window's does.
+            var left = new PaymentProcessing.Processors.Document[0];
+            var call = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WaitingThreadContext());
+                _forte.DeleteDocument(document);
+                left = _forte.GetDocuments(range).ToArray();
+            }) { IsBackground = true };
+            call.Start();
+            Assert.True(call.Join(TimeSpan.FromSeconds(30)), "the calls waited for their own thread");
+            Assert.DoesNotContain(left, d => d.DocumentId == document.DocumentId);
+        }
+
+        private class WaitingThreadContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback work, object state) { }
         }
 
         [Fact]

@@ -692,10 +692,12 @@ namespace PaymentProcessing.Forte.Service
             return request;
         }
 
+        // The awaits here and below don't resume on the caller's context: callers block on .Result, so
+        // a single-threaded context would wait for itself.
         async Task<HttpResponseMessage> GetAsync(string uri, string query = null)
         {
             HttpRequestMessage request = GenerateRequestMessage(System.Net.Http.HttpMethod.Get, uri, query);
-            return await _httpClient.SendAsync(request);
+            return await _httpClient.SendAsync(request).ConfigureAwait(false);
         }
 
         Task<HttpResponseMessage> PostAsync<T>(string uri, T value, string query = null, DebugLogger logger = null)
@@ -728,7 +730,7 @@ namespace PaymentProcessing.Forte.Service
         async Task<HttpResponseMessage> DeleteAsync(string uri, string query = null)
         {
             HttpRequestMessage request = GenerateRequestMessage(HttpMethod.Delete, uri, query);
-            return await _httpClient.SendAsync(request);
+            return await _httpClient.SendAsync(request).ConfigureAwait(false);
         }
 
         async Task<ForteResult<T>> MergePagedGetAsync<T>(string uri, string query = null, int? pageSize = null)
@@ -747,7 +749,7 @@ namespace PaymentProcessing.Forte.Service
             Task<HttpResponseMessage> responseMessage;
             try
             {
-                responseMessage = Task.FromResult(await GetAsync(uri, query: fullQuery));
+                responseMessage = Task.FromResult(await GetAsync(uri, query: fullQuery).ConfigureAwait(false));
             }
             catch (TaskCanceledException)
             {
@@ -767,7 +769,7 @@ namespace PaymentProcessing.Forte.Service
 
                 // The retry passes the original query without page_size, so the new size is
                 // appended fresh instead of being added twice.
-                return await MergePagedGetAsync<T>(uri, query, pageSize);
+                return await MergePagedGetAsync<T>(uri, query, pageSize).ConfigureAwait(false);
             }
 
             ForteResult<T> deserializedResponse;
@@ -775,7 +777,7 @@ namespace PaymentProcessing.Forte.Service
                 // Blocking on .Result here is safe because GetAsync already awaited the send. Any
                 // deserialization failure is logged with the HTTP status and body, then rethrown
                 // as a single Exception.
-                deserializedResponse = await DeserializeResponse<ForteResult<T>>(responseMessage.Result);
+                deserializedResponse = await DeserializeResponse<ForteResult<T>>(responseMessage.Result).ConfigureAwait(false);
             }
             catch (Exception) {
                 string responseError = FormatResponse(responseMessage.Result);
@@ -796,7 +798,7 @@ namespace PaymentProcessing.Forte.Service
                     // The query is built from fullQuery, which already holds page_size, so every
                     // later page uses the same size as page 0.
                     string pagedQuery = fullQuery == null ? $"page_index={pageId}" : $"{fullQuery}&page_index={pageId}";
-                    ForteResult<T> page = await MergePagedGetAsync<T>(uri: uri, query: pagedQuery);
+                    ForteResult<T> page = await MergePagedGetAsync<T>(uri: uri, query: pagedQuery).ConfigureAwait(false);
                     // A null page adds nothing. Results from each page are appended in page-index
                     // order after page 0's results.
                     if (page != null)
@@ -816,7 +818,7 @@ namespace PaymentProcessing.Forte.Service
         static async Task<T> DeserializeResponse<T>(HttpResponseMessage responseMessage, DebugLogger logger = null)
         {
             DataContractJsonSerializer dcs = new DataContractJsonSerializer(typeof(T));
-            string str = await responseMessage.Content.ReadAsStringAsync();
+            string str = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
             var data = dcs.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(str ?? "")));
             if (logger != null)
             {
