@@ -131,6 +131,9 @@ namespace Tests
             Assert.Equal("4 Gate St", customers.GetBillingAddresses(Customer).Single().Address1);
             customers.UpdateCustomerPrintCycleInvoice(Customer, false);
             Assert.Equal("N", customers.GetCustomerInfo(Customer).PrintCycleInvoices);
+            // A save that fails reaches the caller, not only the error mail.
+            var unreachable = new QualelixConnectionFactory(new SqlConnectionStringBuilder(Cs) { DataSource = "127.0.0.1,1", ConnectTimeout = 2 }.ConnectionString);
+            Assert.ThrowsAny<Exception>(() => new CustomerHandler(unreachable).UpdateCustomerPrintCycleInvoice(Customer, true));
         }
 
         [Fact]

@@ -196,7 +196,9 @@ namespace PaymentProcessing.Data.Customers
             }
             catch (Exception ex)
             {
+                // The error is mailed and then passed on, so the caller knows the flag was not saved.
                 QualelixEftExceptions.TryEmailError(ex);
+                throw;
             }
         }
 
