@@ -277,11 +277,11 @@ namespace LansaLor.SWSBill
             // A null or empty token is saved as an empty string.
             cmd.Parameters.Add(Database.SetParam("ach_direct_token", !string.IsNullOrEmpty(Ach_Direct_Token) ? Ach_Direct_Token : "",
                 ParameterDirection.Input, 50));
-            // Update always resets the non-recurring settings to "N" and 0, whatever the
-            // properties hold.
-            cmd.Parameters.Add(Database.SetParam("UsedForNonRecurAuto", "N",
+            // The non-recurring settings are saved as the properties hold them; unset, they are
+            // "N" and 0.
+            cmd.Parameters.Add(Database.SetParam("UsedForNonRecurAuto", !string.IsNullOrEmpty(UsedForNonRecurAuto) ? UsedForNonRecurAuto : "N",
                 ParameterDirection.Input));
-            cmd.Parameters.Add(Database.SetParam("MaxNonRecurAmount", 0,
+            cmd.Parameters.Add(Database.SetParam("MaxNonRecurAmount", MaxNonRecurAmount,
                 ParameterDirection.Input));
             cmd.Parameters.Add(Database.SetParam("Print_Cycle_Invoices", Print_Cycle_Invoices ? "Y" : "N",
                 ParameterDirection.Input, 1));
